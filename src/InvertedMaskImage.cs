@@ -1,0 +1,20 @@
+using UnityEngine;
+using UnityEngine.UI;
+using UnityEngine.Rendering;
+
+public class InvertedMaskImage: Image
+{
+	/// <summary>
+	/// Sets _StencilComp to Always every time the material is fetched, overriding the comparison of
+	/// the base material.
+	/// </summary>
+	public override Material materialForRendering
+	{
+		get{
+			var material = base.materialForRendering;
+			material.SetInt("_StencilComp", (int) CompareFunction.Always);
+
+			return material;
+		}
+	}
+}

@@ -1,0 +1,23 @@
+using UnityEngine;
+using DarkTonic.MasterAudio;
+
+/// <summary>
+/// Gives no reward. Only the base collect animation runs.
+/// </summary>
+public class ItemDropScroll : ItemDrop
+{
+	public override void Set(int[] indexPosition)
+	{
+		base.Set(indexPosition);
+	}
+
+	public override void AnimateCollect()
+	{
+		base.AnimateCollect();
+	}
+
+	public override void OnCollect()
+	{
+		
+	}
+}

@@ -1,0 +1,57 @@
+using DG.Tweening;
+using TMPro;
+using UnityEngine;
+using DarkTonic.MasterAudio;
+
+/// <summary>
+/// Tutorial pickup that always grants the pants with itemId.
+/// </summary>
+public class ItemDropTutorialPants : ItemDrop
+{
+    public ParticleSystem particleShine;
+
+    private PlayerEquipment playerEquipment;
+
+    public int itemId;
+
+    public override void Set(int[] indexPosition)
+    {
+        canCollect = true;
+        collected = false;
+
+        playerEquipment = PlayerEquipmentManager.Instance.GetEquipmentById(PlayerEquipment.Category.Pants, itemId);
+        // Recolours the drop sprite to the pants' own colour swap, so it needs playerEquipment
+        // resolved first.
+        ColorSwapTool.Instance.ChangeToTargetColors(sprite, playerEquipment.listColorSwap);
+
+        posY = sprite.transform.localPosition.y;
+
+        this.indexPosition = indexPosition;
+        // The sprite sits one layer below the shine so the particles draw over it.
+        sprite.UpdateSpriteDepth(indexPosition[1], Extensions.layersDistance - 1);
+        particleShine.UpdateParticleDepth(indexPosition[1], Extensions.layersDistance);
+    }
+
+    public override void AnimateCollect()
+    {
+        base.AnimateCollect();
+    }
+
+    public override void OnCollect()
+    {
+        particleShine.Stop();
+
+        MasterAudio.PlaySound3DAtVector3AndForget("misc_item_get", transform.position);
+        ScreenManager.Instance.ShowUpon(ScreenManager.Instance.screenItemEarned, instant: true);
+
+        ScreenManager.Instance.screenItemEarned.Set(playerEquipment);
+
+        // Added before saving so the saved inventory includes the new item.
+        PlayerEquipmentManager.Instance.AddEquipmentToInventory(playerEquipment);
+        PlayerEquipmentManager.Instance.SaveEquipments();
+
+        // After the pants are collected the bottom bar switches to the options, shop and bag
+        // layout.
+        ScreenManager.Instance.screenIngame.SetBottomBar(ScreenIngame.BottomBarTypes.OptionsShopAndBag);
+    }
+}
