@@ -189,7 +189,7 @@ public class AdsManager : MonoBehaviour
             return;
         }
 
-        if(TutorialManager.Instance.activeTutorial != TutorialManager.Tutorial.None && TutorialManager.Instance.activeTutorial <= TutorialManager.Tutorial.TryBlackSmithForge)
+        if(TutorialManager.Instance.activeTutorial != TutorialManager.TutorialName.None && TutorialManager.Instance.activeTutorial <= TutorialManager.TutorialName.EndAccessories)
         {
             return;
         }

@@ -98,7 +98,7 @@ public class AnalyticsManager : MonoBehaviour
 		
 	}
 
-    public static void LogEventFirebase(string eventName, Parameter[] parameters)
+    public static void LogEventFirebase(string eventName, params Parameter[] parameters)
     {
         if(blockLogAnalytics)
         {

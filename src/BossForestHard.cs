@@ -169,7 +169,7 @@ public class BossForestHard : Boss
             {
                 yield break;
             }
-            FloorSpikeBossForest floorTrap = LocationManager.Instance.currentStage.transform.Spawn(floorSpike, positionToSpawn).GetComponent<FloorSpikeBossForest>();
+            FloorSpikeBossForest floorTrap = floorSpike.Spawn(LocationManager.Instance.currentStage.transform, positionToSpawn).GetComponent<FloorSpikeBossForest>();
             // stageHeight never changes, so this gives the same flip for every spike.
             floorTrap.spriteRenderer.flipX = stageHeight % 2 == 0;
             floorTrap.Set(new int[] { posIndexToSpawn[0], posIndexToSpawn[1] });
@@ -190,13 +190,13 @@ public class BossForestHard : Boss
                 indexSpawnVine = 0;
                 y = 5;
                 positionToSpawn = new Vector3(posIndexToSpawn[0] + 0.5f, -(posIndexToSpawn[1] - 0.5f));
-                floorTrap = LocationManager.Instance.currentStage.transform.Spawn(floorSpike, positionToSpawn).GetComponent<FloorSpikeBossForest>();
+                floorTrap = floorSpike.Spawn(LocationManager.Instance.currentStage.transform, positionToSpawn).GetComponent<FloorSpikeBossForest>();
                 floorTrap.spriteRenderer.flipX = stageHeight % 2 == 0;
                 floorTrap.Set(new int[] { posIndexToSpawn[0], posIndexToSpawn[1] });
                 LocationManager.Instance.currentStage.SetTile("FT", floorTrap.transform, posIndexToSpawn[0], posIndexToSpawn[1]);
                 yield return new WaitForSeconds(0.3f);
                 positionToSpawn = new Vector3(posIndexToSpawn[0] + 0.5f, -(posIndexToSpawn[1] - 0.5f));
-                floorTrap = LocationManager.Instance.currentStage.transform.Spawn(floorSpike, positionToSpawn).GetComponent<FloorSpikeBossForest>();
+                floorTrap = floorSpike.Spawn(LocationManager.Instance.currentStage.transform, positionToSpawn).GetComponent<FloorSpikeBossForest>();
                 floorTrap.spriteRenderer.flipX = stageHeight % 2 == 0;
                 floorTrap.Set(new int[] { posIndexToSpawn[0], posIndexToSpawn[1] });
                 LocationManager.Instance.currentStage.SetTile("FT", floorTrap.transform, posIndexToSpawn[0], posIndexToSpawn[1]);
@@ -211,7 +211,7 @@ public class BossForestHard : Boss
 
                 yield return new WaitForSeconds(0.3f);
                 positionToSpawn = new Vector3(posIndexToSpawn[0] + 0.5f, -(posIndexToSpawn[1] - 0.5f));
-                floorTrap = LocationManager.Instance.currentStage.transform.Spawn(floorSpike, positionToSpawn).GetComponent<FloorSpikeBossForest>();
+                floorTrap = floorSpike.Spawn(LocationManager.Instance.currentStage.transform, positionToSpawn).GetComponent<FloorSpikeBossForest>();
                 floorTrap.spriteRenderer.flipX = stageHeight % 2 == 0;
                 floorTrap.Set(new int[] { posIndexToSpawn[0], posIndexToSpawn[1] });
                 LocationManager.Instance.currentStage.SetTile("FT", floorTrap.transform, posIndexToSpawn[0], posIndexToSpawn[1]);
@@ -359,7 +359,7 @@ public class BossForestHard : Boss
             }
         }
         // Enemies and seeds start at the same point, 1 right of the boss and 2.3 above it.
-        Enemy enem = LocationManager.Instance.currentStage.transform.Spawn(enemyToSpawn, new Vector2(transform.localPosition.x + 1, transform.localPosition.y + 2.3f)).GetComponent<Enemy>();
+        Enemy enem = enemyToSpawn.Spawn(LocationManager.Instance.currentStage.transform, new Vector2(transform.localPosition.x + 1, transform.localPosition.y + 2.3f)).GetComponent<Enemy>();
 
         // Fall time is 0.06 s per unit from the peak, which is 6 above the spawn point, to the
         // target. Example: with the boss at y 0, the spawn is at 2.3 and the peak at 8.3. A target
@@ -390,7 +390,7 @@ public class BossForestHard : Boss
         enem.transform.SetScale(0.3f);
         enem.currentPosIndex = posIndexToSpawn;
         enem.gameObject.SetActive(true);
-        SpriteRenderer shad = LocationManager.Instance.currentStage.transform.Spawn(shadowPrefab, new Vector2(positionToMove.x, positionToMove.y + 0.1f));
+        SpriteRenderer shad = shadowPrefab.Spawn(LocationManager.Instance.currentStage.transform, new Vector2(positionToMove.x, positionToMove.y + 0.1f));
         shad.SetAlpha(0);
         shad.UpdateSpriteDepth(posIndexToSpawn[1], 9);
         shad.transform.SetScale(1);
@@ -412,7 +412,7 @@ public class BossForestHard : Boss
         yield return new WaitForSeconds(0.8f + fallTime - 0.03f);
 
         MasterAudio.PlaySound3DAtVector3AndForget("enemy_forestBoss_throwEnemy_enemySpawn", enem.transform.GetLocalPositionCustomX(1));
-        var part = LocationManager.Instance.currentStage.transform.Spawn(particleImpact, positionToMove, particleImpact.transform.rotation);
+        var part = particleImpact.Spawn(LocationManager.Instance.currentStage.transform, positionToMove, particleImpact.transform.rotation);
         part.UpdateParticleDepth(posIndexToSpawn[1], 0);
         part.gameObject.SetActive(true);
         part.Play();
@@ -494,12 +494,12 @@ public class BossForestHard : Boss
             }
         }
         Vector3 positionToMove = new Vector3(posIndexToSpawn[0] + 0.5f, -(posIndexToSpawn[1] - 0.5f));
-        Transform seed = LocationManager.Instance.currentStage.transform.Spawn(seedToSpawn, new Vector2(transform.localPosition.x + 1, transform.localPosition.y + 2.3f));
+        Transform seed = seedToSpawn.Spawn(LocationManager.Instance.currentStage.transform, new Vector2(transform.localPosition.x + 1, transform.localPosition.y + 2.3f));
         // Same arc and timing as SpawnEnemy. See the example there.
         float fallTime = Mathf.Abs(seed.transform.localPosition.y + 6 - positionToMove.y) * 0.06f;
         seed.gameObject.SetActive(true);
         seed.SetScale(0.3f);
-        var shad = LocationManager.Instance.currentStage.transform.Spawn(shadowPrefab, new Vector2(positionToMove.x, positionToMove.y + 0.1f));
+        var shad = shadowPrefab.Spawn(LocationManager.Instance.currentStage.transform, new Vector2(positionToMove.x, positionToMove.y + 0.1f));
         shad.SetAlpha(0);
         shad.transform.SetScale(1);
         shad.transform.DOScale(1, fallTime).SetDelay(0.8f).SetEase(Ease.Linear);
@@ -516,7 +516,7 @@ public class BossForestHard : Boss
         // The seed breaks right at landing, with no 0.03 s lead.
         yield return new WaitForSeconds(0.8f + fallTime);
         MasterAudio.PlaySound3DAtVector3AndForget("enemy_forestBoss_seed_destroy", positionToMove);
-        var part = LocationManager.Instance.currentStage.transform.Spawn(particleSeed, positionToMove, particleSeed.transform.rotation);
+        var part = particleSeed.Spawn(LocationManager.Instance.currentStage.transform, positionToMove, particleSeed.transform.rotation);
         part.UpdateParticleAndChildrenDepth(posIndexToSpawn[1], 0);
         part.gameObject.SetActive(true);
         part.Play();

@@ -204,7 +204,7 @@ public class DailyRewardManager : MonoBehaviour
         {
             // Relies on the declaration order of Tutorial: tutorials up to and including Chef
             // suppress the popup.
-            if (TutorialManager.Instance.activeTutorial != TutorialManager.Tutorial.None && TutorialManager.Instance.activeTutorial <= TutorialManager.Tutorial.Chef)
+            if (TutorialManager.Instance.activeTutorial != TutorialManager.TutorialName.None && TutorialManager.Instance.activeTutorial <= TutorialManager.TutorialName.EndAccessories)
             {
                 return;
             }

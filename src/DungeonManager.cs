@@ -74,7 +74,7 @@ public class DungeonManager : MonoBehaviour
     public readonly int[] chestRewardSequence = new int[10] { 1, 1, 2, 3, 2, 2, 2, 2, 2, 3 };
     public static ChestReward[] chestRewardsLv1 = new ChestReward[]
     {
-        new ChestReward(13, RewardType.Equipment, PlayerEquipment.Category.Dress, 28, new List<ItemManager.CoinTypePack>
+        new ChestReward(13, RewardType.Equipment, PlayerEquipment.Category.Shirt, 28, new List<ItemManager.CoinTypePack>
         {
             new ItemManager.CoinTypePack(ItemManager.CoinType.Gold, 2),
             new ItemManager.CoinTypePack(ItemManager.CoinType.Silver, 10),
@@ -140,44 +140,44 @@ public class DungeonManager : MonoBehaviour
         new ChestReward(9, RewardType.HouseDecoration, DecorationItem.Category.DecorativeWall, 3),
         new ChestReward(9, RewardType.HouseDecoration, DecorationItem.Category.Decorative, 9),
         new ChestReward(9, RewardType.HouseDecoration, DecorationItem.Category.Carpet, 1),
-        new ChestReward(9, RewardType.Equipment, PlayerEquipment.Category.Voice, 8, new List<ItemManager.CoinTypePack>
+        new ChestReward(9, RewardType.Equipment, PlayerEquipment.Category.Accessory, 8, new List<ItemManager.CoinTypePack>
         {
             new ItemManager.CoinTypePack(ItemManager.CoinType.Rainbow, 1),
             new ItemManager.CoinTypePack(ItemManager.CoinType.Blue, 1),
             new ItemManager.CoinTypePack(ItemManager.CoinType.Gold, 1),
             new ItemManager.CoinTypePack(ItemManager.CoinType.Silver, 5),
         }),
-        new ChestReward(9, RewardType.Equipment, PlayerEquipment.Category.Voice, 9, new List<ItemManager.CoinTypePack>
+        new ChestReward(9, RewardType.Equipment, PlayerEquipment.Category.Accessory, 9, new List<ItemManager.CoinTypePack>
         {
             new ItemManager.CoinTypePack(ItemManager.CoinType.Rainbow, 1),
             new ItemManager.CoinTypePack(ItemManager.CoinType.Blue, 2),
             new ItemManager.CoinTypePack(ItemManager.CoinType.Gold, 4),
         }),
-        new ChestReward(9, RewardType.Equipment, PlayerEquipment.Category.Hat, 25, new List<ItemManager.CoinTypePack>
+        new ChestReward(9, RewardType.Equipment, PlayerEquipment.Category.Accessory, 25, new List<ItemManager.CoinTypePack>
         {
             new ItemManager.CoinTypePack(ItemManager.CoinType.Rainbow, 1),
             new ItemManager.CoinTypePack(ItemManager.CoinType.Blue, 2),
             new ItemManager.CoinTypePack(ItemManager.CoinType.Gold, 4),
         }, 3),
-        new ChestReward(9, RewardType.Equipment, PlayerEquipment.Category.Voice, 16, new List<ItemManager.CoinTypePack>
+        new ChestReward(9, RewardType.Equipment, PlayerEquipment.Category.Accessory, 16, new List<ItemManager.CoinTypePack>
         {
             new ItemManager.CoinTypePack(ItemManager.CoinType.Rainbow, 1),
             new ItemManager.CoinTypePack(ItemManager.CoinType.Blue, 2),
             new ItemManager.CoinTypePack(ItemManager.CoinType.Gold, 8),
         }),
-        new ChestReward(9, RewardType.Equipment, PlayerEquipment.Category.Voice, 15, new List<ItemManager.CoinTypePack>
+        new ChestReward(9, RewardType.Equipment, PlayerEquipment.Category.Accessory, 15, new List<ItemManager.CoinTypePack>
         {
             new ItemManager.CoinTypePack(ItemManager.CoinType.Rainbow, 1),
             new ItemManager.CoinTypePack(ItemManager.CoinType.Blue, 2),
             new ItemManager.CoinTypePack(ItemManager.CoinType.Gold, 8),
         }),
-        new ChestReward(9, RewardType.Equipment, PlayerEquipment.Category.Dress, 6, new List<ItemManager.CoinTypePack>
+        new ChestReward(9, RewardType.Equipment, PlayerEquipment.Category.Shirt, 6, new List<ItemManager.CoinTypePack>
         {
             new ItemManager.CoinTypePack(ItemManager.CoinType.Rainbow, 1),
             new ItemManager.CoinTypePack(ItemManager.CoinType.Blue, 1),
             new ItemManager.CoinTypePack(ItemManager.CoinType.Gold, 4),
         }),
-        new ChestReward(9, RewardType.Equipment, PlayerEquipment.Category.Dress, 8, new List<ItemManager.CoinTypePack>
+        new ChestReward(9, RewardType.Equipment, PlayerEquipment.Category.Shirt, 8, new List<ItemManager.CoinTypePack>
         {
             new ItemManager.CoinTypePack(ItemManager.CoinType.Rainbow, 1),
             new ItemManager.CoinTypePack(ItemManager.CoinType.Blue, 1),

@@ -151,7 +151,7 @@ public partial class Enemy : MonoBehaviour
     {
         // The int overload of Random.Range excludes its upper bound, so the roll is 1 to 100 and
         // probabilities read as percents.
-        int rand = Random.Range(1,101);
+        int rand = UnityEngine.Random.Range(1,101);
         int count = 0;
 
         // Chances are summed in array order. With rates (1 coin, 60), (3, 30), (5, 10), a roll of

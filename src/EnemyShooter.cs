@@ -1,6 +1,6 @@
 using DarkTonic.MasterAudio;
 using DG.Tweening;
-using Extensions;
+using static Extensions;
 using UnityEngine;
 using UnityEngine.Events;
 

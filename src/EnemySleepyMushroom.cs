@@ -269,7 +269,7 @@ public class EnemySleepyMushroom : Enemy
         {
             direction = Extensions.Direction.None;
 
-            Invoke(nameof(EndDamage), 1f);
+            Invoke("EndDamage", 1f);
             // The critical popup is only shown when the hit is not fatal from 2 or more hp.
             if (isCritical && hp >= 2)
             {

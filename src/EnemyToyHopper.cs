@@ -3,7 +3,6 @@ using DG.Tweening;
 using DarkTonic.MasterAudio;
 using System.Collections.Generic;
 using System.Linq;
-using DG.Tweening.Plugins.Options;
 using NesScripts.Controls.PathFind;
 using Direction = Extensions.Direction;
 

@@ -309,7 +309,7 @@ public class EnemyToyMatryoshkaSmall : Enemy
 
         // Clears the current direction as part of the hit reaction.
         direction = Extensions.Direction.None;
-        Invoke(nameof(EndDamage), 1f);
+        Invoke("EndDamage", 1f);
 
         //Type
         if (isCritical && hp >= 2)

@@ -238,7 +238,7 @@ public class EnemyToyRobot : Enemy
 
         direction = Extensions.Direction.None;
 
-        Invoke(nameof(EndDamage), 1f);
+        Invoke("EndDamage", 1f);
 
         //Type
         if (isCritical && hp >= 2)

@@ -196,7 +196,7 @@ public class HouseEditorManager : MonoBehaviour, IPointerDownHandler, IPointerEn
                         if (prefab.decorationItem.type == DecorationItem.Type.Carpet && Physics.Raycast(ray, out hit, 99f, layerMaskMoveItem))
                         {
                             DecorationItemPrefab itemPrefab = hit.transform.parent.GetComponent<DecorationItemPrefab>();
-                            if (itemPrefab.decorationItem.type == DecorationItem.Type.Furniture)
+                            if (itemPrefab.decorationItem.type == DecorationItem.Type.FurnitureFloor)
                             {
                                 currentDraggingItem = itemPrefab;
                             }
@@ -523,7 +523,7 @@ public class HouseEditorManager : MonoBehaviour, IPointerDownHandler, IPointerEn
     {
         bool result = true;
 
-        if (decorationItemPrefab.decorationItem.type == DecorationItem.Type.Furniture
+        if (decorationItemPrefab.decorationItem.type == DecorationItem.Type.FurnitureFloor
                 || decorationItemPrefab.decorationItem.type == DecorationItem.Type.Carpet
                 || decorationItemPrefab.decorationItem.type == DecorationItem.Type.FurnitureWall)
         {
@@ -533,7 +533,7 @@ public class HouseEditorManager : MonoBehaviour, IPointerDownHandler, IPointerEn
                 {
                     for (int y = 0; y < Mathf.Abs(decorationItemPrefab.CustomSize.y); y++)
                     {
-                        if (decorationItemPrefab.decorationItem.type == DecorationItem.Type.Furniture)
+                        if (decorationItemPrefab.decorationItem.type == DecorationItem.Type.FurnitureFloor)
                         {
                             if (!LocationManager.Instance.AboveFloorIsTotallyEmpty(new int[] { posToDrop.x + x, posToDrop.y - y }))
                             {
@@ -555,7 +555,7 @@ public class HouseEditorManager : MonoBehaviour, IPointerDownHandler, IPointerEn
             }
             else
             {
-                if (decorationItemPrefab.decorationItem.type == DecorationItem.Type.Furniture)
+                if (decorationItemPrefab.decorationItem.type == DecorationItem.Type.FurnitureFloor)
                 {
                     if (!LocationManager.Instance.AboveFloorIsTotallyEmpty(posToDrop.ToIntArray()))
                     {

@@ -40,7 +40,7 @@ public class ItemDropTutorialAccessory : ItemDrop
         particleShine.Stop();
 
         MasterAudio.PlaySound3DAtVector3AndForget("misc_item_get", transform.position);
-        ScreenManager.Instance.ShowUpon(ScreenManager.Instance.screenItemEarned, instant: true);
+        ScreenManager.Instance.ShowUpon(ScreenManager.Instance.screenItemEarned);
 
         ScreenManager.Instance.screenItemEarned.Set(playerEquipment);
 

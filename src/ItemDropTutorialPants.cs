@@ -42,7 +42,7 @@ public class ItemDropTutorialPants : ItemDrop
         particleShine.Stop();
 
         MasterAudio.PlaySound3DAtVector3AndForget("misc_item_get", transform.position);
-        ScreenManager.Instance.ShowUpon(ScreenManager.Instance.screenItemEarned, instant: true);
+        ScreenManager.Instance.ShowUpon(ScreenManager.Instance.screenItemEarned);
 
         ScreenManager.Instance.screenItemEarned.Set(playerEquipment);
 

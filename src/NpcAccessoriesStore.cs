@@ -12,7 +12,7 @@ public class NpcAccessoriesStore : Npc
 
     private void OpenScreen()
     {
-        ScreenManager.Instance.ShowUpon(ScreenManager.Instance.screenAccessoriesShop, instant: true);
+        ScreenManager.Instance.ShowUpon(ScreenManager.Instance.screenAccessoriesShop);
 
         canInteract = true;
     }

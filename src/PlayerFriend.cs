@@ -21,7 +21,7 @@ public class PlayerFriend : MonoBehaviour
     [SerializeField] private bool canAttack = true;
     public bool canMove = true;
     public bool canReceiveAttack = true;
-    private float currentMoveTime;
+    protected float currentMoveTime;
 
 
     private Vector2 attackOrig = Vector2.zero, attackDir = Vector2.zero;
@@ -107,9 +107,9 @@ public class PlayerFriend : MonoBehaviour
     //Minecart
     private bool willEnterMinecart = false;
     private bool reachedMinecartEnd = false;
-    private bool isInsideMinecart = false;
-    private MinecartObject currentMinecartObject;
-    private float moveTimeMinecart = 0.12f;
+    protected bool isInsideMinecart = false;
+    protected MinecartObject currentMinecartObject;
+    protected float moveTimeMinecart = 0.12f;
     private bool enteredMinecartWithMount = false;
 
     private int currentCharacterSelected = 0;
@@ -119,7 +119,7 @@ public class PlayerFriend : MonoBehaviour
 
     #region GENERAL
 
-    public int HP
+    public virtual int HP
     {
         get
         {
@@ -132,7 +132,12 @@ public class PlayerFriend : MonoBehaviour
         }
     }
 
-    private void Start()
+    // Grid id and tween ids, so a derived avatar registers and tweens under its own names.
+    protected virtual string GridId { get { return "PF"; } }
+    protected virtual string MoveTweenId { get { return "FriendMove"; } }
+    protected virtual string FlashTweenId { get { return "FriendFlash"; } }
+
+    protected virtual void Start()
     {
         // Working copies. Mounting and stone pushing change these, and the public fields stay the
         // base values.
@@ -145,12 +150,12 @@ public class PlayerFriend : MonoBehaviour
     {
         // Kills every move, scale and flash tween before restoring defaults, so no tween
         // overwrites the reset values.
-        DOTween.Kill("FriendMove");
+        DOTween.Kill(MoveTweenId);
         cachedTransform.DOKill();
         body.DOKill();
         for (int i = 0; i < sprites.Length; i++)
         {
-            DOTween.Kill("FriendFlash");
+            DOTween.Kill(FlashTweenId);
             sprites[i].material.SetFloat("_FlashAmount", 0);
         }
         cachedTransform.SetScale(1);
@@ -177,7 +182,7 @@ public class PlayerFriend : MonoBehaviour
         yield return new WaitForSeconds(0.5f);
         for (int i = 0; i < sprites.Length; i++)
         {
-            DOTween.Kill("FriendFlash");
+            DOTween.Kill(FlashTweenId);
             sprites[i].material.SetFloat("_FlashAmount", 0);
         }
         MasterAudio.PlaySound3DAtVector3AndForget("player_revive", cachedTransform.position, 1);
@@ -194,7 +199,7 @@ public class PlayerFriend : MonoBehaviour
         // An enemy that moved onto the cell is killed before the player re-registers there.
         if (LocationManager.Instance.GetAboveFloorId(currentPosIndex) == "E")
             LocationManager.Instance.GetAboveFloorTransform(currentPosIndex).GetComponent<Enemy>().Kill();
-        LocationManager.Instance.PutObjectOnPosition(currentPosIndex, "PF", cachedTransform);
+        LocationManager.Instance.PutObjectOnPosition(currentPosIndex, GridId, cachedTransform);
         HP = maxHp;
         yield return new WaitForSeconds(0.3f);
         StartCoroutine(Blink(10));
@@ -230,7 +235,7 @@ public class PlayerFriend : MonoBehaviour
         invulnerable = false;
     }
 
-    public void SetPosition(Vector2 position, int[] posIndex)
+    public virtual void SetPosition(Vector2 position, int[] posIndex)
     {
         cachedTransform.DOKill();
         cachedTransform.position = position;
@@ -277,7 +282,7 @@ public class PlayerFriend : MonoBehaviour
         hittingObject = false;
     }
 
-    public void TryMove(Direction dir)
+    public virtual void TryMove(Direction dir)
     {
         // direction is stored before the early returns, so EndMove and minecart logic see the last
         // pressed direction even when the press was refused.
@@ -562,7 +567,7 @@ public class PlayerFriend : MonoBehaviour
                                 // first moves to the cell before the enemy. Only the axis the turn
                                 // changed is copied into currentPosIndex, and the lunge then
                                 // starts from that cell.
-                                LocationManager.Instance.ChangeObjectPosition(currentPosIndex, new int[] { targetPosIndex[0] - (int)targetDir.x, targetPosIndex[1] + (int)targetDir.y }, "PF", enableAbove);
+                                LocationManager.Instance.ChangeObjectPosition(currentPosIndex, new int[] { targetPosIndex[0] - (int)targetDir.x, targetPosIndex[1] + (int)targetDir.y }, GridId, enableAbove);
 
                                 if (targetDir.x != 0)
                                     currentPosIndex[1] = targetPosIndex[1];
@@ -605,7 +610,7 @@ public class PlayerFriend : MonoBehaviour
                     {
                         if (directionChanged)
                         {
-                            LocationManager.Instance.ChangeObjectPosition(currentPosIndex, new int[] { targetPosIndex[0] - (int)targetDir.x, targetPosIndex[1] + (int)targetDir.y }, "PF", enableAbove);
+                            LocationManager.Instance.ChangeObjectPosition(currentPosIndex, new int[] { targetPosIndex[0] - (int)targetDir.x, targetPosIndex[1] + (int)targetDir.y }, GridId, enableAbove);
 
                             if (targetDir.x != 0)
                                 currentPosIndex[1] = targetPosIndex[1];
@@ -755,7 +760,7 @@ public class PlayerFriend : MonoBehaviour
                     // is killed and the cart turns back.
                     if (isInsideMinecart)
                     {
-                        DOTween.Kill("FriendMove");
+                        DOTween.Kill(MoveTweenId);
                         StartCoroutine(InvertMinecartDirection(targetPosIndex));
                         currentStone.Shake(targetDir);
                         return;
@@ -801,7 +806,7 @@ public class PlayerFriend : MonoBehaviour
                     var currentSlidingStone = LocationManager.Instance.GetAboveFloorTileData(targetPosIndex).transform.GetComponent<SlidingStonePuzzle>();
                     if (isInsideMinecart)
                     {
-                        DOTween.Kill("FriendMove");
+                        DOTween.Kill(MoveTweenId);
                         StartCoroutine(InvertMinecartDirection(targetPosIndex));
                         currentSlidingStone.Shake(targetDir);
                         return;
@@ -911,7 +916,7 @@ public class PlayerFriend : MonoBehaviour
                     return;
                 }
                 break;
-            case "P":
+            case "P": case "PF":
                 if (isMoving && !directionChanged)
                     return;
                 FaceDirectionNow(direction);
@@ -1039,7 +1044,7 @@ public class PlayerFriend : MonoBehaviour
         if (directionChanged)
         {
             CancelInvoke("MoveAgain");
-            DOTween.Kill("FriendMove");
+            DOTween.Kill(MoveTweenId);
             isMoving = false;
             cachedTransform.SetScale(1);
         }
@@ -1160,7 +1165,7 @@ public class PlayerFriend : MonoBehaviour
 
     }
 
-    private void Move(int[] currentPosIndex, int[] targetPosIndex, Vector2 targetPos, bool dontOverrideIndex = false)
+    protected virtual void Move(int[] currentPosIndex, int[] targetPosIndex, Vector2 targetPos, bool dontOverrideIndex = false)
     {
         // When the target cell has nothing above the floor, any leftover body offset (from a
         // platform or bump) is eased back to zero.
@@ -1205,13 +1210,13 @@ public class PlayerFriend : MonoBehaviour
         lastMoveTarget = nextMoveTarget;
         // Grid occupancy moves to the target cell before the tween starts, so other objects see
         // the player there for the whole animation.
-        LocationManager.Instance.ChangeObjectPosition(currentPosIndex, targetPosIndex, "PF", dontOverrideIndex);
+        LocationManager.Instance.ChangeObjectPosition(currentPosIndex, targetPosIndex, GridId, dontOverrideIndex);
         // A copy is stored, so later edits to the caller's array do not move the player's index.
         this.currentPosIndex = new int[] { targetPosIndex[0], targetPosIndex[1] };
         isMoving = true;
         CancelInvoke("DisablePlayerTarget");
         CancelInvoke("EndMove");
-        DOTween.Kill("FriendMove");
+        DOTween.Kill(MoveTweenId);
         // The duration scales with the distance still to cover, so a turn made partway through a
         // step keeps the same speed. With moveTime 0.2 and 1.3 tiles left, it is 0.26 s. It is
         // clamped to 1.5 s, and a zero distance gives a zero-length tween.
@@ -1221,12 +1226,12 @@ public class PlayerFriend : MonoBehaviour
         // equality holds because currentMoveTime is assigned this exact field.
         if (currentMoveTime == moveTimePushingStone)
         {
-            cachedTransform.DOLocalMove(targetPos, recalculatedMoveTime).SetEase(currentMovementCurve).SetId("FriendMove");
+            cachedTransform.DOLocalMove(targetPos, recalculatedMoveTime).SetEase(currentMovementCurve).SetId(MoveTweenId);
             Invoke("EndMove", moveTime);
             Invoke("EndMove", moveTimePushingStone + 0.03f);
         }
         else
-            cachedTransform.DOLocalMove(targetPos, recalculatedMoveTime).SetEase(currentMovementCurve).SetId("FriendMove").OnComplete(EndMove);
+            cachedTransform.DOLocalMove(targetPos, recalculatedMoveTime).SetEase(currentMovementCurve).SetId(MoveTweenId).OnComplete(EndMove);
         Invoke("DisablePlayerTarget", 0.2f);
         // Moving up, the sorting row switches halfway through the tween. In other directions it
         // switches at once.
@@ -1345,7 +1350,7 @@ public class PlayerFriend : MonoBehaviour
         canAttack = false;
         body.DOKill();
         body.SetScale(1);
-        DOTween.Kill("FriendMove");
+        DOTween.Kill(MoveTweenId);
         body.localPosition = Vector2.zero;
         body.DOScale(new Vector2(1.1f, 0.925f), currentMoveTime / 2).SetLoops(2, LoopType.Yoyo).SetEase(Ease.OutBack);
         // Lunge 0.4 units, or 1.0 when attacking downward, out and back in half a move time each.
@@ -1354,7 +1359,7 @@ public class PlayerFriend : MonoBehaviour
         PlayMoveAnimation();
         Enemy currentEnemy = enemy.GetComponent<Enemy>();
         // The hit effect and scratch sound play only when the enemy reports the hit as taken.
-        if (currentEnemy.ReceiveAttack(attackDirection, 1))
+        if (HitEnemy(currentEnemy, attackDirection))
         {
             LocationManager.Instance.AttackEffect(attackOrigin + (Vector3)attackDirection * GameManager.tileDistance);
             MasterAudio.PlaySound3DAtVector3AndForget("player_attack_scratch", cachedTransform.position, 1f);
@@ -1385,12 +1390,17 @@ public class PlayerFriend : MonoBehaviour
             lastMoveDirection = moveDirection;
             nextMoveTarget = attackOrigin;
             lastMoveTarget = attackOrigin;
-            cachedTransform.DOLocalMove(nextMoveTarget, 0.15f).OnComplete(EndMove).SetId("FriendMove");
+            cachedTransform.DOLocalMove(nextMoveTarget, 0.15f).OnComplete(EndMove).SetId(MoveTweenId);
             extraMoveTime = 0.15f;
         }
         // attacking and isMoving clear 0.02 s before the step or recoil finishes.
         Invoke("EndAttack", extraMoveTime - 0.02f);
 
+    }
+
+    protected virtual bool HitEnemy(Enemy enemy, Vector2 attackDirection)
+    {
+        return enemy.ReceiveAttack(attackDirection, 1);
     }
 
     private void EndAttack()
@@ -1403,7 +1413,7 @@ public class PlayerFriend : MonoBehaviour
     /// Returns whether knockback moved the player. Ignored while invulnerable or within the 0.5 s
     /// damage cooldown. hpLost counts every hit, even when invencible.
     /// </summary>
-    public bool ReceiveAttack(Vector2 dir, float intensity = 1, string attackOrigin = "")
+    public virtual bool ReceiveAttack(Vector2 dir, float intensity = 1, string attackOrigin = "")
     {
         bool knockbackApplied = false;
         if (canReceiveAttack && !invulnerable)
@@ -1424,7 +1434,7 @@ public class PlayerFriend : MonoBehaviour
             {
                 DOTween.To(() => {
                     return sprite.material.GetFloat("_FlashAmount");
-                }, x => sprite.material.SetFloat("_FlashAmount", x), 1, 0.125f).SetLoops(2, LoopType.Yoyo).SetId("FriendFlash");
+                }, x => sprite.material.SetFloat("_FlashAmount", x), 1, 0.125f).SetLoops(2, LoopType.Yoyo).SetId(FlashTweenId);
             }
             body.DOKill();
             body.SetScale(1);
@@ -1443,7 +1453,7 @@ public class PlayerFriend : MonoBehaviour
                 {
                     StartCoroutine(Knockback(dir, intensity, knockbackTargetPosIndex));
                     // The grid entry is moved now. The tween starts a frame later in Knockback.
-                    LocationManager.Instance.ChangeObjectPosition(currentPosIndex, knockbackTargetPosIndex, "PF");
+                    LocationManager.Instance.ChangeObjectPosition(currentPosIndex, knockbackTargetPosIndex, GridId);
                 }
                 else
                 {
@@ -1542,7 +1552,7 @@ public class PlayerFriend : MonoBehaviour
         yield return new WaitForEndOfFrame();
         MoveAgain();
     }
-    private IEnumerator Die()
+    protected virtual IEnumerator Die()
     {
         // Guarded so repeated lethal hits start one death only. canRestart stays off until Revive.
         if (!dead)
@@ -1696,7 +1706,7 @@ public class PlayerFriend : MonoBehaviour
     {
         currentMoveTime = mountEnabled ? moveTimeMount : moveTime;
     }
-    private void MoveAgain()
+    public virtual void MoveAgain()
     {
     }
 
@@ -1837,7 +1847,7 @@ public class PlayerFriend : MonoBehaviour
         invencible = !invencible;
     }
 
-    public IEnumerator EnterMinecart(MinecartObject minecart)
+    public virtual IEnumerator EnterMinecart(MinecartObject minecart)
     {
         yield break;
     }
@@ -1876,7 +1886,7 @@ public class PlayerFriend : MonoBehaviour
         TryMove(direction);
     }
 
-    public IEnumerator InvertMinecartDirection(int[] targetPosIndex)
+    public virtual IEnumerator InvertMinecartDirection(int[] targetPosIndex)
     {
         yield return new WaitForSeconds(0f);
     }

@@ -332,13 +332,13 @@ public class ScreenBuyAvatar : MonoBehaviour, IScreen
 				SaveManager.Instance.TrySpendGems(priceGems);
 			}
 			purchased = true;
-			AnalyticsManager.LogSpendVirtualCurrency(AnalyticsManager.SpendCurrencyCategory.Avatar, selectedButtonAvatarSkin.playerAvatar.referemceName, (selectedButtonAvatarSkin.playerAvatar.priceCurrency != Prices.PriceCurrency.Gem) ? AnalyticsManager.CurrencyName.Coins : AnalyticsManager.CurrencyName.Gems, selectedButtonAvatarSkin.playerAvatar.Price);
+			AnalyticsManager.LogSpendVirtualCurrency(AnalyticsManager.SpendCurrencyCategory.Characters, selectedButtonAvatarSkin.playerAvatar.referemceName, (selectedButtonAvatarSkin.playerAvatar.priceCurrency != Prices.PriceCurrency.Gem) ? AnalyticsManager.CurrencyName.Coins : AnalyticsManager.CurrencyName.Gems, selectedButtonAvatarSkin.playerAvatar.Price);
 			PlayerAvatarManager.Instance.AddAvatar(selectedButtonAvatarSkin.playerAvatar);
 			// Matches the combined price from UpdateButtons. The unowned base avatar is granted
 			// and logged as a separate spend.
 			if (selectedButtonAvatarSkin.parentButtonPlayerAvatar.playerAvatar.id != selectedButtonAvatarSkin.playerAvatar.id && !selectedButtonAvatarSkin.parentButtonPlayerAvatar.playerAvatar.Owned())
 			{
-				AnalyticsManager.LogSpendVirtualCurrency(AnalyticsManager.SpendCurrencyCategory.Avatar, selectedButtonAvatarSkin.parentButtonPlayerAvatar.playerAvatar.referemceName, (selectedButtonAvatarSkin.parentButtonPlayerAvatar.playerAvatar.priceCurrency != Prices.PriceCurrency.Gem) ? AnalyticsManager.CurrencyName.Coins : AnalyticsManager.CurrencyName.Gems, selectedButtonAvatarSkin.parentButtonPlayerAvatar.playerAvatar.Price);
+				AnalyticsManager.LogSpendVirtualCurrency(AnalyticsManager.SpendCurrencyCategory.Characters, selectedButtonAvatarSkin.parentButtonPlayerAvatar.playerAvatar.referemceName, (selectedButtonAvatarSkin.parentButtonPlayerAvatar.playerAvatar.priceCurrency != Prices.PriceCurrency.Gem) ? AnalyticsManager.CurrencyName.Coins : AnalyticsManager.CurrencyName.Gems, selectedButtonAvatarSkin.parentButtonPlayerAvatar.playerAvatar.Price);
 				PlayerAvatarManager.Instance.AddAvatar(selectedButtonAvatarSkin.parentButtonPlayerAvatar.playerAvatar);
 			}
 		}

@@ -1,4 +1,3 @@
-using Lean.Gui;
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -457,7 +456,7 @@ public class ScreenClothesShop : MonoBehaviour, IScreen
                         AnalyticsManager.SpendCurrencyCategory.Clothes, 
                         selectedButtonShirt.playerEquipment.referemceName, 
                         selectedButtonShirt.playerEquipment.priceCurrency == Prices.PriceCurrency.Gem ?
-                        AnalyticsManager.CurrencyName.GEMS : AnalyticsManager.CurrencyName.COINS,
+                        AnalyticsManager.CurrencyName.Gems : AnalyticsManager.CurrencyName.Coins,
                         selectedButtonShirt.playerEquipment.Price);
                 }
 
@@ -480,7 +479,7 @@ public class ScreenClothesShop : MonoBehaviour, IScreen
                         AnalyticsManager.SpendCurrencyCategory.Clothes, 
                         selectedButtonPants.playerEquipment.referemceName, 
                         selectedButtonPants.playerEquipment.priceCurrency == Prices.PriceCurrency.Gem ?
-                        AnalyticsManager.CurrencyName.GEMS : AnalyticsManager.CurrencyName.COINS,
+                        AnalyticsManager.CurrencyName.Gems : AnalyticsManager.CurrencyName.Coins,
                         selectedButtonPants.playerEquipment.Price);
                 }
 
@@ -501,7 +500,7 @@ public class ScreenClothesShop : MonoBehaviour, IScreen
                         AnalyticsManager.SpendCurrencyCategory.Clothes, 
                         selectedButtonShoes.playerEquipment.referemceName, 
                         selectedButtonShoes.playerEquipment.priceCurrency == Prices.PriceCurrency.Gem ?
-                        AnalyticsManager.CurrencyName.GEMS : AnalyticsManager.CurrencyName.COINS, 
+                        AnalyticsManager.CurrencyName.Gems : AnalyticsManager.CurrencyName.Coins, 
                         selectedButtonShoes.playerEquipment.Price);
                 }
 

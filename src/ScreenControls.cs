@@ -91,7 +91,7 @@ public class ScreenControls : MonoBehaviour, IScreen
         // true until EndShow or EndHide clears it.
         if (!ScreenManager.Instance.Animating)
         {
-            ScreenManager.Instance.Hide(this, byUser: true);
+            ScreenManager.Instance.Hide(this);
         }
     }
 
@@ -106,19 +106,19 @@ public class ScreenControls : MonoBehaviour, IScreen
     {
         // The scheme buttons close the screen instead of refreshing it. The labels are rebuilt
         // from SaveManager on the next Show.
-        ScreenManager.Instance.Hide(this, byUser: true);
+        ScreenManager.Instance.Hide(this);
         InputManager.Instance.SetControlScheme(InputManager.ControlType.Swipe);
     }
 
     public void ButtonControlArrow()
     {
-        ScreenManager.Instance.Hide(this, byUser: true);
+        ScreenManager.Instance.Hide(this);
         InputManager.Instance.SetControlScheme(InputManager.ControlType.Arrows);
     }
 
     public void ButtonControlDpad()
     {
-        ScreenManager.Instance.Hide(this, byUser: true);
+        ScreenManager.Instance.Hide(this);
         InputManager.Instance.SetControlScheme(InputManager.ControlType.Dpad);
     }
 

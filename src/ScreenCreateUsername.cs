@@ -103,12 +103,12 @@ public class ScreenCreateUsername : MonoBehaviour, IScreen
 
     public void ButtonClose()
     {
-        ScreenManager.Instance.Hide(this, byUser: true);
+        ScreenManager.Instance.Hide(this);
     }
 
     public void CreateUsernameComplete()
     {
-        ScreenManager.Instance.Hide(this, byUser: true);
+        ScreenManager.Instance.Hide(this);
     }
 
     public void CheckInputUsername()

@@ -176,7 +176,7 @@ public class ScreenDailyReward : MonoBehaviour, IScreen
     {
         if (!ScreenManager.Instance.Animating)
         {
-            ScreenManager.Instance.Hide(this, byUser: true);
+            ScreenManager.Instance.Hide(this);
         }
     }
 

@@ -50,7 +50,7 @@ public class ScreenDialogue : MonoBehaviour, IScreen
         ScreenManager.Instance.screenIngame.SetVisible(false);
 
 
-        ScreenManager.Instance.ShowUpon(this, byUser: true);
+        ScreenManager.Instance.ShowUpon(this);
         methodToCallAfterCompleteDialogue = methodAfterComplete;
         stringsDialogue.Clear();
         currentDialogueIndex = 0;
@@ -225,7 +225,7 @@ public class ScreenDialogue : MonoBehaviour, IScreen
         {
             // After the last line the screen starts hiding, and the completion callback runs
             // straight away without waiting for the hide tween.
-            ScreenManager.Instance.Hide(this, byUser: true);
+            ScreenManager.Instance.Hide(this);
             OnEndDialogue();
         }
     }

@@ -70,16 +70,16 @@ public class ScreenInfoAboveUI : MonoBehaviour {
         });
     }
     public void ButtonCoins() {
-        ScreenManager.Instance.ShowUpon(ScreenManager.Instance.screenShop, 0f, goBack: true);
+        ScreenManager.Instance.ShowUpon(ScreenManager.Instance.screenShop, 0f);
     }
     public void ButtonGems() {
-        ScreenManager.Instance.ShowUpon(ScreenManager.Instance.screenShop, 0f, goBack: true);
+        ScreenManager.Instance.ShowUpon(ScreenManager.Instance.screenShop, 0f);
     }
     public void ButtonTickets() {
         if (ScreenManager.Instance.IsScreenOpen(ScreenManager.Instance.screenBuyWorkshopTicket))
             return;
 
-        ScreenManager.Instance.ShowUpon(ScreenManager.Instance.screenBuyWorkshopTicket, 0f, goBack: true);
+        ScreenManager.Instance.ShowUpon(ScreenManager.Instance.screenBuyWorkshopTicket, 0f);
     }
     public void UpdateQtyTicket(string qtyFormated) {
         textWorkshopTickets.text = qtyFormated;

@@ -631,7 +631,7 @@ public class ScreenIngame : MonoBehaviour, IScreen
 
     public void ButtonShareWorkshop()
     {
-        if(WorkshopManager.Instance.loadedStageData.stageType == WorkshopStageData.Type.MyStage)
+        if(WorkshopManager.Instance.loadedStageData.stageType == WorkshopStageData.StageType.LocalCreation)
         {
             Sharer.Instance.ShareMyStage(WorkshopManager.Instance.loadedStageData);
         }

@@ -5,7 +5,6 @@ using UnityEngine.UI;
 using TMPro;
 using DG.Tweening;
 using DarkTonic.MasterAudio;
-using ColorSwapTools;
 
 /// <summary>
 /// Popup for an earned item, decoration or badge. Call Show before any Set, because Show activates
@@ -124,7 +123,7 @@ public class ScreenItemEarned : MonoBehaviour, IScreen {
     }
 
     public void ButtonBackToTown() {
-        if (LocationManager.Instance.currentLocation.type == LocationManager.LocationType.Map) {
+        if (LocationManager.Instance.currentLocation.type == Location.Type.Stage) {
             // The confirm handler is passed by name along with this object, so it must stay named
             // ConfirmBackToTown.
             ScreenPopup.Instance.ShowPopupYesNo(this.gameObject, "Message", "MessageBackToTown", "ConfirmBackToTown");

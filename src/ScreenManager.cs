@@ -3,7 +3,6 @@ using UnityEngine;
 using DG.Tweening;
 using System;
 using UnityEngine.UI;
-using OneSky;
 
 public class ScreenManager : MonoBehaviour {
     public IScreen currentScreen;

@@ -115,7 +115,7 @@ public class ScreenMap : MonoBehaviour, IScreen {
     }
 
     public void ButtonBackToTown() {
-        if (LocationManager.Instance.currentLocation.type == LocationManager.LocationType.Map) {
+        if (LocationManager.Instance.currentLocation.type == Location.Type.Stage) {
             ScreenPopup.Instance.ShowPopupYesNo(this.gameObject, "Message", "MessageBackToTown", "ConfirmBackToTown");
         }
 

@@ -1,11 +1,8 @@
 using UnityEngine;
 using DG.Tweening;
 using UnityEngine.UI;
-using Prime31;
 using TMPro;
 using VoxelBusters.NativePlugins;
-using Dreamteck.Splines;
-using System.Runtime.Remoting;
 
 /// <summary>
 /// Modal options popup that pauses the game while open. Sub-panels (language, game data, credits,

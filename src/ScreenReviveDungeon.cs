@@ -161,28 +161,28 @@ public class ScreenReviveDungeon : MonoBehaviour, IScreen
         textStageReached.text = string.Format("{0}<size=10>/{1}</size>", Mathf.Clamp(DungeonManager.Instance.qtyStagesCompleted + 1 + DungeonManager.Instance.qtyChestRoomsReached, 1, 16), 20);
 
         // Singular text when exactly one level is left before the chest.
-        if ((DungeonManager.qtyStagesBetweenChest - progressToChest) == 1)
+        if ((DungeonManager.qtyStagesBetweenChestRooms - progressToChest) == 1)
         {
             textProgress.text = Localization.Get("OneLevelToDungeonChest", true);
         }
         else
         {
-            textProgress.text = string.Format(Localization.Get("RemainingLevelsToDungeonChest", true), (DungeonManager.qtyStagesBetweenChest - progressToChest));
+            textProgress.text = string.Format(Localization.Get("RemainingLevelsToDungeonChest", true), (DungeonManager.qtyStagesBetweenChestRooms - progressToChest));
         }
 
         // The arrays must hold at least qtyStagesBetweenChest entries.
-        for (int i = 0; i < DungeonManager.qtyStagesBetweenChest; i++)
+        for (int i = 0; i < DungeonManager.qtyStagesBetweenChestRooms; i++)
         {
             imagesStageFilled[i].enabled =i <= progressToChest;
-            emptyOblects[i].SetActive(i < DungeonManager.qtyStagesBetweenChest);
-            imagesStageFilled[i].gameObject.SetActive(i < DungeonManager.qtyStagesBetweenChest);
+            emptyOblects[i].SetActive(i < DungeonManager.qtyStagesBetweenChestRooms);
+            imagesStageFilled[i].gameObject.SetActive(i < DungeonManager.qtyStagesBetweenChestRooms);
         }
         imageTimeToAutoSkip.fillAmount = 1;
         imageTimeToAutoSkip.DOFillAmount(0, autoSkipTime).SetEase(Ease.Linear).OnComplete(ButtonSkip);
 
         // Same midpoint rule as the campaign screen. With 4 stages between chests the increment is
         // 1/8, and progress 1 gives 0.375.
-        float increment = 1 / ((float)DungeonManager.qtyStagesBetweenChest * 2);
+        float increment = 1 / ((float)DungeonManager.qtyStagesBetweenChestRooms * 2);
         sliderProgress.value = increment + (progressToChest * 2 * increment);
     }
 

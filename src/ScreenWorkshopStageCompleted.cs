@@ -131,7 +131,7 @@ public class ScreenWorkshopStageCompleted : MonoBehaviour, IScreen
     {
         WorkshopManager.Instance.DestroyPlayingStage();
 
-        ScreenManager.Instance.Hide(this, hideUnderlyingScreens: true);
+        ScreenManager.Instance.Hide(this);
         ScreenManager.Instance.ShowUpon(ScreenManager.Instance.screenWorkshop, 0, true);
 
         MasterAudio.FadePlaylistToVolume(0, 1);
@@ -152,7 +152,7 @@ public class ScreenWorkshopStageCompleted : MonoBehaviour, IScreen
 
         if (isAvailable)
         {
-            ScreenManager.Instance.Hide(this, hideUnderlyingScreens: true);
+            ScreenManager.Instance.Hide(this);
             WorkshopManager.Instance.RestartCurrentStage();
 
             MasterAudio.FadePlaylistToVolume(1, 0.3f);

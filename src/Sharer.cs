@@ -5,7 +5,6 @@ using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
 using VoxelBusters.NativePlugins;
-using VoxelBusters.NativePlugins.Internal;
 
 /// <summary>
 /// Renders a share image from dedicated cameras into an offscreen texture, shows it on the sharer

@@ -1,6 +1,5 @@
 using UnityEngine;
 using DarkTonic.MasterAudio;
-using GatorDragonGames.JigsawPuzzleManager;
 
 public class SwitchObject : InteractableProp
 {

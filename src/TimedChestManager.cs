@@ -1,4 +1,3 @@
-using SgLib;
 using System;
 using System.Collections;
 using System.Collections.Generic;

@@ -1,0 +1,241 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using UnityEngine;
+using VoxelBusters.NativePlugins;
+
+/// <summary>
+/// The game's client of its server. InternetChecker calls these methods by name. Each sends its
+/// request at once and hands the answer to the waiting sinks on a later frame, as a network
+/// answer would come; every answer also brings the server time.
+/// </summary>
+public partial class ServerManager : MonoBehaviour
+{
+    static ServerManager instance;
+    public static ServerManager Instance
+    {
+        get
+        {
+            if (instance == null)
+            {
+                instance = FindObjectOfType<ServerManager>();
+            }
+            return instance;
+        }
+    }
+
+    public bool receivedServerTime;
+    /// <summary>
+    /// Set by InternetChecker for the request being sent: its answer closes the loading popup.
+    /// </summary>
+    public bool loadingShown;
+
+    DateTime serverTime;
+    DateTime localTimeReceivedServerTime;
+
+    void Awake()
+    {
+        instance = this;
+    }
+
+    /// <summary>
+    /// The last server time plus the device time passed since; the device time until one came.
+    /// </summary>
+    public DateTime GetUpdatedServerTime()
+    {
+        if (!receivedServerTime)
+            return DateTime.Now;
+        return serverTime + (DateTime.Now - localTimeReceivedServerTime);
+    }
+
+    static GameServer Server { get { return GameServer.Instance; } }
+    static int UserId { get { return AccountManager.Instance.UserId; } }
+
+    void Request<T>(Func<T> send, Action<T> onAnswer)
+    {
+        StartCoroutine(Answer(send(), onAnswer, loadingShown));
+        loadingShown = false;
+    }
+
+    IEnumerator Answer<T>(T answer, Action<T> onAnswer, bool hideLoading)
+    {
+        yield return null;
+
+        serverTime = Server.Now;
+        localTimeReceivedServerTime = DateTime.Now;
+        receivedServerTime = true;
+
+        if (hideLoading)
+            ScreenPopup.Instance.Hide();
+        onAnswer(answer);
+    }
+
+    #region ACCOUNT
+    /// <summary>
+    /// Links the signed-in user to an account. A cloud save of another account, or one further in
+    /// the stages, goes to the save-conflict screen; otherwise the sync is complete. The answer goes
+    /// to the options screen when it is open, else to the loading flow.
+    /// </summary>
+    public void SyncAccountOnServer()
+    {
+        Request(() => Server.SyncAccount(NPBinding.GameServices.LocalUser.Identifier, UserId, AccountManager.Instance.Username), answer =>
+        {
+            int serverUserId = int.Parse(answer[0]);
+            bool otherAccount = serverUserId != UserId;
+            AccountManager.Instance.CreateAccount(serverUserId, answer[1]);
+            AccountManager.Instance.UsernameAlreadySet = answer[1].Length > 0;
+            AccountManager.Instance.rawUserData = answer[2];
+            AccountManager.Instance.ParseDataFromServer();
+
+            UserData local = SaveManager.Instance.GetLocalSaveUserData();
+            UserData cloud = AccountManager.Instance.currentUserDataOnServer;
+            bool fromOptions = ScreenManager.Instance.IsScreenOpen(ScreenManager.Instance.screenOptions);
+
+            if (cloud != null && UserData.LocalDataChanged(cloud, local) &&
+                (otherAccount || cloud.worldId > local.worldId || (cloud.worldId == local.worldId && cloud.stageId > local.stageId)))
+            {
+                ScreenManager.Instance.screenSaveOverrideChecker.Set(local, cloud);
+                ScreenManager.Instance.ShowUpon(ScreenManager.Instance.screenSaveOverrideChecker);
+            }
+            else if (fromOptions)
+                ScreenManager.Instance.screenOptions.OnCompleteSyncAccountOnServer();
+            else
+                LoadingManager.Instance.OnCompleteSyncAccountOnServer();
+        });
+    }
+
+    /// <summary>
+    /// A name given here is the player's chosen username. The save is uploaded once signed up.
+    /// </summary>
+    public void CreateUser(string username)
+    {
+        Request(() => Server.CreateUser(username), userId =>
+        {
+            AccountManager.Instance.CreateAccount(userId, username);
+            if (username.Length > 0)
+            {
+                AccountManager.Instance.UsernameAlreadySet = true;
+                ScreenManager.Instance.screenCreateUsername.CreateUsernameComplete();
+            }
+            AccountManager.Instance.TrySaveGameOnServer();
+        });
+    }
+
+    public void CreateUsername(string username)
+    {
+        Request(() => Server.SetUsername(UserId, username), ok =>
+        {
+            AccountManager.Instance.Username = username;
+            AccountManager.Instance.UsernameAlreadySet = true;
+            ScreenManager.Instance.screenCreateUsername.CreateUsernameComplete();
+        });
+    }
+
+    /// <summary>
+    /// Uploads the fields changed since the server copy; that copy then matches what was sent.
+    /// </summary>
+    public void SaveUserData()
+    {
+        string modifiedData = AccountManager.Instance.GetStringModifiedUserData();
+        UserData sentData = AccountManager.Instance.GetModifiedUserData();
+        Request(() => Server.SaveUserData(UserId, modifiedData), ok => AccountManager.Instance.currentUserDataOnServer = sentData);
+    }
+
+    public void GetPromocode(string code)
+    {
+        Request(() => Server.RedeemPromocode(UserId, code), reward =>
+        {
+            if (reward.Length == 0)
+            {
+                ScreenPopup.Instance.ShowPopupOk("Message", "InvalidPromocode");
+                return;
+            }
+            string[] qty = reward.Split(',');
+            if (int.Parse(qty[0]) > 0)
+                ScreenManager.Instance.screenInfoAboveUI.AnimateEarnCoins(int.Parse(qty[0]), 0.5f);
+            if (int.Parse(qty[1]) > 0)
+                ScreenManager.Instance.screenInfoAboveUI.AnimateEarnGems(int.Parse(qty[1]), 0.5f);
+            ScreenPopup.Instance.ShowPopupOk("Message", "CoinsAndGemsAdded", qty[0], qty[1]);
+        });
+    }
+
+    public void GetServerTimeAndCallMethod(GameObject target, string method)
+    {
+        Request(() => true, ok => target.SendMessage(method));
+    }
+    #endregion
+
+    #region TIME ATTACK
+    public void SaveTimeAttackScore(int milliseconds)
+    {
+        Request(() => { Server.SaveTimeAttackScore(UserId, AccountManager.Instance.Username, milliseconds); return true; }, ok => { });
+    }
+
+    public void GetTimeAttackInfo()
+    {
+        Request(() => Server.GetTimeAttackInfo(UserId), info =>
+        {
+            TimeAttackManager timeAttack = TimeAttackManager.Instance;
+            timeAttack.SetTimeAttackInfo(info[0], int.Parse(info[1]), info[2], int.Parse(info[3]), info[4]);
+            if (info[5].Length > 0)
+                timeAttack.SetRanking(info[5], info[6]);
+            else
+            {
+                // Nobody has a time yet: SetRanking cannot read an empty ranking.
+                timeAttack.ranking = new List<TimeAttackManager.TARankingPosition>();
+                timeAttack.playerPosition = new TimeAttackManager.TARankingPosition();
+            }
+            timeAttack.StartCountdown();
+            ScreenManager.Instance.ShowUpon(ScreenManager.Instance.screenEnterTimeAttack, 0f, true);
+        });
+    }
+
+    public void GetTimeAttackReward()
+    {
+        Request(() => Server.ClaimTimeAttackReward(UserId), ok =>
+        {
+            if (ok)
+                ScreenManager.Instance.screenEnterTimeAttack.OnCompleteGetReward();
+            else
+                ScreenPopup.Instance.ShowPopupOk(TimeAttackManager.Instance.gameObject, "Message", "TimeAttackEnded", "OnTimeAttackEventEnd");
+        });
+    }
+    #endregion
+
+    public void GetShopOffers()
+    {
+        Request(() => Server.GetShopOffers(), offers =>
+        {
+            ShopOffersSystem.Instance.SetOfferInfo(offers);
+            ScreenManager.Instance.screenShop.ShowOffer(ShopOffersSystem.Instance.GetCurrentOffer());
+        });
+    }
+
+    #region HOUSES
+    public void GetHouseById(int userId)
+    {
+        Request(() => Server.GetHouse(userId), house =>
+        {
+            if (house.Length == 0)
+            {
+                ScreenPopup.Instance.ShowPopupOk("Message", "HouseNotFound");
+                return;
+            }
+            HouseEditorManager.Instance.searchedHouse = HouseEditorManager.ParseFriendsHouses(house)[0];
+            LocationManager.Instance.StartCoroutine(LocationManager.Instance.MoveToFriendHouse(HouseEditorManager.Instance.searchedHouse));
+        });
+    }
+
+    public void GetRandomHouses()
+    {
+        Request(() => Server.GetRandomHouses(UserId), houses =>
+        {
+            HouseEditorManager.Instance.randomHouses = HouseEditorManager.ParseFriendsHouses(houses);
+            if (HouseEditorManager.Instance.randomHouses.Count > 0)
+                ScreenManager.Instance.screenHouse.ConfirmVisitRandomFriends();
+            else
+                ScreenPopup.Instance.ShowPopupOk("Message", "HouseNotFound");
+        });
+    }
+    #endregion
+}

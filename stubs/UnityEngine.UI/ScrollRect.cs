@@ -1,0 +1,22 @@
+// Stand-in for UnityEngine.UI.ScrollRect (Unity UI): content, velocity and normalized positions kept as state; drags move nothing.
+using UnityEngine.EventSystems;
+
+namespace UnityEngine.UI
+{
+	public class ScrollRect : MonoBehaviour, IBeginDragHandler, IDragHandler, IEndDragHandler
+	{
+		public RectTransform content;
+
+		public Vector2 velocity { get; set; }
+
+		public float horizontalNormalizedPosition { get; set; }
+
+		public float verticalNormalizedPosition { get; set; }
+
+		public virtual void OnBeginDrag(PointerEventData eventData) { }
+
+		public virtual void OnDrag(PointerEventData eventData) { }
+
+		public virtual void OnEndDrag(PointerEventData eventData) { }
+	}
+}

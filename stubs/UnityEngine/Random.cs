@@ -1,0 +1,12 @@
+// Stand-in for UnityEngine.Random (Unity engine): Range over a System.Random.
+namespace UnityEngine
+{
+    public static class Random
+    {
+        static readonly System.Random rng = new System.Random();
+
+        // int: max exclusive (min when max <= min); float: both ends inclusive.
+        public static int Range(int min, int max) => max <= min ? min : rng.Next(min, max);
+        public static float Range(float min, float max) => min + (float)rng.NextDouble() * (max - min);
+    }
+}

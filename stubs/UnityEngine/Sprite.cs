@@ -1,0 +1,7 @@
+// Stand-in for UnityEngine.Sprite (Unity engine): a named sprite asset (art is blank).
+namespace UnityEngine
+{
+    public class Sprite : Object
+    {
+    }
+}

@@ -1,0 +1,10 @@
+// Stand-in for UnityEngine.Texture (Unity engine): base of textures, with a size and filter mode.
+namespace UnityEngine
+{
+    public class Texture : Object
+    {
+        public virtual int width { get; set; }
+        public virtual int height { get; set; }
+        public FilterMode filterMode { get; set; } = FilterMode.Bilinear;
+    }
+}
