@@ -6,7 +6,6 @@ using UnityEngine;
 using UnityEngine.EventSystems;
 using DarkTonic.MasterAudio;
 using DG.Tweening;
-using UnityEngine.Networking;
 using UnityEngine.Rendering;
 using Firebase;
 using Firebase.Analytics;

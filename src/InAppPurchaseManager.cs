@@ -3,7 +3,6 @@ using System;
 using UnityEngine;
 using UnityEngine.Analytics;
 using VoxelBusters.NativePlugins;
-using VoxelBusters.Utility;
 
 /// <summary>
 /// Connects the native billing plugin to the game. It fetches store products, queues a buy or

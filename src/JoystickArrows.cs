@@ -2,8 +2,8 @@ using UnityEngine;
 using UnityEngine.EventSystems;
 
 /// <summary>
-/// On-screen arrows or D-pad: while pressed, posX/posY point from the pad's centre to the finger
-/// (unit length); InputManager turns them into a direction and zeroes them on release.
+/// On-screen arrows or D-pad: while pressed, posX/posY point from the pad's centre to the finger;
+/// InputManager turns them into a direction and zeroes them on release.
 /// </summary>
 public class JoystickArrows : MonoBehaviour, IPointerDownHandler, IDragHandler, IPointerUpHandler
 {
@@ -16,7 +16,7 @@ public class JoystickArrows : MonoBehaviour, IPointerDownHandler, IDragHandler, 
 
     public void OnDrag(PointerEventData eventData)
     {
-        Vector2 offset = (eventData.position - (Vector2)transform.position).normalized;
+        Vector2 offset = eventData.position - (Vector2)transform.position;
         posX = offset.x;
         posY = offset.y;
     }

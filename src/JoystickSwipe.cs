@@ -24,7 +24,9 @@ public class JoystickSwipe : MonoBehaviour
         }
         Vector2 offset = Vector2.zero;
         if (Input.GetMouseButton(0))
-            offset = Vector2.ClampMagnitude(((Vector2)Input.mousePosition - origin) / (Screen.height * radius), 1);
+            offset = ((Vector2)Input.mousePosition - origin) / (Screen.height * radius);
+        if (offset.magnitude > 1)
+            offset /= offset.magnitude;
         joyStickPosX = offset.x;
         joyStickPosY = offset.y;
         spriteCenter.transform.position = origin + offset * Screen.height * radius;

@@ -16,8 +16,8 @@ public class LocationManager : MonoBehaviour
         None,
         TestRoom,
         Forest,
-        Cave,
-        Toy
+        Toy,
+        Cave
     }
 
     public struct LastPosition
@@ -468,11 +468,11 @@ public class LocationManager : MonoBehaviour
 
         currentLocation = location;
         location.type = type;
+        if (type == Location.Type.Stage || type == Location.Type.Dungeon || type == Location.Type.TimeAttackStage || type == Location.Type.WorkshopStage || type == Location.Type.WorkshopStageCreate)
+            currentStage = (Stage)location;
         location.gameObject.SetActive(true);
         if (!location.alreadyLoaded)
             location.Load();
-        if (type == Location.Type.Stage || type == Location.Type.Dungeon || type == Location.Type.TimeAttackStage || type == Location.Type.WorkshopStage || type == Location.Type.WorkshopStageCreate)
-            currentStage = (Stage)location;
 
         CameraController.Instance.SetCameraLimits(location.minCameraPosition, location.maxCameraPosition, location.fixCameraOnTop, true);
         CameraController.Instance.targetTransform = GameManager.Instance.player.cachedTransform;

@@ -90,8 +90,12 @@ public class Player : PlayerFriend
         TryMove(InputManager.Instance.direction);
     }
 
+    /// <summary>
+    /// Placed, the hero leaves his old cell and stands on the new one unless something is there.
+    /// </summary>
     public override void SetPosition(Vector2 position, int[] posIndex)
     {
+        LocationManager.Instance.RemoveObjectFromPosition(currentPosIndex, GridId);
         base.SetPosition(position, posIndex);
         if (LocationManager.Instance.AboveFloorIsTotallyEmpty(currentPosIndex))
             LocationManager.Instance.PutObjectOnPosition(currentPosIndex, GridId, cachedTransform);
@@ -99,8 +103,9 @@ public class Player : PlayerFriend
 
     protected override void Move(int[] currentPosIndex, int[] targetPosIndex, Vector2 targetPos, bool dontOverrideIndex = false)
     {
-        // A cart on its track keeps the track's "IW" entry.
-        base.Move(currentPosIndex, targetPosIndex, targetPos, dontOverrideIndex || (isInsideMinecart && LocationManager.Instance.GetAboveFloorId(targetPosIndex) == "IW"));
+        // A red portal, and for a cart its track, keep their entries.
+        string targetId = LocationManager.Instance.GetAboveFloorId(targetPosIndex);
+        base.Move(currentPosIndex, targetPosIndex, targetPos, dontOverrideIndex || targetId == "RP" || (isInsideMinecart && targetId == "IW"));
         pushingStone = currentMoveTime == moveTimePushingStone;
         if (parkedCart != null)
         {
@@ -110,24 +115,24 @@ public class Player : PlayerFriend
         }
         if (magnetEquipped)
             CollectAround(targetPosIndex);
-        if (LocationManager.Instance.GetFloorId(targetPosIndex) == "RP")
+        if (targetId == "RP")
         {
-            RedPortal redPortal = LocationManager.Instance.GetFloorTileData(targetPosIndex).transform.GetComponent<RedPortal>();
+            RedPortal redPortal = LocationManager.Instance.GetAboveFloorTransform(targetPosIndex).GetComponent<RedPortal>();
             redPortal.StartCoroutine(redPortal.EnterArea(targetPosIndex, direction));
         }
         EventManager.TriggerEvent("PlayerChangePosition");
     }
 
+    /// <summary>
+    /// The magnet pulls the items of the eight cells around the hero's target.
+    /// </summary>
     private void CollectAround(int[] center)
     {
-        Location location = LocationManager.Instance.currentLocation;
         for (int y = center[1] - 1; y <= center[1] + 1; y++)
             for (int x = center[0] - 1; x <= center[0] + 1; x++)
             {
                 int[] index = new int[] { x, y };
-                if (x < 0 || y < 0 || x >= location.Width || y >= location.Height || (x == center[0] && y == center[1]))
-                    continue;
-                if (LocationManager.Instance.GetCollectibleTileId(index) == "IT")
+                if ((x != center[0] || y != center[1]) && LocationManager.Instance.GetCollectibleTileId(index) == "IT")
                     LocationManager.Instance.GetCollectibleTileData(index).transform.GetComponent<ItemDrop>().CollectUsingMagnet();
             }
     }
@@ -232,7 +237,8 @@ public class Player : PlayerFriend
         magnetEquipped = PlayerEquipmentManager.Instance.HaveMagnetEquipped();
         int lastMaxHp = maxHp;
         maxHp = baseMaxHp + PlayerEquipmentManager.Instance.GetTotalAccessoriesHP();
-        HP += maxHp - lastMaxHp;
+        if (maxHp != lastMaxHp)
+            HP += maxHp - lastMaxHp;
         ScreenManager.Instance.screenInventory.UpdatePlayerAttributes(luckyProbability, evasionProbability, criticalProbability, maxHp);
     }
 
@@ -297,7 +303,7 @@ public class Player : PlayerFriend
             }
             Vector2 step = dir.ToVector2();
             int[] target = new int[] { currentPosIndex[0] + (int)step.x, currentPosIndex[1] - (int)step.y };
-            if (LocationManager.Instance.GetAboveFloorId(target) == "IW" || RailDirection(LocationManager.Instance.GetFloorId(target)) != Direction.None)
+            if (LocationManager.Instance.CanMove(target) && (LocationManager.Instance.GetAboveFloorId(target) == "IW" || RailDirection(LocationManager.Instance.GetFloorId(target)) != Direction.None))
             {
                 cartRolling = true;
                 cartDirection = dir;
@@ -352,7 +358,6 @@ public class Player : PlayerFriend
     /// </summary>
     public override IEnumerator InvertMinecartDirection(int[] targetPosIndex)
     {
-        isMoving = false;
         cartDirection = cartDirection.OpositeDirection();
         currentMinecartObject.ChangeDirection(cartDirection);
         yield return new WaitForSeconds(currentMoveTime);

@@ -473,8 +473,8 @@ public class PlayerFriend : MonoBehaviour
                         body.DOLocalMove(body.localPosition, 0.1f).SetDelay(0.1f);
                     PlayMoveAnimation();
                     MasterAudio.PlaySound3DAtVector3AndForget("player_hitWall", cachedTransform.position, 1f);
-                    // Wall particles appear only in Normal locations.
-                    if (LocationManager.Instance.currentLocation.type == Location.Type.Normal)
+                    // Wall particles appear only in stages.
+                    if (LocationManager.Instance.currentLocation.type == Location.Type.Stage)
                         LocationManager.Instance.PlayParticleWall(moveTarget, targetDir);
                 }
                 return;
@@ -495,7 +495,7 @@ public class PlayerFriend : MonoBehaviour
                         body.DOLocalMove(body.localPosition + (Vector3)targetDir * 0.4f * playerYAdditive, 0.1f).SetEase(Ease.OutBack);
                         body.DOLocalMove(body.localPosition, 0.1f).SetDelay(0.1f);
                         PlayMoveAnimation();
-                        if (LocationManager.Instance.currentLocation.type == Location.Type.Normal)
+                        if (LocationManager.Instance.currentLocation.type == Location.Type.Stage)
                             LocationManager.Instance.PlayParticleWall(moveTarget, targetDir);
                     }
                 }
@@ -1458,7 +1458,7 @@ public class PlayerFriend : MonoBehaviour
                 else
                 {
                     body.localPosition = Vector2.zero;
-                    body.DOLocalMove(body.localPosition + dir * 0.35f, 0.15f).SetLoops(2, LoopType.Yoyo);
+                    body.DOLocalMove(body.localPosition + (Vector3)dir * 0.35f, 0.15f).SetLoops(2, LoopType.Yoyo);
                 }
             }
             // HP never drops below 0 (the setter clamps), so death triggers on reaching 0.

@@ -39,6 +39,14 @@ public partial class SaveManager : MonoBehaviour
 
     public void LoadGame()
     {
+        // A new save starts with full energy and tickets.
+        if (PlayerPrefs.GetInt("SaveCreated") == 0)
+        {
+            Energy = EnergySystem.maximumEnergy;
+            DungeonTickets = DungeonTicketSystem.maximumTickets;
+            WorkshopTickets = WorkshopTicketSystem.maximumTickets;
+            PlayerPrefs.SetInt("SaveCreated", 1);
+        }
         currentWorldId = PlayerPrefs.GetInt("CurrentWorldId");
         currentStageId = PlayerPrefs.GetInt("CurrentStageId");
         currentHardStageIds = ParseIds(PlayerPrefs.GetString("CurrentHardStageIds", "0,0,0")).ToArray();
@@ -209,7 +217,7 @@ public partial class SaveManager : MonoBehaviour
     #region ENERGY, TICKETS AND TIMERS
     public int Energy
     {
-        get { return PlayerPrefs.GetInt("Energy", EnergySystem.maximumEnergy); }
+        get { return PlayerPrefs.GetInt("Energy"); }
         set { PlayerPrefs.SetInt("Energy", value); }
     }
 
@@ -227,7 +235,7 @@ public partial class SaveManager : MonoBehaviour
 
     public int DungeonTickets
     {
-        get { return PlayerPrefs.GetInt("DungeonTickets", DungeonTicketSystem.maximumTickets); }
+        get { return PlayerPrefs.GetInt("DungeonTickets"); }
         set { PlayerPrefs.SetInt("DungeonTickets", value); }
     }
 
@@ -239,7 +247,7 @@ public partial class SaveManager : MonoBehaviour
 
     public int WorkshopTickets
     {
-        get { return PlayerPrefs.GetInt("WorkshopTickets", WorkshopTicketSystem.maximumTickets); }
+        get { return PlayerPrefs.GetInt("WorkshopTickets"); }
         set { PlayerPrefs.SetInt("WorkshopTickets", value); }
     }
 

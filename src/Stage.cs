@@ -118,7 +118,7 @@ public class Stage : Location
                 break;
             case "IT":
                 tilesInfo[y, x].collectible = new TileInfo.Data(id, placed);
-                placed.GetComponent<ItemDrop>().Set(pos);
+                placed.GetComponent<ItemDrop>().Drop(pos);
                 break;
             case "BE":
                 SetTile(id, placed, x, y);

@@ -6,7 +6,7 @@ namespace GoogleMobileAds.Api
 	public class InterstitialAd
 	{
 		public event EventHandler<EventArgs> OnAdLoaded, OnAdOpening, OnAdClosed;
-		public event EventHandler<AdFailedToLoadEventArgs> OnAdFailedToLoad;
+		public event EventHandler<AdFailedToLoadEventArgs> OnAdFailedToLoad { add { } remove { } }
 
 		// Host/test-facing: how many times this ad was shown.
 		public int TimesShown { get; private set; }

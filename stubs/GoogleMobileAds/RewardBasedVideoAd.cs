@@ -8,7 +8,7 @@ namespace GoogleMobileAds.Api
 		public static RewardBasedVideoAd Instance { get; } = new RewardBasedVideoAd();
 
 		public event EventHandler<EventArgs> OnAdLoaded, OnAdOpening, OnAdClosed;
-		public event EventHandler<AdFailedToLoadEventArgs> OnAdFailedToLoad;
+		public event EventHandler<AdFailedToLoadEventArgs> OnAdFailedToLoad { add { } remove { } }
 		public event EventHandler<Reward> OnAdRewarded;
 
 		// Host/test-facing: how many videos were shown.

@@ -26,6 +26,9 @@ namespace UnityEngine
 		/// <summary>Set by Application.Quit; the host ends the run when it sees it.</summary>
 		public static bool QuitRequested;
 
+		/// <summary>Every live object, inactive ones too, for the host's look-ups by name.</summary>
+		public static IEnumerable<GameObject> Objects { get { return objects.Where(o => !o.destroyed); } }
+
 		public static void RegisterScene(int buildIndex, string name, Action build) { scenes[buildIndex] = build; }
 
 		public static void Tick(float deltaTime)

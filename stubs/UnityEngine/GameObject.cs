@@ -35,6 +35,7 @@ namespace UnityEngine
 		}
 
 		public bool CompareTag(string tag) { return this.tag == tag; }
+		public void SendMessage(string methodName) { foreach (MonoBehaviour b in GetComponents<MonoBehaviour>()) Messages.Run(b, methodName, null); }
 
 		public T AddComponent<T>() where T : Component { return (T)AddComponent(typeof(T)); }
 		public Component AddComponent(Type type)

@@ -19,7 +19,8 @@ namespace VoxelBusters.NativePlugins
 		public static bool TestAnswersPaid;
 
 		BillingProduct[] products = new BillingProduct[0];
-		readonly List<string> purchased = new List<string>();
+		// Host/test-facing: the non-consumables bought while TestAnswersPaid was set.
+		public readonly List<string> PurchasedProducts = new List<string>();
 
 		public void RequestForBillingProducts(BillingProduct[] _billingProducts)
 		{
@@ -34,7 +35,7 @@ namespace VoxelBusters.NativePlugins
 
 		public bool IsProductPurchased(BillingProduct _product)
 		{
-			return _product != null && purchased.Contains(_product.ProductIdentifier);
+			return _product != null && PurchasedProducts.Contains(_product.ProductIdentifier);
 		}
 
 		public void BuyProduct(BillingProduct _product)
@@ -45,7 +46,7 @@ namespace VoxelBusters.NativePlugins
 				t.TransactionState = eBillingTransactionState.PURCHASED;
 				t.VerificationState = eBillingTransactionVerificationState.SUCCESS;
 				t.TransactionReceipt = t.RawPurchaseData = "test-receipt-" + _product.ProductIdentifier;
-				if (!_product.IsConsumable && !purchased.Contains(_product.ProductIdentifier)) purchased.Add(_product.ProductIdentifier);
+				if (!_product.IsConsumable && !PurchasedProducts.Contains(_product.ProductIdentifier)) PurchasedProducts.Add(_product.ProductIdentifier);
 			}
 			else
 			{
@@ -58,7 +59,7 @@ namespace VoxelBusters.NativePlugins
 
 		public void RestorePurchases()
 		{
-			BillingTransaction[] restored = purchased.ConvertAll(id => new BillingTransaction
+			BillingTransaction[] restored = PurchasedProducts.ConvertAll(id => new BillingTransaction
 			{
 				ProductIdentifier = id,
 				TransactionState = eBillingTransactionState.RESTORED,

@@ -1,5 +1,5 @@
-// Stand-in for VoxelBusters.Utility's string extensions (Cross Platform Native Plugins): a printable form of a possibly null string.
-namespace VoxelBusters.Utility
+// Stand-in for Cross Platform Native Plugins' string extension GetPrintableString (callers reach it through VoxelBusters.NativePlugins): a printable form of a possibly null string.
+namespace VoxelBusters.NativePlugins
 {
 	public static class StringExtensions
 	{
