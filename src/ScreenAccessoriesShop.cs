@@ -231,10 +231,10 @@ public class ScreenAccessoriesShop : MonoBehaviour, IScreen
         // the last tab.
         List<PlayerEquipment>[] playerEquipmentLists = new List<PlayerEquipment>[]
         {
-            PlayerEquipmentManager.Instance.equipmentLists[(int)EquipmentType.Accessory].equipmentList.FindAll(x => x.health > 0),
-            PlayerEquipmentManager.Instance.equipmentLists[(int)EquipmentType.Accessory].equipmentList.FindAll(x => x.critical > 0),
-            PlayerEquipmentManager.Instance.equipmentLists[(int)EquipmentType.Accessory].equipmentList.FindAll(x => x.evasion > 0),
-            PlayerEquipmentManager.Instance.equipmentLists[(int)EquipmentType.Accessory].equipmentList.FindAll(x => x.lucky > 0 || x.health == 0 && x.lucky == 0  && x.critical == 0 && x.evasion == 0)
+            PlayerEquipmentManager.Instance.equipmentLists[(int)PlayerEquipment.Category.Accessory].equipmentList.FindAll(x => x.health > 0),
+            PlayerEquipmentManager.Instance.equipmentLists[(int)PlayerEquipment.Category.Accessory].equipmentList.FindAll(x => x.critical > 0),
+            PlayerEquipmentManager.Instance.equipmentLists[(int)PlayerEquipment.Category.Accessory].equipmentList.FindAll(x => x.evasion > 0),
+            PlayerEquipmentManager.Instance.equipmentLists[(int)PlayerEquipment.Category.Accessory].equipmentList.FindAll(x => x.lucky > 0 || x.health == 0 && x.lucky == 0  && x.critical == 0 && x.evasion == 0)
         };
 
         for (int i = 0; i < playerEquipmentLists.Length; i++)

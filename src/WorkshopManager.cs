@@ -222,7 +222,12 @@ public class WorkshopManager : MonoBehaviour
     private void Update()
     {
         if (LocationManager.Instance.currentLocation != workshopStage)
+        {
+            // Left (create mode exited): emptied for the next stage loaded in it.
+            if (workshopStage.addedItems.Count > 0)
+                ClearStage();
             return;
+        }
 
         if (workshopStage.type == Location.Type.WorkshopStage)
             CheckStageCompleted();
@@ -534,10 +539,7 @@ public class WorkshopManager : MonoBehaviour
         if (TryDropObject(pressedObject))
             AddObjectToStage(pressedObject);
         else
-        {
             workshopStage.AddObject(positionBeforeMove, pressedObject, new Vector3(positionBeforeMove[0] + 0.5f, -(positionBeforeMove[1] - 0.5f)));
-            pressedObject.SetDepth(positionBeforeMove[1]);
-        }
         cursorWorkshopObjectArea.Disable();
         workshopStage.SetBlockedAreaState(false);
     }
@@ -575,7 +577,6 @@ public class WorkshopManager : MonoBehaviour
     public void AddObjectToStage(WorkshopObjectPrefab objectPrefab)
     {
         workshopStage.AddObject(currentHoverTile.posIndex, objectPrefab, currentHoverTile.transform.localPosition);
-        objectPrefab.SetDepth(currentHoverTile.posIndex[1]);
         OnStageChanged();
     }
 

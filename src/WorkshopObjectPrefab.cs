@@ -1,4 +1,3 @@
-using System;
 using UnityEngine;
 
 /// <summary>
@@ -15,8 +14,6 @@ public class WorkshopObjectPrefab : DecorationItemPrefab
     [HideInInspector]
     public Extensions.Direction[] path = new Extensions.Direction[0];
 
-    private static readonly Extensions.Direction[] clockwise = { Extensions.Direction.Up, Extensions.Direction.Right, Extensions.Direction.Down, Extensions.Direction.Left };
-
     public void Set(WorkshopObject workshopObject)
     {
         this.workshopObject = workshopObject;
@@ -27,6 +24,7 @@ public class WorkshopObjectPrefab : DecorationItemPrefab
     {
         currentPosIndex = posIndex;
         Set(workshopObject);
+        SetDepth(posIndex.y);
     }
 
     /// <summary>
@@ -34,8 +32,8 @@ public class WorkshopObjectPrefab : DecorationItemPrefab
     /// </summary>
     public void Rotate(Extensions.Direction side)
     {
-        int index = Math.Max(0, Array.IndexOf(clockwise, currentRotation));
-        SetCurrentRotation(clockwise[(index + (side == Extensions.Direction.Right ? 1 : 3)) % 4]);
+        for (int turns = side == Extensions.Direction.Right ? 1 : 3; turns > 0; turns--)
+            Rotate();
     }
 
     /// <summary>

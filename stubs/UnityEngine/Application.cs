@@ -7,6 +7,7 @@ namespace UnityEngine
 	public class Application
 	{
 		public static SystemLanguage systemLanguage { get; set; } = SystemLanguage.English;
+		public static NetworkReachability internetReachability { get; set; } = NetworkReachability.ReachableViaLocalAreaNetwork;
 		public static int targetFrameRate { get; set; } = -1;
 		public static string version { get { return "1.0"; } }
 		public static string dataPath { get { return AppContext.BaseDirectory; } }
@@ -28,6 +29,8 @@ namespace UnityEngine
 		[Obsolete] public static void LoadLevel(int index) { SceneManagement.SceneManager.LoadScene(index); }
 		[Obsolete] public static AsyncOperation LoadLevelAsync(int index) { return SceneManagement.SceneManager.LoadSceneAsync(index); }
 	}
+
+	public enum NetworkReachability { NotReachable, ReachableViaCarrierDataNetwork, ReachableViaLocalAreaNetwork }
 
 	public enum SystemLanguage { English = 10, Portuguese = 28, Spanish = 34, Unknown = 42 }
 }

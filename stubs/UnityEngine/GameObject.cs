@@ -77,7 +77,7 @@ namespace UnityEngine
 
 		public T GetComponent<T>() { return (T)(object)GetComponent(typeof(T)); }
 		public Component GetComponent(Type type) { return components.FirstOrDefault(c => type.IsInstanceOfType(c) && !c.destroyed); }
-		internal T[] GetComponents<T>() { return components.Where(c => c is T && !c.destroyed).Cast<T>().ToArray(); }
+		public T[] GetComponents<T>() { return components.Where(c => c is T && !c.destroyed).Cast<T>().ToArray(); }
 
 		public T GetComponentInChildren<T>() { return GetComponentInChildren<T>(false); }
 		public T GetComponentInChildren<T>(bool includeInactive) { return GetComponentsInChildren<T>(includeInactive).FirstOrDefault(); }

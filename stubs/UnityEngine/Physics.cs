@@ -15,7 +15,7 @@ namespace UnityEngine
                 float? d = c.Intersect(ray);
                 if (d == null || d > maxDistance || d >= best) continue;
                 best = d.Value;
-                hitInfo = new RaycastHit { collider = c, distance = best, point = ray.origin + ray.direction * best };
+                hitInfo = new RaycastHit { collider = c };
             }
             return hitInfo.collider != null;
         }

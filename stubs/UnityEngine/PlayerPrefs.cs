@@ -33,6 +33,12 @@ namespace UnityEngine
 		public static void SetInt(string key, int value) { Set(key, value); }
 		public static void SetString(string key, string value) { Set(key, value); }
 
+		public static void DeleteAll()
+		{
+			values = new Dictionary<string, object>();
+			File.WriteAllText(FilePath, "{}");
+		}
+
 		static void Set(string key, object value)
 		{
 			Values[key] = value;
