@@ -146,12 +146,13 @@ public class LocationManager : MonoBehaviour
     public bool AboveFloorIsEmpty(int[] pos)
     {
         string id = GetAboveFloorId(pos);
-        return id == null || id == "P";
+        return id == null || id == "F" || id == "P";
     }
 
     public bool AboveFloorIsTotallyEmpty(int[] pos)
     {
-        return GetAboveFloorId(pos) == null;
+        string id = GetAboveFloorId(pos);
+        return id == null || id == "F";
     }
 
     public bool FloorIsEmpty(int[] pos)
@@ -207,7 +208,7 @@ public class LocationManager : MonoBehaviour
     {
         TileInfo tile = Tile(pos);
         if (tile != null && (id == null || tile.aboveFloorTile.id == id))
-            tile.aboveFloorTile = new TileInfo.Data();
+            tile.aboveFloorTile = new TileInfo.Data("F");
     }
 
     public void DestroyAboveFloorObject(int[] pos)
@@ -324,7 +325,7 @@ public class LocationManager : MonoBehaviour
             Vector2 step = direction.ToVector2();
             int[] target = new int[] { pos[0] + (int)step.x, pos[1] - (int)step.y };
             string id = GetAboveFloorId(target);
-            if (id == null || allowedIds.Contains(id))
+            if (id == null || id == "F" || allowedIds.Contains(id))
                 return target;
         }
         return null;

@@ -77,7 +77,7 @@ public class Stage : Location
             for (int x = 0; x < width; x++)
             {
                 string id = tilesInfo[y, x].aboveFloorTile.id;
-                tilesInfoPathFinding[x, y] = id == null || id == "E" || id == "P" || id == "IT" ? 1 : 0;
+                tilesInfoPathFinding[x, y] = id == null || id == "F" || id == "E" || id == "P" || id == "IT" ? 1 : 0;
             }
 
         if (walls != null)

@@ -3,7 +3,7 @@ using UnityEngine;
 
 /// <summary>
 /// One grid cell of a location: the floor, the object above it, a collectible, an animated prop
-/// and the projectiles passing through it. An empty layer has a null id.
+/// and the projectiles passing through it. A new cell has floor and nothing above it: both "F".
 /// </summary>
 public class TileInfo
 {
@@ -28,5 +28,6 @@ public class TileInfo
     public TileInfo(string floorId)
     {
         floorTile = new Data(floorId);
+        aboveFloorTile = new Data(floorId);
     }
 }

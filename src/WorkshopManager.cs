@@ -35,7 +35,7 @@ public class WorkshopManager : MonoBehaviour
     private const float panelsHeight = 0.28f;
 
     [Header("Catalogue")]
-    /// <summary>Index (int)world - 1: the test room first, then every world.</summary>
+    // Index (int)world - 1: the test room first, then every world.
     public List<WorkshopTheme> themes = new List<WorkshopTheme>();
     public WorkshopObjectList[] workshopObjectLists;
     public WorkshopObjectList terrainObjects;
