@@ -1,13 +1,11 @@
-// Stand-in for UnityEngine.Camera (Unity engine): projection between screen and world (orthographic, or perspective), nothing is drawn.
+// Stand-in for UnityEngine.Camera (Unity engine): orthographic projection between screen and world; nothing is drawn.
 using System;
 
 namespace UnityEngine
 {
     public class Camera : Behaviour
     {
-        public bool orthographic { get; set; } = true;
         public float orthographicSize { get; set; } = 5f;
-        public float fieldOfView { get; set; } = 60f;
         public Color backgroundColor { get; set; }
         public RenderTexture targetTexture { get; set; }
 
@@ -21,33 +19,24 @@ namespace UnityEngine
             }
         }
 
-        public float aspect => targetTexture != null ? targetTexture.width / (float)targetTexture.height : Screen.width / (float)Screen.height;
         float pixelWidth => targetTexture != null ? targetTexture.width : Screen.width;
         float pixelHeight => targetTexture != null ? targetTexture.height : Screen.height;
+        float halfWidth => orthographicSize * pixelWidth / pixelHeight;
 
         public void Render() { }
 
-        // Camera-space offset (x right, y up, z forward) of a screen point at depth z; origin bottom-left.
-        Vector3 ToCameraSpace(Vector3 screen)
-        {
-            float nx = screen.x / pixelWidth * 2f - 1f, ny = screen.y / pixelHeight * 2f - 1f;
-            float halfH = orthographic ? orthographicSize : screen.z * (float)Math.Tan(fieldOfView * 0.5f * Mathf.Deg2Rad);
-            return new Vector3(nx * halfH * aspect, ny * halfH, screen.z);
-        }
+        // Screen origin bottom-left, y up; orthographicSize is half the view's height; z is the depth in front of the camera.
+        public Vector3 ScreenToWorldPoint(Vector3 position) => transform.position + transform.rotation *
+            new Vector3((position.x / pixelWidth * 2f - 1f) * halfWidth, (position.y / pixelHeight * 2f - 1f) * orthographicSize, position.z);
 
-        public Vector3 ScreenToWorldPoint(Vector3 position) => transform.position + transform.rotation * ToCameraSpace(position);
-
+        // Host-facing: where a world point shows on the screen (the inverse of ScreenToWorldPoint).
         public Vector3 WorldToScreenPoint(Vector3 position)
         {
             Vector3 c = Quaternion.Inverse(transform.rotation) * (position - transform.position);
-            float halfH = orthographic ? orthographicSize : c.z * (float)Math.Tan(fieldOfView * 0.5f * Mathf.Deg2Rad);
-            return new Vector3((c.x / (halfH * aspect) + 1f) * 0.5f * pixelWidth, (c.y / halfH + 1f) * 0.5f * pixelHeight, c.z);
+            return new Vector3((c.x / halfWidth + 1f) * 0.5f * pixelWidth, (c.y / orthographicSize + 1f) * 0.5f * pixelHeight, c.z);
         }
 
-        public Ray ScreenPointToRay(Vector3 position)
-        {
-            if (orthographic) return new Ray(ScreenToWorldPoint(new Vector3(position.x, position.y, 0f)), transform.rotation * Vector3.forward);
-            return new Ray(transform.position, ScreenToWorldPoint(new Vector3(position.x, position.y, 1f)) - transform.position);
-        }
+        public Ray ScreenPointToRay(Vector3 position) =>
+            new Ray(ScreenToWorldPoint(new Vector3(position.x, position.y, 0f)), transform.rotation * Vector3.forward);
     }
 }

@@ -5,14 +5,14 @@ namespace UnityEngine
 {
     public static class Input
     {
-        static readonly HashSet<KeyCode> keys = new HashSet<KeyCode>(), keysDown = new HashSet<KeyCode>(), keysUp = new HashSet<KeyCode>();
+        static readonly HashSet<KeyCode> keys = new HashSet<KeyCode>(), keysDown = new HashSet<KeyCode>();
         static readonly bool[] buttons = new bool[3], buttonsDown = new bool[3], buttonsUp = new bool[3];
 
         static Input()
         {
             Engine.FrameEnded += () =>
             {
-                keysDown.Clear(); keysUp.Clear();
+                keysDown.Clear();
                 System.Array.Clear(buttonsDown); System.Array.Clear(buttonsUp);
             };
         }
@@ -21,7 +21,7 @@ namespace UnityEngine
         public static void SetKey(KeyCode key, bool down)
         {
             if (down == keys.Contains(key)) return;
-            if (down) { keys.Add(key); keysDown.Add(key); } else { keys.Remove(key); keysUp.Add(key); }
+            if (down) { keys.Add(key); keysDown.Add(key); } else keys.Remove(key);
         }
 
         public static void SetMouseButton(int button, bool down)
@@ -35,9 +35,7 @@ namespace UnityEngine
 
         public static Vector3 mousePosition { get; private set; }
 
-        public static bool GetKey(KeyCode key) => keys.Contains(key);
         public static bool GetKeyDown(KeyCode key) => keysDown.Contains(key);
-        public static bool GetKeyUp(KeyCode key) => keysUp.Contains(key);
 
         public static bool GetMouseButton(int button) => buttons[button];
         public static bool GetMouseButtonDown(int button) => buttonsDown[button];

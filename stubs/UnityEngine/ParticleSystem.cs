@@ -1,12 +1,10 @@
-// Stand-in for UnityEngine.ParticleSystem (Unity engine): play state only (no particles are simulated).
+// Stand-in for UnityEngine.ParticleSystem (Unity engine): no particles are simulated or drawn.
 namespace UnityEngine
 {
     public class ParticleSystem : Component
     {
-        public bool isPlaying { get; private set; }
-
-        public void Play() { isPlaying = true; }
-        public void Stop() { isPlaying = false; }
+        public void Play() { }
+        public void Stop() { }
         public void Clear() { }
     }
 }

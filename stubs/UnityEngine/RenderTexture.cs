@@ -5,7 +5,6 @@ namespace UnityEngine
     {
         public static RenderTexture active { get; set; }
 
-        internal RenderTexture() { }
         public RenderTexture(int width, int height, int depth) { this.width = width; this.height = height; }
     }
 }

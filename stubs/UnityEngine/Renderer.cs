@@ -1,21 +1,21 @@
-// Stand-in for UnityEngine.Renderer (Unity engine): enabled flag, sorting and materials (.material gives the renderer its own copy, as Unity).
+// Stand-in for UnityEngine.Renderer (Unity engine): enabled flag, sorting order and material (.material gives the renderer its own copy, as Unity).
 namespace UnityEngine
 {
     public class Renderer : Component
     {
+        Material shared;
+
         public bool enabled { get; set; } = true;
         public int sortingOrder { get; set; }
-        public Material sharedMaterial { get; set; }
 
         public Material material
         {
             get
             {
-                if (sharedMaterial == null || sharedMaterial.owner != this)
-                    sharedMaterial = new Material(sharedMaterial) { owner = this };
-                return sharedMaterial;
+                if (shared == null || shared.owner != this) shared = new Material(shared) { owner = this };
+                return shared;
             }
-            set { sharedMaterial = value; }
+            set { shared = value; }
         }
     }
 }

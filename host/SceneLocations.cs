@@ -1,0 +1,142 @@
+// The locations of scene 1, as the scene holds them: each one built from its layout in Resources/Locations (format: SceneLocations.Make) into the tilemaps Stage.Load reads.
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.Linq;
+using System.Reflection;
+using CreativeSpore.SuperTilemapEditor;
+using UnityEngine;
+
+public static class SceneLocations
+{
+	// Stage templates per world (index = world id), normal and hard.
+	static readonly string[][] worlds = { new[] { "Forest0", "Forest1", "Forest2", "Forest3", "ForestBoss" }, new[] { "Toy0", "ToyBoss" }, new[] { "Cave0" } };
+	static readonly string[][] worldsHard = { new[] { "ForestHard0", "ForestBossHard" }, new[] { "ToyBossHard" }, new[] { "Cave0" } };
+	static readonly string[] floorIds = { "DO", "FT", "PZF", "BE", "BEX" };
+
+	public static void Build(LocationManager locationManager, Transform parent)
+	{
+		Transform templates = new GameObject("Stage templates").transform;
+		templates.SetParent(parent, false);
+		templates.gameObject.SetActive(false);
+		locationManager.stagesParent = new GameObject("Stages").transform;
+		locationManager.stagesParent.SetParent(parent, false);
+
+		locationManager.checkpoint = Make<Checkpoint>("Checkpoint", parent);
+		locationManager.treasureRoom = Make<TreasureRoom>("TreasureRoom", parent);
+		Town town = locationManager.town = Make<Town>("Town", parent);
+		town.buildingEntranceClothesStore = Make<Store>("StoreClothes", parent);
+		town.buildingEntranceAccessories = Make<Store>("StoreAccessories", parent);
+		town.npcTimeAttack = town.GetComponentInChildren<NpcTimeAttack>(true);
+		town.npcWorkshop = town.GetComponentInChildren<NpcWorkshop>(true);
+		town.clothesStore = town.tilemapGroup.GetComponentsInChildren<Transform>(true).First(t => t.name.StartsWith("BE-"));
+
+		locationManager.worldStages = worlds.Select((names, w) => Templates(names, w, templates)).ToList();
+		locationManager.worldStagesHard = worldsHard.Select((names, w) => Templates(names, w, templates)).ToList();
+
+		// The dungeon's rooms (first rooms, one difficulty group; chest rooms Down, Down, Left, Left; end rooms Down, Left) and the time attack's stages.
+		DungeonManager dungeon = DungeonManager.Instance;
+		dungeon.parentsStages = new[] { Group("Dungeon first rooms", templates, "DungeonFirst"), Group("Dungeon rooms", templates, "DungeonLeft", "DungeonDown") };
+		Stage chestDown = Make<Stage>("DungeonChestDown", templates), chestLeft = Make<Stage>("DungeonChestLeft", templates);
+		dungeon.chestRooms = new[] { chestDown, chestDown, chestLeft, chestLeft };
+		dungeon.endDungeonRooms = new[] { Make<Stage>("DungeonEndDown", templates), Make<Stage>("DungeonEndLeft", templates) };
+		foreach (Stage room in dungeon.chestRooms.Concat(dungeon.endDungeonRooms)) room.gameObject.SetActive(true);
+		TimeAttackManager.Instance.timeAttackStagesSequences = new[] { Group("Time attack 1", templates, "TimeAttack0", "TimeAttack1") };
+
+		locationManager.spawnPrefab = Prefabs.Get("Spawn").transform;
+		locationManager.projectileShooter = Prefabs.Get("Projectile").transform;
+		locationManager.particleWall = Particle("ParticleWall", parent);
+		locationManager.particleCut = Particle("ParticleCut", parent);
+		locationManager.particleAttack = Particle("ParticleAttack", parent);
+	}
+
+	static Stage[] Templates(string[] names, int world, Transform templates)
+	{
+		return names.Select((name, i) =>
+		{
+			Stage stage = Make<Stage>(name, templates);
+			stage.id = i;
+			stage.world = (LocationManager.World)(world + 2);
+			stage.gameObject.SetActive(true);
+			return stage;
+		}).ToArray();
+	}
+
+	// A holder of stage templates (active, under the inactive templates holder).
+	static Transform Group(string name, Transform templates, params string[] layouts)
+	{
+		Transform group = new GameObject(name).transform;
+		group.SetParent(templates, false);
+		foreach (string layout in layouts) Make<Stage>(layout, group).gameObject.SetActive(true);
+		return group;
+	}
+
+	static ParticleSystem Particle(string name, Transform parent)
+	{
+		GameObject go = new GameObject(name);
+		go.transform.SetParent(parent, false);
+		return go.AddComponent<ParticleSystem>();
+	}
+
+	/// <summary>
+	/// An inactive location of that class from Resources/Locations/&lt;layout&gt;: "@ field=value" lines set its fields,
+	/// "key = Prefab" lines name the prefabs of the grid's keys, every other line is a row of the grid.
+	/// </summary>
+	public static T Make<T>(string layout, Transform parent) where T : Location
+	{
+		GameObject go = new GameObject(layout);
+		go.SetActive(false);
+		go.transform.SetParent(parent, false);
+		T location = go.AddComponent<T>();
+		Dictionary<string, string> keys = new Dictionary<string, string> { { "P", "PlayerStart" } };
+		List<string[]> rows = new List<string[]>();
+		foreach (string line in Resources.Load<TextAsset>("Locations/" + layout).text.Split('\n'))
+		{
+			string[] w = line.Split(new[] { ' ', '\t', '\r' }, StringSplitOptions.RemoveEmptyEntries);
+			if (w.Length == 0 || w[0].StartsWith("#")) continue;
+			if (w[0] == "@") foreach (string setting in w.Skip(1)) Set(location, setting.Split('='));
+			else if (w.Length == 3 && w[1] == "=") keys[w[0]] = w[2];
+			else rows.Add(w);
+		}
+
+		if (location.tilemapGroup == null) location.tilemapGroup = Child<TilemapGroup>("Tilemaps", go.transform);
+		STETilemap above = Child<STETilemap>("Objects", location.tilemapGroup.transform);
+		STETilemap floor = Child<STETilemap>("Objects Floor", location.tilemapGroup.transform);
+		STETilemap walls = Child<STETilemap>("Walls Info", location.tilemapGroup.transform);
+		above.Tileset = floor.Tileset = new Tileset();
+		walls.Tileset = null;
+
+		int height = rows.Count, width = rows.Max(r => r.Length);
+		STETilemap.EditorPlacement = true;
+		for (int y = 0; y < height; y++)
+			for (int x = 0; x < rows[y].Length; x++)
+				foreach (string part in rows[y][x].Split('+'))
+				{
+					if (part == "W" || part == "IW") walls.SetTile(x, -y, part == "W" ? 13 : 14);
+					if (part == "." || part == "W" || part == "IW") continue;
+					GameObject prefab = Prefabs.Get(keys.TryGetValue(part, out string name) ? name : part);
+					List<Tile> tiles = above.Tileset.Tiles;
+					int tileId = tiles.FindIndex(t => t.prefabData.prefab == prefab);
+					if (tileId < 0) tiles.Add(new Tile { prefabData = new TilePrefabData { prefab = prefab } });
+					(floorIds.Contains(prefab.name.Split('-')[0]) ? floor : above).SetTile(x, -y, tileId < 0 ? tiles.Count - 1 : tileId);
+				}
+		STETilemap.EditorPlacement = false;
+		foreach (STETilemap tilemap in new[] { above, floor, walls }) tilemap.SetMapBounds(0, 1 - height, width - 1, 0);
+		location.minCameraPosition = new Vector2(0.5f, 1.5f - height);
+		location.maxCameraPosition = new Vector2(width - 0.5f, -0.5f);
+		return location;
+	}
+
+	static T Child<T>(string name, Transform parent) where T : Component
+	{
+		GameObject go = new GameObject(name);
+		go.transform.SetParent(parent, false);
+		return go.AddComponent<T>();
+	}
+
+	static void Set(object target, string[] setting)
+	{
+		FieldInfo f = target.GetType().GetField(setting[0]);
+		f.SetValue(target, f.FieldType.IsEnum ? Enum.Parse(f.FieldType, setting[1]) : Convert.ChangeType(setting[1], f.FieldType, CultureInfo.InvariantCulture));
+	}
+}

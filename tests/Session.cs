@@ -1,0 +1,50 @@
+using System;
+using System.IO;
+using UnityEngine;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+/// <summary>
+/// One run of the program as a player starts it: its own save folder, scene 0 loaded by host/,
+/// typed commands, and what the game printed.
+/// </summary>
+public sealed class Session : IDisposable
+{
+	public readonly string folder;
+	readonly StringWriter output = new StringWriter();
+	readonly TextWriter console = Console.Out;
+
+	public Session(string folder = null)
+	{
+		this.folder = folder ?? Path.Combine(Path.GetTempPath(), "game-test-" + Guid.NewGuid().ToString("N"));
+		Directory.CreateDirectory(this.folder);
+		Environment.SetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH", this.folder);
+		Console.SetOut(output);
+		GameHost.Start();
+	}
+
+	/// <summary>Runs typed commands, one a line; returns what was printed meanwhile.</summary>
+	public string Run(string commands)
+	{
+		int start = output.GetStringBuilder().Length;
+		foreach (string line in commands.Split('\n'))
+			GameHost.Run(line);
+		return output.ToString().Substring(start);
+	}
+
+	/// <summary>Quits and starts the program again on the same save.</summary>
+	public Session Restart()
+	{
+		Dispose();
+		return new Session(folder);
+	}
+
+	public string Output => output.ToString();
+
+	public void Dispose()
+	{
+		Engine.Reset();
+		Console.SetOut(console);
+	}
+}
