@@ -51,9 +51,15 @@ public static class GameHost
 		return !Engine.QuitRequested;
 	}
 
-	/// <summary>The object of that name, inactive ones too; "Parent/Child" narrows it down.</summary>
+	/// <summary>The object of that name, inactive ones too; "Parent/Child" narrows it down; "Name[i]" is the i-th such (from 0), e.g. of a list's clones.</summary>
 	public static GameObject Find(string path)
 	{
+		int index = 0;
+		if (path.EndsWith("]")) {
+			int open = path.LastIndexOf('[');
+			index = int.Parse(path.Substring(open + 1, path.Length - open - 2));
+			path = path.Substring(0, open);
+		}
 		string[] names = path.Split('/');
 		foreach (GameObject go in Engine.Objects.Where(o => o.name == names[names.Length - 1])) {
 			Transform t = go.transform;
@@ -62,7 +68,7 @@ public static class GameHost
 				t = t.parent;
 				match = t != null && t.name == names[i];
 			}
-			if (match) return go;
+			if (match && index-- == 0) return go;
 		}
 		throw new ArgumentException("no object named " + path);
 	}

@@ -16,7 +16,7 @@ public static class Prefabs
 		(typeof(Boss), "BO"), (typeof(Enemy), "E"), (typeof(ItemDrop), "IT"), (typeof(Door), "DO"), (typeof(FloorTrap), "FT"),
 		(typeof(PuzzleFloor), "PZF"), (typeof(BuildingExit), "BEX"), (typeof(AnimatedProp), "AP"), (typeof(AnimatedBlock), "AB"),
 		(typeof(DestructibleProp), "DP"), (typeof(TreasureChest), "TC"), (typeof(Npc), "NPC"), (typeof(Totem), "TO"),
-		(typeof(Stone), "HIA"), (typeof(SlidingStonePuzzle), "HIA"), (typeof(TownPortal), "TP"), (typeof(RedPortal), "RP"),
+		(typeof(Stone), "SP1"), (typeof(SlidingStonePuzzle), "SP2"), (typeof(TownPortal), "TP"), (typeof(RedPortal), "RP"),
 		(typeof(LargeBlock), "LB"), (typeof(MinecartObject), "MI"), (typeof(InteractableProp), "IP"), (typeof(CheckpointFloor), "CH"),
 		(typeof(SpriteDepth), "B") };
 
@@ -86,7 +86,15 @@ public static class Prefabs
 	// The prefab references a prefab's inspector holds.
 	static void Wire(Component c)
 	{
-		if (c is Boss boss) boss.size = new[] { 2, 2 };
+		if (c is Boss boss)
+		{
+			boss.size = new[] { 2, 2 };
+			// One hit a step: the forest bosses' six-step tables, the toy bosses' five.
+			boss.hp = c is BossForest || c is BossForestHard ? 6 : 5;
+		}
+		// Enemies' hit points: the kinds that show two hearts have 3, those that show one have 2.
+		else if (c is EnemySleepyMushroom || c is EnemyToyMatryoshka || c is EnemyToyRobot) ((Enemy)c).hp = 3;
+		else if (c is Enemy e && !(c is EnemyBlueSlime || c is EnemyMole || c is EnemyShooter)) e.hp = 2;
 		switch (c)
 		{
 			case BossForest b:

@@ -74,7 +74,7 @@ public static class SceneGame
 		(typeof(ScreenMap), "spritesWorlds", 3, null), (typeof(ScreenWorldSelection), "spritesBadgeUnlocked", 3, null), (typeof(ScreenWorldSelection), "spritesBadgeLocked", 3, null),
 		(typeof(ScreenWorkshop), "buttonsBadges", 3, null), (typeof(Sharer), "avatarAnimatorsShareAvatar", 5, typeof(SpriteRenderer)),
 		(typeof(Sharer), "avatarAnimatorsShareTimeAttack", 5, typeof(SpriteRenderer)), (typeof(ScreenHouse), "parentTabs", 8, typeof(Image)),
-		(typeof(ScreenWorkshopCreateMode), "parentTabs", 4, typeof(Image)), (typeof(ScreenDailyReward), "rewardsLine1", 4, typeof(ContainerDailyReward)),
+		(typeof(ScreenWorkshopCreateMode), "parentTabs", 3, typeof(Image)), (typeof(ScreenDailyReward), "rewardsLine1", 4, typeof(ContainerDailyReward)),
 		(typeof(ScreenDailyReward), "rewardsLine2", 3, typeof(ContainerDailyReward)),
 		(typeof(ScreenInventory), "shirtAnimator", 0, typeof(Image)), (typeof(ScreenInventory), "pantsAnimator", 0, typeof(Image)),
 		(typeof(ScreenInventory), "shoesAnimator", 0, typeof(Image)), (typeof(ScreenInventory), "mountAnimator", 0, typeof(Image)),
@@ -82,6 +82,14 @@ public static class SceneGame
 		(typeof(ScreenClothesShop), "shoesAnimator", 0, typeof(Image)), (typeof(ButtonBadgeInfo), "spritesBadgesUnlocked", 3, null),
 		(typeof(ButtonBadgeInfo), "spritesBadgesLocked", 3, null), (typeof(ContainerWorkshopStageInfo), "spritesBadges", 4, null),
 		(typeof(TimeAttackRewardTier), "spritesIconDecoration", 3, null),
+		(typeof(ScreenWorkshopCreateMode), "spritesWorld", 3, null), (typeof(ScreenWorkshopCreateMode), "buttonsPath", 4, null),
+		(typeof(ScreenWorkshopCreateMode), "iconsButtonsPath", 4, null), (typeof(ScreenWorkshopCreateMode), "buttonsRotate", 2, null),
+		(typeof(ScreenWorkshopCreateMode), "iconsButtonsRotate", 2, null), (typeof(ScreenWorkshopCreateMode), "buttonsStartTime", 2, null),
+		(typeof(ScreenWorkshopCreateMode), "iconsButtonsStartTime", 2, null), (typeof(ScreenWorkshopStageCompleted), "containersLabelVote", 4, null),
+		// The shop: six gem packs, three coin packs, the starter pack and seven special offers (each with its timer)
+		(typeof(ScreenShop), "textsGemPackPrice", 6, null), (typeof(ScreenShop), "textsGemPackQty", 6, null), (typeof(ScreenShop), "textsCoinPackPrice", 3, null),
+		(typeof(ScreenShop), "textsCoinPackQty", 3, null), (typeof(ScreenShop), "textsSpecialOfferPrice", 7, null), (typeof(ScreenShop), "offers", 8, null),
+		(typeof(ScreenShop), "textsTimeRemaining", 8, null),
 	};
 
 	static readonly string[] Products = { "gempack1", "gempack2", "gempack3", "gempack4", "gempack5", "gempack6", "starterpack",
@@ -136,7 +144,8 @@ public static class SceneGame
 		Get<HouseEditorManager>().itemLists = Enum.GetNames(typeof(DecorationItem.Category)).Select(c => Resources.Load<DecorationItemList>("Decorations/" + c)).ToArray();
 		WorkshopManager workshop = Get<WorkshopManager>();
 		workshop.themes = new[] { "TestRoom", "Forest", "Toy", "Cave" }.Select(w => Resources.Load<WorkshopTheme>("Workshop/Themes/" + w)).ToList();
-		workshop.workshopObjectLists = new[] { "Player", "Villains", "Puzzles", "Decorations" }.Select(c => Resources.Load<WorkshopObjectList>("Workshop/Objects/" + c)).ToArray();
+		workshop.workshopObjectLists = new[] { "Villains", "Puzzles", "Decorations" }.Select(c => Resources.Load<WorkshopObjectList>("Workshop/Objects/" + c)).ToArray();
+		workshop.playerWorkshopObject = Resources.Load<WorkshopObjectList>("Workshop/Objects/Player").objectList[0];
 		workshop.terrainObjects = Resources.Load<WorkshopObjectList>("Workshop/Objects/Terrain");
 		ItemManager items = Get<ItemManager>();
 		items.coinsPrefabs = items.coinsPrefabsDiffuse = Enum.GetNames(typeof(ItemManager.CoinType)).Select(n => Prefabs.Get<ItemDropCoin>("ItemDropCoin" + n)).ToArray();
@@ -156,6 +165,7 @@ public static class SceneGame
 		// Locations: the town, checkpoint, stages and rooms, with their prefabs (the managers are awake and found through Instance)
 		GameObject world = New("World", null);
 		SceneLocations.Build(Get<LocationManager>(), world.transform);
+		SceneWorkshop.Build(workshop, Get<LocationManager>(), screenManager.screenWorkshopCreateMode, world.transform);
 		world.SetActive(true);
 		eventSystem.SetActive(true);
 		foreach (GameObject go in screens) go.SetActive(!ActivatedByShow(go));
@@ -178,7 +188,7 @@ public static class SceneGame
 		foreach ((Type _, string name) in Parts.Where(p => p.owner == type)) {
 			FieldInfo f = type.GetField(name);
 			bool prefab = name.StartsWith("prefab");
-			GameObject go = New(f.FieldType.Name, prefab ? uiPrefabs : owner.transform, typeof(RectTransform), f.FieldType);
+			GameObject go = New(prefab ? f.FieldType.Name : name, prefab ? uiPrefabs : owner.transform, typeof(RectTransform), f.FieldType);
 			if (f.FieldType == typeof(ButtonPortalWorldSelection)) New("Content", go.transform, typeof(RectTransform)).SetActive(true);
 			go.SetActive(true);
 			f.SetValue(owner, go.GetComponent(f.FieldType));
@@ -229,6 +239,17 @@ public static class SceneGame
 		ScreenDailyReward daily = s.screenDailyReward;
 		daily.containersDailyReward = daily.rewardsLine1.GetComponentsInChildren<ContainerDailyReward>(true).Concat(daily.rewardsLine2.GetComponentsInChildren<ContainerDailyReward>(true)).ToList();
 		New("Locked", s.screenInventory.transform, typeof(RectTransform)).SetActive(true);
+		// The avatar carousel: the cards are the snap's pages; a page change focuses that collection
+		ScreenBuyAvatar buyAvatar = s.screenBuyAvatar;
+		buyAvatar.parentAvatars = buyAvatar.scrollSnapAvatars.transform;
+		buyAvatar.scrollSnapAvatars.OnSelectionPageChangedEvent.AddListener(buyAvatar.OnSelectionPageChangeAvatarScroll);
+		// What the options and username screens wire through onValueChanged
+		ScreenOptions options = s.screenOptions;
+		options.sliderSound.onValueChanged.AddListener(v => options.OnSliderSoundChange());
+		options.sliderMusic.onValueChanged.AddListener(v => options.OnSliderMusicChange());
+		options.toggleVirtualGamepad.onValueChanged.AddListener(v => options.ToggleVirtualGamepad());
+		options.inputPasswordDevMode.onValueChanged.AddListener(v => options.OnValueChangeInputDevMode());
+		s.screenCreateUsername.inputUsername.onValueChanged.AddListener(v => s.screenCreateUsername.CheckInputUsername());
 	}
 
 	static void WirePlayer(PlayerFriend player)

@@ -98,7 +98,7 @@ public class ButtonPlayerEquipmentAccessoriesShop : MonoBehaviour
             // Locked items never reach the shop screen; a balloon at a fixed Y offset names the
             // unlock stage instead.
             ScreenManager.Instance.screenNotifications.ShowBalloonNotificationWithParameters("LockedByStage",
-                new object[] {playerEquipment.minimumStage, Localization.Get("WorldName" + ((int)playerEquipment.minimumWorld - 3), true)},
+                new object[] {playerEquipment.minimumStage, Localization.Get("WorldName" + ((int)playerEquipment.minimumWorld - 2), true)},
                 transform.GetPositionCustomY(14f));
             return;
         }

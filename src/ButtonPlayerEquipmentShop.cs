@@ -90,9 +90,9 @@ public class ButtonPlayerEquipmentShop : MonoBehaviour
     {
         if(!playerEquipment.IsUnlocked())
         {
-            // The world enum value is offset by 3 to form the key, e.g. value 4 gives
-            // "WorldName1".
-            string worldName = Localization.Get("WorldName" + ((int)playerEquipment.minimumWorld - 3), true);
+            // The world enum value is offset by 2 to form the key, as IsUnlocked counts worlds,
+            // e.g. value 3 gives "WorldName1".
+            string worldName = Localization.Get("WorldName" + ((int)playerEquipment.minimumWorld - 2), true);
 
             ScreenManager.Instance.screenNotifications.ShowBalloonNotificationWithParameters("LockedByStage", 
                                                   new object[] { playerEquipment.minimumStage , worldName}, transform.GetPositionCustomY(14));

@@ -207,7 +207,7 @@ public partial class Enemy : MonoBehaviour
         {
             if (path.Length == 0)
             {
-                path = new Extensions.Direction[] { Extensions.Direction.None };
+                this.path = new Extensions.Direction[] { Extensions.Direction.None };
             }
             else
             {

@@ -83,6 +83,7 @@ public class EnergySystem : MonoBehaviour
 			if (routineCountdown != null)
 				StopCoroutine (routineCountdown);
 			ScreenManager.Instance.UpdateTimeToNextEnergyRefill (0);
+			NotificationManager.Instance.CancelLocalNotification (NotificationManager.NotificationType.Energy);
 		}
 		AccountManager.Instance.TrySaveGameOnServer ();
 	}

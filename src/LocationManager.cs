@@ -408,6 +408,22 @@ public class LocationManager : MonoBehaviour
         return new int[] { end - start + 1, currentPlayingStageId - start };
     }
 
+    /// <summary>
+    /// Past a world's last stage comes the next world's first (the last world's last stage stays).
+    /// </summary>
+    private void NextStage()
+    {
+        if (++currentPlayingStageId < CurrentWorldStages().Length)
+            return;
+        if (currentPlayingWorldId + 1 < worldStages.Count)
+        {
+            currentPlayingWorldId++;
+            currentPlayingStageId = 0;
+        }
+        else
+            currentPlayingStageId--;
+    }
+
     public void SetLastPosition()
     {
         lastPosition.position = GameManager.Instance.player.cachedTransform.localPosition;
@@ -469,7 +485,12 @@ public class LocationManager : MonoBehaviour
 
         currentLocation = location;
         location.type = type;
-        if (type == Location.Type.Stage || type == Location.Type.Dungeon || type == Location.Type.TimeAttackStage || type == Location.Type.WorkshopStage || type == Location.Type.WorkshopStageCreate)
+        if (type != Location.Type.Town)
+        {
+            ScreenManager.Instance.screenIngame.HideDailyRewardButton();
+            ScreenManager.Instance.screenIngame.HideTimedChestButton();
+        }
+        if (type == Location.Type.Stage || type == Location.Type.TreasureRoom || type == Location.Type.Dungeon || type == Location.Type.TimeAttackStage || type == Location.Type.WorkshopStage || type == Location.Type.WorkshopStageCreate)
             currentStage = (Stage)location;
         location.gameObject.SetActive(true);
         if (!location.alreadyLoaded)
@@ -665,7 +686,7 @@ public class LocationManager : MonoBehaviour
                     yield return MoveToTown(true, true);
                     break;
                 }
-                currentPlayingStageId++;
+                NextStage();
                 StartStage(door != null ? door.direction.OpositeDirection() : Extensions.Direction.None);
                 break;
         }
@@ -711,7 +732,7 @@ public class LocationManager : MonoBehaviour
         if (!fromPortal)
         {
             if (currentLocation == currentStage && currentStage != null && currentStage.completed)
-                currentPlayingStageId++;
+                NextStage();
             stageIdWhenReachCheckpoint = currentPlayingStageId;
         }
         SetLocation(checkpoint, Location.Type.Checkpoint);
@@ -731,6 +752,9 @@ public class LocationManager : MonoBehaviour
             yield return FadeOut(0.3f);
         SetLocation(treasureRoom, Location.Type.TreasureRoom);
         GameManager.Instance.MovePlayerToTreasureRoomDoor();
+        // Its door leads on to the checkpoint (the room's stageTransition), open from the start.
+        treasureRoom.completed = true;
+        treasureRoom.OpenDoors();
         FadeIn();
     }
 
@@ -739,9 +763,10 @@ public class LocationManager : MonoBehaviour
     /// </summary>
     public IEnumerator MoveToTown(bool toPortal = true, bool instant = false, float fadeDuration = 0.3f, bool resetPlayer = true)
     {
+        // Menus that lead here (the map) leave time stopped; the fade runs on scaled time.
+        Time.timeScale = 1;
         if (fadeDuration > 0 && !instant)
             yield return FadeOut(fadeDuration);
-        Time.timeScale = 1;
         GameManager.Instance.timeAttackMode = false;
         if (resetPlayer)
         {
@@ -758,7 +783,26 @@ public class LocationManager : MonoBehaviour
             SaveManager.Instance.VisitedTown = true;
             TutorialManager.Instance.StartTutorial(TutorialManager.TutorialName.TownEntrance);
         }
+        ShowTownRewards();
         FadeIn();
+    }
+
+    /// <summary>
+    /// The town's HUD shows the daily reward and the timed chest; a due daily reward opens its
+    /// screen, except during the town tutorial (as DailyRewardManager does on resume).
+    /// </summary>
+    private void ShowTownRewards()
+    {
+        ScreenIngame ingame = ScreenManager.Instance.screenIngame;
+        bool daily = DailyRewardManager.Instance.CanGetReward();
+        ingame.ShowDailyRewardButton(daily);
+        TutorialManager.TutorialName tutorial = TutorialManager.Instance.activeTutorial;
+        if (daily && (tutorial == TutorialManager.TutorialName.None || tutorial > TutorialManager.TutorialName.EndAccessories) && !ScreenManager.Instance.IsScreenOpen(ScreenManager.Instance.screenDailyReward))
+            ScreenManager.Instance.ShowUpon(ScreenManager.Instance.screenDailyReward, 0.5f);
+        bool chest = TimedChestManager.Instance.CanGetReward();
+        ingame.ShowTimedChestButton(chest);
+        if (!chest)
+            TimedChestManager.Instance.StartCountdown();
     }
 
     /// <summary>
@@ -826,6 +870,7 @@ public class LocationManager : MonoBehaviour
     public IEnumerator MoveToWorkshopStage(WorkshopStageData stageData, int index)
     {
         yield return FadeOut(0.3f);
+        CloseWorkshopScreen();
         WorkshopManager.Instance.loadedStageData = stageData;
         WorkshopManager.Instance.currenLoadedStageIndex = index;
         workshopStage.gameObject.SetActive(true);
@@ -836,8 +881,15 @@ public class LocationManager : MonoBehaviour
         SetLocation(workshopStage, Location.Type.WorkshopStage);
         PlacePlayerInStage(workshopStage, Extensions.Direction.None);
         BeginStage(workshopStage);
-        SaveManager.Instance.LogPlayedStage(stageData);
+        InputManager.Instance.detectionEnabled = true;
         FadeIn();
+    }
+
+    /// <summary>The workshop screen closes over a workshop stage (the results screen opens it again).</summary>
+    private void CloseWorkshopScreen()
+    {
+        if (ScreenManager.Instance.IsScreenOpen(ScreenManager.Instance.screenWorkshop))
+            ScreenManager.Instance.Hide(ScreenManager.Instance.screenWorkshop);
     }
 
     public IEnumerator MoveToWorkshopCreateMode()
@@ -847,7 +899,8 @@ public class LocationManager : MonoBehaviour
         workshopStage.gameObject.SetActive(true);
         workshopStage.Initialize();
         SetLocation(workshopStage, Location.Type.WorkshopStageCreate);
-        ScreenManager.Instance.Show(ScreenManager.Instance.screenWorkshopCreateMode);
+        CloseWorkshopScreen();
+        ScreenManager.Instance.ShowUpon(ScreenManager.Instance.screenWorkshopCreateMode);
         FadeIn();
     }
 

@@ -107,6 +107,7 @@ public class NotificationManager : MonoBehaviour
 			case NotificationType.TimedChest:
 				notification = notificationTimedChest;
 				break;
+			case NotificationType.DungeonTicket:
 			case NotificationType.WorkshopTicket:
 				notification = notificationWorkshopTickets;
 				break;

@@ -62,6 +62,8 @@ public class Player : PlayerFriend
         base.Start();
         PlayerAvatarManager.Instance.LoadAvatars();
         PlayerEquipmentManager.Instance.LoadEquipments();
+        // The HUD's hearts show the full life from the start.
+        RecoverHP();
     }
 
     private void OnEnable()
@@ -120,7 +122,25 @@ public class Player : PlayerFriend
             RedPortal redPortal = LocationManager.Instance.GetAboveFloorTransform(targetPosIndex).GetComponent<RedPortal>();
             redPortal.StartCoroutine(redPortal.EnterArea(targetPosIndex, direction));
         }
+        if (LocationManager.Instance.GetFloorId(targetPosIndex) == "DO")
+            EnterDoor(LocationManager.Instance.GetFloorTransform(targetPosIndex).GetComponent<Door>());
         EventManager.TriggerEvent("PlayerChangePosition");
+    }
+
+    /// <summary>
+    /// An open exit door of a stage leading to the next stage, of a dungeon room or of a time-attack
+    /// stage leads to the next one (the checkpoint's and the treasure room's doors are TryMove's door case).
+    /// </summary>
+    private void EnterDoor(Door door)
+    {
+        LocationManager locationManager = LocationManager.Instance;
+        Location.Type type = locationManager.currentLocation.type;
+        if (!door.open || door.stageOrder != Door.StageOrder.Next || locationManager.currentLocation != locationManager.currentStage
+            || (type != Location.Type.Stage && type != Location.Type.Dungeon && type != Location.Type.TimeAttackStage)
+            || (type == Location.Type.Stage && locationManager.currentStage.stageTransition != Stage.StageTransitionInfo.NextLocationIsStage))
+            return;
+        canMove = false;
+        locationManager.StartCoroutine(locationManager.MoveToStage(door));
     }
 
     /// <summary>

@@ -59,6 +59,15 @@ public class SaveManager : MonoBehaviour
         // The welcome pack runs for 24 hours from the first boot.
         if (string.IsNullOrEmpty(WelcomePackStartTime))
             WelcomePackStartTime = DateTime.Now.ToString();
+
+        // The saved settings are put in force: volumes, control scheme and d-pad position.
+        DarkTonic.MasterAudio.MasterAudio.MasterVolumeLevel = NGUITools.soundVolume = SoundVolume;
+        DarkTonic.MasterAudio.MasterAudio.PlaylistMasterVolume = MusicVolume;
+        InputManager.Instance.SetControlScheme(ControlType);
+        InputManager.Instance.SetDpadPosition(DpadPosition);
+        // A paying user is shown no interstitials, in later sessions too.
+        if (PayingUser)
+            AdsManager.Instance.adsDisabled = true;
     }
 
     /// <summary>

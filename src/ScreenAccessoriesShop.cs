@@ -406,6 +406,7 @@ public class ScreenAccessoriesShop : MonoBehaviour, IScreen
             ScreenPopup.Instance.ShowPopupOk("Message", "PurchaseSuccessful");
             MasterAudio.PlaySoundAndForget("ui_spendMoney");
             PlayerEquipmentManager.Instance.SaveEquipments();
+            changedSomethingToSave = true;
         }
     }
 

@@ -312,6 +312,7 @@ public class ScreenBuyAvatar : MonoBehaviour, IScreen
 			ScreenManager.Instance.screenClothesShop.UpdateAvatarAnimator();
 		}
 		PlayerAvatarManager.Instance.SaveAvatars();
+		changedSomethingToSave = true;
 		ScreenManager.Instance.Hide(this);
 	}
 
@@ -360,6 +361,7 @@ public class ScreenBuyAvatar : MonoBehaviour, IScreen
 				ScreenManager.Instance.screenClothesShop.UpdateAvatarAnimator();
 			}
 			PlayerAvatarManager.Instance.SaveAvatars();
+			changedSomethingToSave = true;
 			UpdateButtons(lastButtonPlayerAvatar.playerAvatar);
 		}
 	}

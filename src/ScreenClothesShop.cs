@@ -526,6 +526,7 @@ public class ScreenClothesShop : MonoBehaviour, IScreen
             
             // Equipment is saved after the coins and gems are spent and the totals are zeroed.
             PlayerEquipmentManager.Instance.SaveEquipments();
+            changedSomethingToSave = true;
 
             if (TutorialManager.Instance.activeTutorial == TutorialManager.TutorialName.BuyShoesStep3)
                 TutorialManager.Instance.AdvanceTutorial();

@@ -159,6 +159,7 @@ public class Stage : Location
             case "E":
                 Enemy enemy = placed.GetComponent<Enemy>();
                 enemy.currentPosIndex = pos;
+                enemy.Set(enemy.startDelay, enemy.startDirection, enemy.path);
                 AddEnemy(enemy);
                 break;
             case "TC": placed.GetComponent<TreasureChest>().Set(pos); break;
@@ -168,12 +169,8 @@ public class Stage : Location
                 totem.SetDepth(pos[1]);
                 totems.Add(totem);
                 break;
-            case "HIA":
-                Stone stone = placed.GetComponent<Stone>();
-                if (stone != null) stone.currentPosIndex = pos;
-                SlidingStonePuzzle slidingStone = placed.GetComponent<SlidingStonePuzzle>();
-                if (slidingStone != null) slidingStone.Set(pos, Vector2.zero);
-                break;
+            case "SP1": placed.GetComponent<Stone>().currentPosIndex = pos; break;
+            case "SP2": placed.GetComponent<SlidingStonePuzzle>().Set(pos, Vector2.zero); break;
             case "TP": placed.GetComponent<TownPortal>().Set(pos); break;
             case "RP": placed.GetComponent<RedPortal>().Set(pos); break;
             case "LB": placed.GetComponent<LargeBlock>().Set(pos[1]); break;
@@ -253,6 +250,6 @@ public class Stage : Location
     {
         foreach (Door door in doors)
             if (door.stageOrder == Door.StageOrder.Next)
-                door.Open(0.3f, true);
+                door.Open(0, true);
     }
 }

@@ -121,7 +121,7 @@ public class TimeAttackManager : MonoBehaviour
 
     public string FormatTime(TimeSpan time)
     {
-        return string.Format("{0}' {1:00}''{2:00}", time.Minutes, time.Seconds, time.Milliseconds);
+        return string.Format("{0}' {1:00}''{2:000}", time.Minutes, time.Seconds, time.Milliseconds);
     }
 
     public void Load()

@@ -46,8 +46,13 @@ public class WorkshopTicketSystem : MonoBehaviour
 
 	public bool TrySpendTicket()
 	{
+		// Without a ticket, the tickets screen offers more.
 		if (SaveManager.Instance.WorkshopTickets <= 0)
+		{
+			if (!ScreenManager.Instance.IsScreenOpen(ScreenManager.Instance.screenBuyWorkshopTicket))
+				ScreenManager.Instance.ShowUpon(ScreenManager.Instance.screenBuyWorkshopTicket);
 			return false;
+		}
 
 		SaveManager.Instance.WorkshopTickets--;
 		ScreenManager.Instance.screenInfoAboveUI.AnimateSpendTicket();

@@ -38,6 +38,7 @@ namespace DG.Tweening
 			if (hooked) return;
 			hooked = true;
 			Engine.Updated += Update;
+			Engine.Resetting += tweens.Clear;
 		}
 
 		static void Update()

@@ -21,7 +21,7 @@ namespace UnityEngine
 		internal static double time, unscaledTime;
 		const double Epsilon = 1e-5;
 
-		public static event Action FrameStarted, Updated, FrameEnded;
+		public static event Action FrameStarted, Updated, FrameEnded, Resetting;
 
 		/// <summary>Set by Application.Quit; the host ends the run when it sees it.</summary>
 		public static bool QuitRequested;
@@ -70,6 +70,8 @@ namespace UnityEngine
 			Time.frameCount = 0;
 			Time.timeScale = 1f;
 			Resources.loaded.Clear();
+			Input.Clear();
+			Resetting?.Invoke();
 		}
 
 		/// <summary>Sends OnApplicationPause(paused) to the behaviours of active objects.</summary>

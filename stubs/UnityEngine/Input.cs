@@ -17,6 +17,13 @@ namespace UnityEngine
             };
         }
 
+        /// <summary>Releases every key and button (Engine.Reset: a new run starts with nothing held).</summary>
+        internal static void Clear()
+        {
+            keys.Clear(); keysDown.Clear();
+            System.Array.Clear(buttons); System.Array.Clear(buttonsDown); System.Array.Clear(buttonsUp);
+        }
+
         // Host-facing: the host delivers key, mouse button and pointer changes between frames.
         public static void SetKey(KeyCode key, bool down)
         {
