@@ -12,6 +12,7 @@ public static class GameHost
 {
 	public const float FrameTime = 1f / 60f;
 	static bool dragging;
+	static GameObject hovered;
 
 	public static void Start()
 	{
@@ -139,6 +140,12 @@ public static class GameHost
 		Input.SetMousePosition(position);
 		PointerEventData data = new PointerEventData(EventSystem.current) { position = position };
 		Component[] handlers = target == null ? new Component[0] : target.GetComponents<Component>();
+		// The pointer leaves the object it was over and enters the named one.
+		if (target != hovered) {
+			if (hovered != null) foreach (IPointerExitHandler h in hovered.GetComponents<Component>().OfType<IPointerExitHandler>()) h.OnPointerExit(data);
+			foreach (IPointerEnterHandler h in handlers.OfType<IPointerEnterHandler>()) h.OnPointerEnter(data);
+			hovered = target;
+		}
 		switch (action) {
 			case "press":
 				Input.SetMouseButton(0, true);

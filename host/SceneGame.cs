@@ -69,8 +69,8 @@ public static class SceneGame
 		(typeof(CharacterManager), "animators", 5, null), (typeof(ScreenOptions), "buttonsLanguage", 3, null), (typeof(ScreenControls), "transformPositions", 3, null),
 		(typeof(ScreenControls), "imagesPosition", 3, null), (typeof(ScreenControls), "spritesPositionDefault", 3, null), (typeof(ScreenControls), "spritesPositionSelected", 3, null),
 		(typeof(ScreenControls), "selectButtons", 3, null), (typeof(ScreenControls), "textsButtons", 3, null), (typeof(ScreenRevive), "imagesStageFilled", 3, null),
-		(typeof(ScreenRevive), "emptyOblects", 3, null), (typeof(ScreenRevive), "filledObjects", 3, null), (typeof(ScreenReviveDungeon), "imagesStageFilled", 3, null),
-		(typeof(ScreenReviveDungeon), "emptyOblects", 3, null), (typeof(ScreenDialogue), "npcs", 4, null), (typeof(ScreenDialogue), "colorsBackground", 4, null),
+		(typeof(ScreenRevive), "emptyOblects", 3, null), (typeof(ScreenRevive), "filledObjects", 3, null), (typeof(ScreenReviveDungeon), "imagesStageFilled", 4, null),
+		(typeof(ScreenReviveDungeon), "emptyOblects", 4, null), (typeof(ScreenDialogue), "npcs", 4, null), (typeof(ScreenDialogue), "colorsBackground", 4, null),
 		(typeof(ScreenMap), "spritesWorlds", 3, null), (typeof(ScreenWorldSelection), "spritesBadgeUnlocked", 3, null), (typeof(ScreenWorldSelection), "spritesBadgeLocked", 3, null),
 		(typeof(ScreenWorkshop), "buttonsBadges", 3, null), (typeof(Sharer), "avatarAnimatorsShareAvatar", 5, typeof(SpriteRenderer)),
 		(typeof(Sharer), "avatarAnimatorsShareTimeAttack", 5, typeof(SpriteRenderer)), (typeof(ScreenHouse), "parentTabs", 8, typeof(Image)),
@@ -81,7 +81,7 @@ public static class SceneGame
 		(typeof(ScreenClothesShop), "shirtAnimator", 0, typeof(Image)), (typeof(ScreenClothesShop), "pantsAnimator", 0, typeof(Image)),
 		(typeof(ScreenClothesShop), "shoesAnimator", 0, typeof(Image)), (typeof(ButtonBadgeInfo), "spritesBadgesUnlocked", 3, null),
 		(typeof(ButtonBadgeInfo), "spritesBadgesLocked", 3, null), (typeof(ContainerWorkshopStageInfo), "spritesBadges", 4, null),
-		(typeof(TimeAttackRewardTier), "spritesIconDecoration", 3, null),
+		(typeof(TimeAttackRewardTier), "spritesIconDecoration", 3, null), (typeof(TutorialQuestSystem), "checkMarksQuests", 2, null),
 		(typeof(ScreenWorkshopCreateMode), "spritesWorld", 3, null), (typeof(ScreenWorkshopCreateMode), "buttonsPath", 4, null),
 		(typeof(ScreenWorkshopCreateMode), "iconsButtonsPath", 4, null), (typeof(ScreenWorkshopCreateMode), "buttonsRotate", 2, null),
 		(typeof(ScreenWorkshopCreateMode), "iconsButtonsRotate", 2, null), (typeof(ScreenWorkshopCreateMode), "buttonsStartTime", 2, null),
@@ -107,6 +107,7 @@ public static class SceneGame
 		cameraController.cameraTransform = camera.transform;
 		cameraController._camera = camera.GetComponent<Camera>();
 		Get<GameManager>().cameraTransform = camera.transform;
+		Get<GameManager>().swipeTutorial = true;
 
 		// Canvas, event system, ScreenManager and every screen it holds (a screen that Show activates starts inactive)
 		GameObject canvas = New("Canvas", null, typeof(RectTransform), typeof(Canvas));
@@ -153,6 +154,9 @@ public static class SceneGame
 		items.heartPrefab = Prefabs.Get<ItemDropHeart>("ItemDropHeart");
 		Get<TutorialManager>().pantsClothesStore = Prefabs.Get<ItemDrop>("ItemDropTutorialPants");
 		Get<TutorialManager>().itemAccessoryStore = Prefabs.Get<ItemDrop>("ItemDropTutorialAccessory");
+		// The tutorial's gifts: the pants and the accessory its first step takes away.
+		Prefabs.Get<ItemDropTutorialPants>("ItemDropTutorialPants").itemId = 2;
+		Prefabs.Get<ItemDropTutorialAccessory>("ItemDropTutorialAccessory").itemId = 4;
 		MasterAudio audio = Get<MasterAudio>();
 		audio.musicPlaylists.Add(new Playlist { playlistName = "Dungeon", MusicSettings = Enumerable.Range(1, 9).Select(i => new MusicSetting { songName = "dungeon_" + i }).ToList() });
 		audio.musicPlaylists.Add(new Playlist { playlistName = "DungeonRandom", MusicSettings = Enumerable.Range(1, 3).Select(i => new MusicSetting { songName = "dungeon_random_" + i }).ToList() });
@@ -165,7 +169,8 @@ public static class SceneGame
 		// Locations: the town, checkpoint, stages and rooms, with their prefabs (the managers are awake and found through Instance)
 		GameObject world = New("World", null);
 		SceneLocations.Build(Get<LocationManager>(), world.transform);
-		SceneWorkshop.Build(workshop, Get<LocationManager>(), screenManager.screenWorkshopCreateMode, world.transform);
+		SceneWorkshop.Build(workshop, Get<LocationManager>(), screenManager, world.transform);
+		SceneHouse.Build(Get<HouseEditorManager>(), Get<LocationManager>().town, screenManager.screenHouse, world.transform);
 		world.SetActive(true);
 		eventSystem.SetActive(true);
 		foreach (GameObject go in screens) go.SetActive(!ActivatedByShow(go));
@@ -230,7 +235,7 @@ public static class SceneGame
 			(s.screenClothesShop, s.screenClothesShop.tabsParent, 3), (s.screenAccessoriesShop, s.screenAccessoriesShop.tabsParent, 4), (s.screenShop, s.screenShop.tabsParent, 3) }) {
 			for (int i = 0; i < n; i++) {
 				Transform tab = New("Tab (" + i + ")", tabs, typeof(RectTransform)).transform;
-				foreach ((string name, Type t) in new[] { ("Bg", typeof(Image)), ("Icon", typeof(Image)), ("Text", typeof(TextMeshProUGUI)), ("Text New", typeof(RectTransform)) })
+				foreach ((string name, Type t) in new[] { ("Bg", typeof(Image)), ("Icon", typeof(Image)), ("Text", typeof(TextMeshProUGUI)), ("Text New", typeof(RectTransform)), ("Button", typeof(Button)) })
 					New(name, tab, typeof(RectTransform), t).SetActive(true);
 				tab.gameObject.SetActive(true);
 			}
@@ -239,6 +244,9 @@ public static class SceneGame
 		ScreenDailyReward daily = s.screenDailyReward;
 		daily.containersDailyReward = daily.rewardsLine1.GetComponentsInChildren<ContainerDailyReward>(true).Concat(daily.rewardsLine2.GetComponentsInChildren<ContainerDailyReward>(true)).ToList();
 		New("Locked", s.screenInventory.transform, typeof(RectTransform)).SetActive(true);
+		// The revive screens' video popups are unused in the scene (inactive; Back reads them)
+		s.screenRevive.popupVideo.gameObject.SetActive(false);
+		s.screenReviveWorkshop.popupVideo.gameObject.SetActive(false);
 		// The avatar carousel: the cards are the snap's pages; a page change focuses that collection
 		ScreenBuyAvatar buyAvatar = s.screenBuyAvatar;
 		buyAvatar.parentAvatars = buyAvatar.scrollSnapAvatars.transform;

@@ -34,6 +34,20 @@ public static class SceneLocations
 		locationManager.worldStages = worlds.Select((names, w) => Templates(names, w, templates)).ToList();
 		locationManager.worldStagesHard = worldsHard.Select((names, w) => Templates(names, w, templates)).ToList();
 
+		// The intro cutscene of world 0's second stage, on that stage's red portal and dead tree (its triggers fit the stage's width).
+		Stage intro = locationManager.worldStages[0][1];
+		IntroCutscene cutscene = Child<IntroCutscene>("IntroCutscene", intro.transform);
+		cutscene.redPortal = intro.GetComponentInChildren<RedPortal>(true);
+		cutscene.deadTree = intro.GetComponentInChildren<DeadTree>(true);
+		cutscene.deadTree.introCutscene = cutscene;
+		cutscene.prefabBlueSlime = Prefabs.Get("EnemyBlueSlime");
+		cutscene.prefabRedSlime = Prefabs.Get("EnemyRedSlime");
+		cutscene.positionXToTriggerAnimation1 = 3;
+		cutscene.positionXToTriggerAnimation2 = 6;
+		Extensions.Direction L = Extensions.Direction.Left, R = Extensions.Direction.Right, D = Extensions.Direction.Down;
+		(cutscene.pathEnemy1, cutscene.pathEnemy2, cutscene.pathEnemy3) = (new[] { L, L }, new[] { D, D }, new[] { R, R });
+		(cutscene.secondPathEnemy1, cutscene.secondPathEnemy2, cutscene.secondPathEnemy3) = (new[] { L, R }, new[] { R, L }, new[] { R, L });
+
 		// The dungeon's rooms (first rooms, one difficulty group; chest rooms Down, Down, Left, Left; end rooms Down, Left) and the time attack's stages.
 		DungeonManager dungeon = DungeonManager.Instance;
 		dungeon.parentsStages = new[] { Group("Dungeon first rooms", templates, "DungeonFirst"), Group("Dungeon rooms", templates, "DungeonLeft", "DungeonDown") };

@@ -13,8 +13,16 @@ public static class SceneWorkshop
 	static readonly string[] playTiles = { "PlayerStart", "EnemyRedSlime", "EnemyShooter", "EnemyBlueSlime", "EnemyToyRobot", "EnemyToyCar",
 		"Stone", "PuzzleFloor", "Totem", "SpriteDepthTree", "DestructiblePropBush", "SpriteDepthToyBlocks" };
 
-	public static void Build(WorkshopManager workshop, LocationManager locationManager, ScreenWorkshopCreateMode createMode, Transform parent)
+	public static void Build(WorkshopManager workshop, LocationManager locationManager, ScreenManager screens, Transform parent)
 	{
+		// The stage lists as the scene names them (ButtonRefresh goes by these names); the top list's world dropdown.
+		ScreenWorkshop hub = screens.screenWorkshop;
+		hub.contentMyStages.name = "My Stages";
+		hub.contentNewestStages.name = "Newest Stages";
+		hub.contentRecentPlayedStages.name = "Recent Played Stages";
+		hub.contentTopStages.name = "Top Stages";
+		hub.dropdownTopStagesWorlds.onValueChanged.AddListener(v => hub.DropdownTopStagesChanged());
+		ScreenWorkshopCreateMode createMode = screens.screenWorkshopCreateMode;
 		// The object buttons sit in the scroll lists they pass their drags to.
 		createMode.tabsContentParent.SetParent(createMode.scrollRectObjects.transform, false);
 		createMode.contentObjectsTerrain.SetParent(createMode.scrollRectObjectsTerrain.transform, false);

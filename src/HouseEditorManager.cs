@@ -1230,6 +1230,7 @@ public class HouseEditorManager : MonoBehaviour, IPointerDownHandler, IPointerEn
         }
 
         placedItems = SaveManager.Instance.HouseInventory;
+        itemsInInventory.Clear(); // a new house has just saved its floor and wall here
         if (logEnabled)
         {
             print("HOUSE INVENTORY: " + placedItems);

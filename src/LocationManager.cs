@@ -458,6 +458,7 @@ public class LocationManager : MonoBehaviour
             SaveManager.Instance.currentWorldId = world;
             SaveManager.Instance.currentStageId = next;
         }
+        SaveManager.Instance.SaveProgress();
         ScreenManager.Instance.screenIngame.AnimateProgressSaved();
     }
     #endregion
@@ -482,6 +483,8 @@ public class LocationManager : MonoBehaviour
         }
         if (currentLocation != null && currentLocation.type == Location.Type.Dungeon && type != Location.Type.Dungeon)
             DungeonManager.Instance.EndDungeonPlaylist();
+        if (currentLocation != null && currentLocation.type == Location.Type.PlayerHouse && type != Location.Type.PlayerHouse)
+            LeaveHouse();
 
         currentLocation = location;
         location.type = type;
@@ -502,6 +505,16 @@ public class LocationManager : MonoBehaviour
         if (colorsWorldsBackground != null && colorsWorldsBackground.Length > 0 && currentStage != null && location == currentStage)
             CameraController.Instance._camera.backgroundColor = currentStage.world == World.TestRoom ? colorBackgroundTestRoom : colorsWorldsBackground[Mathf.Clamp((int)currentStage.world - 2, 0, colorsWorldsBackground.Length - 1)];
         hpLost = 0;
+    }
+
+    /// <summary>
+    /// Out of the house its screen closes and the editor stops.
+    /// </summary>
+    private void LeaveHouse()
+    {
+        if (ScreenManager.Instance.IsScreenOpen(ScreenManager.Instance.screenHouse))
+            ScreenManager.Instance.Hide(ScreenManager.Instance.screenHouse);
+        HouseEditorManager.Instance.gameObject.SetActive(false);
     }
 
     private Stage LoadStageCopy(Stage template, Location.Type type)
@@ -544,10 +557,9 @@ public class LocationManager : MonoBehaviour
         BeginStage(stage);
         if (!playingHardStage && currentPlayingWorldId == 0)
         {
+            // The second stage's tutorial opens at the end of its intro cutscene.
             if (currentPlayingStageId == 0)
                 ScreenManager.Instance.screenIngame.LoadFirstTutorial();
-            else if (currentPlayingStageId == 1 && ScreenManager.Instance.screenSecondTutorial != null)
-                ScreenManager.Instance.screenSecondTutorial.Show();
         }
     }
 
@@ -631,7 +643,8 @@ public class LocationManager : MonoBehaviour
     public IEnumerator RespawnOnCheckpoint()
     {
         yield return new WaitForSeconds(0.5f);
-        GameManager.Instance.player.RecoverHP();
+        // Up again with full hearts (Reset ends the death state).
+        GameManager.Instance.player.Reset();
         currentPlayingStageId = stageIdWhenReachCheckpoint;
         yield return MoveToCheckpoint(false);
     }
@@ -661,6 +674,8 @@ public class LocationManager : MonoBehaviour
 
     public IEnumerator SkipStage()
     {
+        // A free skip (ScreenIngame.ButtonSkip) pauses the game right after starting this.
+        yield return null;
         Time.timeScale = 1;
         yield return FadeOut(0.4f);
         currentStage.completed = false;
@@ -768,7 +783,8 @@ public class LocationManager : MonoBehaviour
         if (fadeDuration > 0 && !instant)
             yield return FadeOut(fadeDuration);
         GameManager.Instance.timeAttackMode = false;
-        if (resetPlayer)
+        // A player who died (a workshop stage left from its revive screen) comes back up too.
+        if (resetPlayer || GameManager.Instance.player.dead)
         {
             GameManager.Instance.player.Reset();
             GameManager.Instance.player.RecoverHP();
@@ -815,10 +831,22 @@ public class LocationManager : MonoBehaviour
             SetLastPosition();
         SetLocation(building, building.type);
         if (building.type == Location.Type.PlayerHouse)
+        {
+            HouseEditorManager.Instance.gameObject.SetActive(true);
             HouseEditorManager.Instance.LoadHouse();
-        BuildingExit exit = building.GetComponentInChildren<BuildingExit>(true);
+            if (!ScreenManager.Instance.IsScreenOpen(ScreenManager.Instance.screenHouse))
+                ScreenManager.Instance.ShowUpon(ScreenManager.Instance.screenHouse);
+        }
+        // The house's exit is its current room's (the house the editor just loaded).
+        BuildingExit exit = building.type == Location.Type.PlayerHouse ? ((PlayerHouseRoom)currentLocation).buildingExit : building.GetComponentInChildren<BuildingExit>(true);
         if (exit != null)
             GameManager.Instance.player.SetPosition(new Vector2(exit.currentPosIndex[0] + 0.5f, -exit.currentPosIndex[1] + 1.5f), new int[] { exit.currentPosIndex[0], exit.currentPosIndex[1] - 1 });
+        // The town tutorial's gift waits in the store it sends the player to, until taken.
+        TutorialManager tutorial = TutorialManager.Instance;
+        if (building == town.buildingEntranceClothesStore && tutorial.activeTutorial == TutorialManager.TutorialName.VisitClothesStore && !PlayerEquipmentManager.Instance.IsEquipmentOwned(PlayerEquipment.Category.Pants, ((ItemDropTutorialPants)tutorial.pantsClothesStore).itemId) && GetCollectibleTileId(new int[] { 5, 6 }) == null)
+            tutorial.DropPants();
+        if (building == town.buildingEntranceAccessories && tutorial.activeTutorial == TutorialManager.TutorialName.VisitAccessories && !PlayerEquipmentManager.Instance.IsEquipmentOwned(PlayerEquipment.Category.Accessory, ((ItemDropTutorialAccessory)tutorial.itemAccessoryStore).itemId) && GetCollectibleTileId(new int[] { 3, 6 }) == null)
+            tutorial.DropAccessory();
         FadeIn();
     }
 
@@ -904,12 +932,28 @@ public class LocationManager : MonoBehaviour
         FadeIn();
     }
 
+    /// <summary>
+    /// Visits a friend's house (from the own house, or the next one from a friend's): the player
+    /// stands at its exit, the house screen shows the visit buttons and the friend's id.
+    /// </summary>
     public IEnumerator MoveToFriendHouse(HouseEditorManager.FriendHouseInfo friendHouseInfo)
     {
         yield return FadeOut(0.3f);
-        if (currentLocation.type != Location.Type.PlayerHouse || currentLocation == lastPosition.location)
+        HouseEditorManager editor = HouseEditorManager.Instance;
+        Location from = currentLocation;
+        if (editor.loadedFriendHouse == null || from != editor.loadedFriendHouse.CurrentRoom)
             SetLastPosition();
-        HouseEditorManager.Instance.LoadFriendHouse(friendHouseInfo);
+        editor.LoadFriendHouse(friendHouseInfo);
+        from.gameObject.SetActive(false);
+        PlayerHouseRoom room = (PlayerHouseRoom)currentLocation;
+        CameraController.Instance.SetCameraLimits(room.minCameraPosition, room.maxCameraPosition, room.fixCameraOnTop, false);
+        int[] exit = room.buildingExit.currentPosIndex;
+        GameManager.Instance.player.SetPosition(new Vector2(exit[0] + 0.5f, -exit[1] + 1.5f), new int[] { exit[0], exit[1] - 1 });
+        ScreenHouse screen = ScreenManager.Instance.screenHouse;
+        screen.HideAllVisitFriendsContent();
+        screen.SetEnableMainButtons(false);
+        screen.SetEnableVisitFriendButtons(true);
+        screen.textFriendId.text = friendHouseInfo.playerIdBase36;
         FadeIn();
     }
 
@@ -918,18 +962,26 @@ public class LocationManager : MonoBehaviour
         yield return FadeOut(0.3f);
         SetLocation(lastPosition.location, lastPosition.location.type);
         GameManager.Instance.MovePlayerToLastPosition();
+        ScreenManager.Instance.screenHouse.SetEnableVisitFriendButtons(false);
+        ScreenManager.Instance.screenHouse.SetEnableMainButtons(true);
         FadeIn();
     }
 
     /// <summary>
-    /// Reloads the house after an upgrade, player where he stood.
+    /// The house grows one size (the upgrade is paid): saved, reloaded, the player where he stood.
     /// </summary>
     public IEnumerator UpgradeHouse()
     {
         yield return FadeOut(0.3f);
-        SetLastPosition();
-        HouseEditorManager.Instance.LoadHouse();
-        GameManager.Instance.MovePlayerToLastPosition();
+        HouseEditorManager editor = HouseEditorManager.Instance;
+        editor.currentHouseSize = System.Math.Min(editor.currentHouseSize + 1, editor.prefabHouses.Length - 1);
+        editor.currentHouseUpgraded++;
+        editor.SaveEdit();
+        Player player = GameManager.Instance.player;
+        int[] index = player.currentPosIndex;
+        Vector3 position = player.cachedTransform.localPosition;
+        editor.LoadHouse();
+        player.SetPosition(position, index);
         FadeIn();
     }
     #endregion

@@ -89,6 +89,12 @@ public class Player : PlayerFriend
         if (dead || InputManager.Instance.releasedTouch)
             return;
         qtyMovesInSequence++;
+        // First stage's "keep pressing to keep walking": three steps in a row complete its quest.
+        if (GameManager.Instance.keepPressingTutorial && qtyMovesInSequence >= 3)
+        {
+            GameManager.Instance.keepPressingTutorial = false;
+            ScreenManager.Instance.screenFirstTutorial.tutorialFirstLevel.SetQuestCompleted(0);
+        }
         TryMove(InputManager.Instance.direction);
     }
 

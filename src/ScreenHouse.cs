@@ -685,7 +685,7 @@ public class ScreenHouse : MonoBehaviour, IScreen
     public void CancelBuy()
     {
         // Editing comes back only while the upgrade panel is not showing.
-        if (contentUpgradeHouse.gameObject.activeSelf == false)
+        if (contentUpgradeHouse.gameObject.activeInHierarchy == false)
         {
             HouseEditorManager.Instance.SetEnabledHouseEdit(true);
             HouseEditorManager.Instance.SetEnabledHouseMove(true);

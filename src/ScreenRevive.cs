@@ -199,8 +199,7 @@ public class ScreenRevive : MonoBehaviour, IScreen
     {
         if(!ScreenManager.Instance.Animating)
         {
-            ScreenManager.Instance.Hide(this);
-            WorkshopManager.Instance.AbortStagePlay();
+            ButtonSkip();
         }
     }
 

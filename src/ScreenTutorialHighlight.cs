@@ -40,6 +40,10 @@ public class ScreenTutorialHighlight : MonoBehaviour
 	{
 		Action action = onClick;
 		onClick = null;
-		action?.Invoke();
+		if (action == null)
+			return;
+		action();
+		// Each highlighted press moves the town tutorial on to its next step.
+		TutorialManager.Instance.AdvanceTutorial();
 	}
 }

@@ -6,6 +6,8 @@ using Xunit;
 /// <summary>Energy, daily reward, timed chest, the clothes, accessories and avatar shops, the inventory.</summary>
 public class MoneyTests
 {
+	public MoneyTests() { Session.NewWorld(); }
+
 	// A fresh save: pick a character, then the map's "back to town" (1 energy) from the first stage.
 	const string Town = "wait 3\ncall ScreenCharacterSelect SelectCharacter 0\ncall ScreenCharacterSelect ButtonConfirm\nwait 3\n" +
 		"call ScreenIngame ButtonMap\nwait 1\ncall ScreenMap ButtonBackToTown\nwait 0.5\ncall ScreenPopup ButtonYes\nwait 3";

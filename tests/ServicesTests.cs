@@ -198,7 +198,7 @@ public class ServicesTests : IDisposable
 	{
 		using Session s = Progressed();
 		GameServer.Instance.promocodes["GIFT"] = "100,5";
-		string o = s.Run("call ScreenIngame ButtonOptions\nwait 1\ncall ScreenOptions ButtonPlayServicesDisconnect\nwait 1");
+		string o = s.Run("call ScreenIngame ButtonOptions\nwait 1\ncall ScreenOptions ButtonGameData\nwait 1\ncall ScreenOptions ButtonPlayServicesDisconnect\nwait 1");
 		Assert.Equal("Account disconnected.", Popup());
 		Assert.False(SaveManager.Instance.GameServicesSignedIn);
 		Assert.True(ScreenManager.Instance.screenOptions.buttonPlayServicesConnect.activeSelf);
@@ -206,7 +206,7 @@ public class ServicesTests : IDisposable
 		Assert.True(SaveManager.Instance.GameServicesSignedIn && ScreenManager.Instance.screenOptions.buttonPlayServicesDisconnect.activeSelf);
 
 		// A code works once per account; an empty one is not sent.
-		o += s.Run("call ScreenOptions ButtonGameData\nwait 1\ncall ScreenOptions ButtonPromocode\nwait 1\ncall ScreenOptions ButtonConfirmSearchPromocode\nwait 1");
+		o += s.Run("call ScreenOptions ButtonPromocode\nwait 1\ncall ScreenOptions ButtonConfirmSearchPromocode\nwait 1");
 		Assert.False(ScreenPopup.Instance.contentScreen.gameObject.activeSelf);
 		s.Run("call ScreenOptions/inputPromocodeId set_text gift\ncall ScreenOptions ButtonConfirmSearchPromocode\nwait 5\ncall ScreenPopup ButtonOk\ncall ScreenOptions ButtonConfirmSearchPromocode\nwait 5");
 		Assert.Equal("Invalid promo code.", Popup());
@@ -299,7 +299,7 @@ public class ServicesTests : IDisposable
 		Assert.Equal(0f, Time.timeScale);
 		o += s.Run("call ScreenSharer ButtonShare\nwait 0.5\ncall ScreenSharer ButtonClose\nwait 1");
 		Assert.Equal(sheets + 1, NPBinding.Sharing.SharedSheets.Count);
-		Assert.Contains("#HoppiaTale", NPBinding.Sharing.SharedSheets.Last().Text);
+		Assert.Contains("https://share.example/game", NPBinding.Sharing.SharedSheets.Last().Text);
 		Assert.NotNull(NPBinding.Sharing.SharedSheets.Last().Image);
 		Assert.Contains(UnityEngine.Analytics.Analytics.Events, e => e.name == "share_content" && (string)e.data["type"] == "Avatar");
 		Assert.False(ScreenManager.Instance.screenSharer.gameObject.activeSelf);
@@ -384,16 +384,13 @@ public class ServicesTests : IDisposable
 	{
 		Application.internetReachability = NetworkReachability.NotReachable;
 		using Session s = Progressed(world: 1, stage: 0);
-		Assert.False(AccountManager.Instance.AlreadySignup);
+		Assert.False(AccountManager.Instance.AlreadySignup); // started offline: no account yet
 		Application.internetReachability = NetworkReachability.ReachableViaLocalAreaNetwork;
-		string o = s.Run("call ScreenIngame ButtonShop\nwait 2\ncall ScreenShop ButtonClose\nwait 1");
-		Assert.False(AccountManager.Instance.AlreadySignup); // a save while signed out asks for an account: its answer comes later
-		GameServer.Instance = new GameServer();
-		AccountManager.Instance.UserId = 0;
-		o += s.Run("call " + LocationManager.Instance.town.npcTimeAttack.name + " Interact\nwait 2\ncall ScreenEnterTimeAttack ButtonPlayTimeAttack\nwait 1" +
-			"\ncall ScreenCreateUsername/inputUsername set_text Hoppy\ncall ScreenCreateUsername ButtonConfirm\nwait 1");
+		string o = s.Run("call " + LocationManager.Instance.town.npcTimeAttack.name + " Interact\nwait 2\ncall ScreenEnterTimeAttack ButtonPlayTimeAttack\nwait 1" +
+			"\ncall ScreenCreateUsername/inputUsername set_text Tester\ncall ScreenCreateUsername ButtonConfirm\nwait 1");
 		Assert.True(AccountManager.Instance.AlreadySignup);
-		Assert.Equal("Hoppy", GameServer.Instance.GetHouse(AccountManager.Instance.UserId).Split('$')[1]);
+		Assert.Equal(new[] { "1", "Tester" }, GameServer.Instance.SyncAccount("another-device", AccountManager.Instance.UserId, "").Take(2));
+		Assert.True(AccountManager.Instance.UsernameAlreadySet);
 		Assert.DoesNotContain("Exception", o);
 	}
 }

@@ -24,6 +24,19 @@ public sealed class Session : IDisposable
 		GameHost.Start();
 	}
 
+	/// <summary>
+	/// A new player in a new world: a server and a store that know nobody, analytics unblocked.
+	/// They outlive a session (a second device, a restart), so each test class starts from here.
+	/// </summary>
+	public static void NewWorld()
+	{
+		GameServer.Instance = new GameServer();
+		VoxelBusters.NativePlugins.Billing.TestAnswersPaid = false;
+		VoxelBusters.NativePlugins.NPBinding.Billing.PurchasedProducts.Clear();
+		AnalyticsManager.blockLogAnalytics = false;
+		Application.internetReachability = NetworkReachability.ReachableViaLocalAreaNetwork;
+	}
+
 	/// <summary>Runs typed commands, one a line; returns what was printed meanwhile.</summary>
 	public string Run(string commands)
 	{
