@@ -14,7 +14,7 @@ public static class Prefabs
 	// Tile id by component class, most derived first.
 	static readonly (Type type, string id)[] ids = {
 		(typeof(Boss), "BO"), (typeof(Enemy), "E"), (typeof(ItemDrop), "IT"), (typeof(Door), "DO"), (typeof(FloorTrap), "FT"),
-		(typeof(PuzzleFloor), "PZF"), (typeof(BuildingExit), "BEX"), (typeof(AnimatedProp), "AP"), (typeof(AnimatedBlock), "AB"),
+		(typeof(PuzzleFloor), "PZF"), (typeof(BuildingExit), "BEX"), (typeof(BuildingEntrance), "BE"), (typeof(AnimatedProp), "AP"), (typeof(AnimatedBlock), "AB"),
 		(typeof(DestructibleProp), "DP"), (typeof(TreasureChest), "TC"), (typeof(Npc), "NPC"), (typeof(Totem), "TO"),
 		(typeof(Stone), "SP1"), (typeof(SlidingStonePuzzle), "SP2"), (typeof(TownPortal), "TP"), (typeof(RedPortal), "RP"),
 		(typeof(LargeBlock), "LB"), (typeof(MinecartObject), "MI"), (typeof(InteractableProp), "IP"), (typeof(CheckpointFloor), "CH"),
@@ -22,11 +22,11 @@ public static class Prefabs
 
 	// Prefabs without a game class of their own: name -> tile id (null: not a tile).
 	static readonly Dictionary<string, string> blanks = new Dictionary<string, string> {
-		{ "PlayerStart", "P" }, { "BuildingEntrance", "BE" }, { "Seed", null }, { "Spawn", null } };
+		{ "PlayerStart", "P" }, { "OreSpawn", "RA" }, { "Seed", null }, { "Spawn", null } };
 
 	/// <summary>
 	/// The prefab of that name: a game class ("EnemyBlueSlime"), optionally followed by values of its enum fields
-	/// and names of its bool fields set true ("DoorRightNextOpen", "ItemDropCoinSilver", "StoreDeskAccessories"), "Block" (a "B" block), or a blank one (PlayerStart, BuildingEntrance, Seed, Spawn).
+	/// and names of its bool fields set true ("DoorRightNextOpen", "ItemDropCoinSilver", "StoreDeskAccessories"), "Block" (a "B" block), or a blank one (PlayerStart, OreSpawn, Seed, Spawn).
 	/// </summary>
 	public static GameObject Get(string name)
 	{
@@ -128,6 +128,9 @@ public static class Prefabs
 				break;
 			case RedPortal r:
 				r.animatorBarrier.gameObject.AddComponent<SpriteRenderer>();
+				break;
+			case ItemDropTrophy t:
+				t.trophyId = 1;
 				break;
 			case EnemySkeletonShooter e:
 				e.prefabProjectile = Get("Projectile").transform;

@@ -90,6 +90,8 @@ public static class SceneGame
 		(typeof(ScreenShop), "textsGemPackPrice", 6, null), (typeof(ScreenShop), "textsGemPackQty", 6, null), (typeof(ScreenShop), "textsCoinPackPrice", 3, null),
 		(typeof(ScreenShop), "textsCoinPackQty", 3, null), (typeof(ScreenShop), "textsSpecialOfferPrice", 7, null), (typeof(ScreenShop), "offers", 8, null),
 		(typeof(ScreenShop), "textsTimeRemaining", 8, null),
+		// The minecart's ore counters: bronze, silver, gold, crystal
+		(typeof(ScreenMinigameMinecart), "textsOres", 4, null), (typeof(ScreenMinigameMinecart), "textsBackOres", 4, null),
 	};
 
 	static readonly string[] Products = { "gempack1", "gempack2", "gempack3", "gempack4", "gempack5", "gempack6", "starterpack",

@@ -36,5 +36,7 @@ public class ItemDropTrophy : ItemDrop
 		MasterAudio.PlaySound3DAtVector3AndForget("misc_item_get", transform.position);
 		ScreenManager.Instance.ShowUpon(ScreenManager.Instance.screenItemEarned);
 		ScreenManager.Instance.screenItemEarned.Set(HouseEditorManager.Instance.GetItemById(DecorationItem.Category.Trophy, trophyId));
+		HouseEditorManager.Instance.AddDecorationToInventory(DecorationItem.Category.Trophy, trophyId, true);
+		HouseEditorManager.Instance.SaveInventory();
 	}
 }

@@ -829,6 +829,12 @@ public class LocationManager : MonoBehaviour
         yield return FadeOut(0.3f);
         if (currentLocation == town)
             SetLastPosition();
+        // A minigame is played by its own character (BackToPlayer brings the hero back) and starts anew on every visit.
+        if (building is Minigame)
+        {
+            GameManager.Instance.player.gameObject.SetActive(false);
+            building.alreadyLoaded = false;
+        }
         SetLocation(building, building.type);
         if (building.type == Location.Type.PlayerHouse)
         {
@@ -899,6 +905,9 @@ public class LocationManager : MonoBehaviour
     {
         yield return FadeOut(0.3f);
         CloseWorkshopScreen();
+        // Every stage starts with the player up (also after dying in the last one) and no revives.
+        GameManager.Instance.player.Reset();
+        GameManager.Instance.qtyRevivesInSequence = 0;
         WorkshopManager.Instance.loadedStageData = stageData;
         WorkshopManager.Instance.currenLoadedStageIndex = index;
         workshopStage.gameObject.SetActive(true);

@@ -34,6 +34,23 @@ public class Minecart : MonoBehaviour
         cachedTransform = transform;
     }
 
+    // A swipe (or an arrow key) turns the cart, as it moves the hero.
+    private void OnEnable()
+    {
+        EventManager.StartListening("Swipe", OnSwipe);
+    }
+
+    private void OnDisable()
+    {
+        EventManager.StopListening("Swipe", OnSwipe);
+    }
+
+    private void OnSwipe()
+    {
+        if (InputManager.Instance.direction != Extensions.Direction.None)
+            direction = InputManager.Instance.direction;
+    }
+
     public void Set(Vector3 localPosition, int[] posIndex)
     {
         cachedTransform.localPosition = localPosition;
@@ -45,8 +62,6 @@ public class Minecart : MonoBehaviour
     {
         if (HP <= 0 || currentPosIndex == null)
             return;
-        if (InputManager.Instance.direction != Extensions.Direction.None)
-            direction = InputManager.Instance.direction;
         timer += Time.deltaTime;
         if (timer < moveTime)
             return;

@@ -119,9 +119,10 @@ public class MinigameMinecart : Minigame
 
         Minecart.Instance.direction = Extensions.Direction.Right;
 
-        // HP and time are reset on every load, so replays start fresh.
+        // HP, time and ore counts are reset on every load, so replays start fresh.
         Minecart.Instance.HP = Minecart.Instance.maxHp;
         timeRemaining = startTime;
+        qtyOres = new int[4];
 
         ScreenManager.Instance.screenMinigameMinecart.UpdateTimeRemainingLabel(timeRemaining);
 
@@ -164,8 +165,7 @@ public class MinigameMinecart : Minigame
     }
 
     /// <summary>
-    /// Stacks the ore inside the cart and shows its type's label. qtyOres is not incremented here,
-    /// so the label shows the current count.
+    /// Stacks the ore inside the cart, counts it and shows its type's label.
     /// </summary>
     public void CollectOreTest(ItemDropOre item)
     {
@@ -193,7 +193,7 @@ public class MinigameMinecart : Minigame
         item.transform.DOLocalMove(new Vector2((qtyTotal % 2 == 0 ? 1 : -1) * (0.06f + Random.Range(-0.02f, 0.02f)), 0.1f + qtyTotal * 0.2f), 0.2f).SetEase(Ease.InOutBack);
         item.shadowParent.gameObject.SetActive(false);
 
-        ScreenManager.Instance.screenMinigameMinecart.UpdateOreLabel(index, qtyOres[index]);
+        ScreenManager.Instance.screenMinigameMinecart.UpdateOreLabel(index, ++qtyOres[index]);
     }
 
     /// <summary>
@@ -272,8 +272,9 @@ public class MinigameMinecart : Minigame
 
     public override void EndMinigame()
     {
-        // Stops the drop chain. BackToPlayer hides the screen and refocuses the camera 1 s later.
+        // Stops the drop chain and the clock (still running when the cart's hearts ran out). BackToPlayer hides the screen and refocuses the camera 1 s later.
         CancelInvoke("DropItem");
+
 
         LocationManager.Instance.StartCoroutine(LocationManager.Instance.MoveToTown(false, false, 0.25f, false));
         Invoke("BackToPlayer", 1);

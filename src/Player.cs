@@ -130,6 +130,8 @@ public class Player : PlayerFriend
         }
         if (LocationManager.Instance.GetFloorId(targetPosIndex) == "DO")
             EnterDoor(LocationManager.Instance.GetFloorTransform(targetPosIndex).GetComponent<Door>());
+        if (LocationManager.Instance.GetFloorId(targetPosIndex) == "BE")
+            EnterBuilding(LocationManager.Instance.GetFloorTransform(targetPosIndex));
         EventManager.TriggerEvent("PlayerChangePosition");
     }
 
@@ -147,6 +149,16 @@ public class Player : PlayerFriend
             return;
         canMove = false;
         locationManager.StartCoroutine(locationManager.MoveToStage(door));
+    }
+
+    /// <summary>
+    /// A building entrance leads into its building (the right half of an entrance has no object).
+    /// </summary>
+    private void EnterBuilding(Transform entrance)
+    {
+        BuildingEntrance building = entrance != null ? entrance.GetComponent<BuildingEntrance>() : null;
+        if (building != null && building.building != null)
+            LocationManager.Instance.StartCoroutine(LocationManager.Instance.MoveToBuilding(building.building));
     }
 
     /// <summary>

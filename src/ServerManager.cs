@@ -334,12 +334,18 @@ public class ServerManager : MonoBehaviour
         });
     }
 
+    /// <summary>
+    /// Random stages are played without a row's lock checks: only those of worlds and content the
+    /// player has unlocked are kept.
+    /// </summary>
     public void GetRandomStages()
     {
+        WorkshopManager workshop = WorkshopManager.Instance;
         Request(() => Server.GetRandomStages(UserId), stages =>
         {
-            WorkshopManager.Instance.randomStages = ToStageList(stages, WorkshopStageData.StageType.Random);
-            if (stages.Count > 0)
+            workshop.randomStages = ToStageList(stages, WorkshopStageData.StageType.Random).FindAll(s => workshop.IsWorkshopWorldUnlocked(s.world)
+                && s.contentLevel <= workshop.CurrentWorkshopContentLevel() && workshop.IsContentAvailableInThisVersion(s.contentLevel));
+            if (workshop.randomStages.Count > 0)
                 ScreenManager.Instance.screenWorkshop.PlayRandomStage();
             else
                 ScreenPopup.Instance.ShowPopupOk("Message", "NoStagesFound");

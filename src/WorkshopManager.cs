@@ -294,8 +294,6 @@ public class WorkshopManager : MonoBehaviour
     private void PlayStage(WorkshopStageData stageData, int index)
     {
         ClearStage();
-        GameManager.Instance.player.Reset();
-        GameManager.Instance.qtyRevivesInSequence = 0;
         LocationManager.Instance.StartCoroutine(LocationManager.Instance.MoveToWorkshopStage(stageData, index));
     }
 

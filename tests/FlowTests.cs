@@ -4,6 +4,8 @@ using Xunit;
 
 public class FlowTests
 {
+	public FlowTests() { Session.NewWorld(); }
+
 	static string Presses(string keys) => string.Join("\n", keys.Split(' ').Select(k => "press " + k + "Arrow\nwait 0.4"));
 
 	// Fresh save: pick avatar 2 (after first trying avatar 1) and confirm.
@@ -174,7 +176,7 @@ public class FlowTests
 		finally { s.Dispose(); }
 	}
 
-	// The toy boss stage leads to the treasure room; its chest gives coins and gems, its door leads to the checkpoint and the next world.
+	// The toy boss stage leads to the treasure room; its chest gives coins, its door leads to the checkpoint and the next world.
 	[Fact]
 	public void TreasureRoomAfterTheBossLeadsToTheNextWorld()
 	{

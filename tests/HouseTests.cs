@@ -4,6 +4,8 @@ using Xunit;
 
 public class HouseTests
 {
+	public HouseTests() { Session.NewWorld(); }
+
 	// A returning player in town with coins and gems, then the warp menu's house.
 	static Session InHouse(int coins = 500, int gems = 0)
 	{

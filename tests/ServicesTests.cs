@@ -10,14 +10,7 @@ public class ServicesTests : IDisposable
 	// Each test starts with a clean server, an unpaid store and analytics unblocked (they live for the whole test run).
 	public ServicesTests() { Dispose(); }
 
-	public void Dispose()
-	{
-		GameServer.Instance = new GameServer();
-		Billing.TestAnswersPaid = false;
-		NPBinding.Billing.PurchasedProducts.Clear();
-		AnalyticsManager.blockLogAnalytics = false;
-		Application.internetReachability = NetworkReachability.ReachableViaLocalAreaNetwork;
-	}
+	public void Dispose() { Session.NewWorld(); }
 
 	// A save past the tutorial stages (the shop is closed before world 0 stage 3) and the town tutorial, started again on it.
 	static Session Progressed(int gems = 0, int world = 0, int stage = 3, bool visitedTown = true)

@@ -9,8 +9,11 @@ public class WorkshopTests
 	// A 3x3 Forest stage: the player at (1, 1), a red slime at (3, 1).
 	const string SlimeStage = "2|3,3|_0,0,2,0,//_1,1,2,0,//////";
 
+	// A 3x3 Forest stage: the player in the middle, four blue slimes around walking into it.
+	const string DeathStage = "2|3,3|/_1,3,1,0,3//_1,3,1,0,1/_0,0,1,0,/_1,3,1,0,0//_1,3,1,0,2/";
+
 	const string ToWorkshop = "wait 5\ncall ScreenDailyReward ButtonClose\nwait 1\ncall ScreenWarp ButtonWorkshop\nwait 2\npress UpArrow\nwait 2\n";
-	static readonly string KillSlime = "wait 1.5\n" + string.Concat(System.Linq.Enumerable.Repeat("press RightArrow\nwait 0.5\n", 6)) + "wait 2\n";
+	static readonly string KillSlime = "wait 1.5\n" + string.Concat(Enumerable.Repeat("press RightArrow\nwait 0.5\n", 6)) + "wait 2\n";
 
 	// A player who reached the Toy world (the workshop opens after the Forest's stage), on a server of its own.
 	static Session Start(params string[] otherPlayersStages) => Start(1, otherPlayersStages);
@@ -19,21 +22,43 @@ public class WorkshopTests
 	{
 		GameServer.Instance = new GameServer();
 		foreach (string stage in otherPlayersStages)
-			GameServer.Instance.SaveStage(new GameServerStage { userId = 999, username = "Ana", world = 2, stringStage = stage, width = 3, height = 3, qtyEnemies = 1 });
+			Seed(stage);
 		string folder = Path.Combine(Path.GetTempPath(), "game-test-" + Guid.NewGuid().ToString("N"));
 		Directory.CreateDirectory(folder);
 		File.WriteAllText(Path.Combine(folder, "PlayerPrefs.json"), "{\"CurrentWorldId\":" + worldId + ",\"CurrentStageId\":3,\"VisitedTown\":1}");
 		return new Session(folder);
 	}
 
+	// A 3x3 stage of that world (Forest 2, Toy 3, Cave 4) by that user, straight onto the server; its id.
+	static int Seed(string stage, int world = 2, int userId = 999) => GameServer.Instance.SaveStage(new GameServerStage { userId = userId, username = "Ana",
+		world = world, contentLevel = world - 2, stringStage = world + stage.Substring(1), width = 3, height = 3, qtyEnemies = 1 });
+
+	// The play button of the stage list's row showing the stage of that id.
+	static string PlayRow(string list, int stageId)
+	{
+		var rows = Engine.Objects.Where(g => g.name == "ContainerWorkshopStageInfo(Clone)" && g.transform.parent.name == list).ToList();
+		return list + "/ContainerWorkshopStageInfo(Clone)[" + rows.FindIndex(g => g.GetComponent<ContainerWorkshopStageInfo>().workshopStageData.stageID == stageId) + "] ButtonPlayStage";
+	}
+
+	static bool IsOpen(IScreen screen) => ScreenManager.Instance.IsScreenOpen(screen);
+
+	// The screen point of cell (x, y) of the workshop stage.
+	static Vector3 OnScreen(int x, int y) => CameraController.Instance._camera.WorldToScreenPoint(WorkshopManager.Instance.workshopStage.tilemapWorkshopObjects.transform.position + new Vector3(x + 0.5f, -y + 0.5f));
+
+	// A tap on cell (x, y) of the stage in create mode.
+	static string Tap(int x, int y)
+	{
+		Vector3 p = OnScreen(x, y);
+		return $"pointer press {(int)p.x} {(int)p.y}\nwait 0.1\npointer release {(int)p.x} {(int)p.y}\nwait 0.3\n";
+	}
+
 	static string Get(string obj, string member) => Convert.ToString(GameHost.Get(GameHost.Find(obj), member));
 
-	// Drags the first object button of a create-mode tab up out of the list and onto cell (x, y) of the stage.
-	static string Drop(string tab, int x, int y)
+	// Drags the i-th object button of a create-mode tab up out of the list and onto cell (x, y) of the stage.
+	static string Drop(string tab, int x, int y, int i = 0)
 	{
-		Vector3 world = WorkshopManager.Instance.workshopStage.tilemapWorkshopObjects.transform.position + new Vector3(x + 0.5f, -y + 0.5f);
-		Vector3 p = CameraController.Instance._camera.WorldToScreenPoint(world) - (Vector3)WorkshopManager.Instance.distanceFromFingerSelectingItem;
-		string button = tab + "/ButtonWorkshopObject(Clone)", to = (int)p.x + " " + (int)p.y + " " + button;
+		Vector3 p = OnScreen(x, y) - (Vector3)WorkshopManager.Instance.distanceFromFingerSelectingItem;
+		string button = tab + "/ButtonWorkshopObject(Clone)[" + i + "]", to = (int)p.x + " " + (int)p.y + " " + button;
 		return $"pointer press 500 200 {button}\npointer move 500 210 {button}\npointer move 500 300 {button}\npointer move {to}\npointer move {to}\npointer release {to}\nwait 0.5\n";
 	}
 
@@ -140,135 +165,117 @@ public class WorkshopTests
 		Assert.True(ScreenManager.Instance.IsScreenOpen(ScreenManager.Instance.screenDialogue));
 		Assert.Equal(10, SaveManager.Instance.WorkshopTickets);
 	}
-	[Fact]
-	public void Scratch1()
-	{
-		using Session s = Start(SlimeStage, SlimeStage);
-		string o = s.Run(ToWorkshop + "call ScreenWorkshop ButtonStagesList\nwait 1\ncall ScreenWorkshop ButtonMyStages\nwait 2");
-		o += "\n--my: " + WorkshopManager.Instance.myStages.Count + " cur=" + Get("ScreenWorkshop", "currentScreen.name") + " nostage=" + Get("ScreenWorkshop", "contentNoStagesCreated.activeSelf");
-		o += s.Run("call ScreenWorkshop ButtonBack\nwait 1\ncall ScreenWorkshop ButtonRecentPlayedStages\nwait 1");
-		o += "\n--recent: popup=" + Get("ScreenPopup", "textMessage.text");
-		o += s.Run("call ScreenPopup ButtonOk\nwait 1\ncall ScreenWorkshop ButtonTopStages\nwait 2");
-		o += "\n--top: " + WorkshopManager.Instance.allTopStages[0]?.Count + " cur=" + Get("ScreenWorkshop", "currentScreen.name");
-		o += s.Run("call ScreenWorkshop ButtonBack\nwait 1\ncall ScreenWorkshop ButtonDiscoverStages\nwait 1\ncall ScreenWorkshop ButtonConfirmFilterStage\nwait 2");
-		o += "\n--disc: " + WorkshopManager.Instance.filteredStages.Count + " cur=" + Get("ScreenWorkshop", "currentScreen.name");
-		o += s.Run("call ScreenWorkshop ButtonBack\nwait 1\ncall ScreenWorkshop ButtonBack\nwait 1\ncall ScreenWorkshop ButtonRandomStages\nwait 2");
-		o += "\n--random: " + WorkshopManager.Instance.randomStages.Count + " loc=" + LocationManager.Instance.currentLocation.name + " tickets=" + SaveManager.Instance.WorkshopTickets;
-		o += s.Run(KillSlime + "wait 3");
-		o += "\n--done: completed=" + ScreenManager.Instance.IsScreenOpen(ScreenManager.Instance.screenWorkshopStageCompleted) + " recent=" + string.Join(",", SaveManager.Instance.recentPlayedStagesIds);
-		o += s.Run("call ScreenWorkshopStageCompleted ButtonSkipVote\ncall ScreenWorkshopStageCompleted ButtonClose\nwait 2\ncall ScreenWorkshop ButtonStagesList\nwait 1\ncall ScreenWorkshop ButtonRecentPlayedStages\nwait 2");
-		o += "\n--recent2: " + WorkshopManager.Instance.recentPlayedStages.Count + " cur=" + Get("ScreenWorkshop", "currentScreen.name");
-		File.WriteAllText("/tmp/workshop2-out.txt", o);
-	}
-	static string Cell(int x, int y)
-	{
-		Vector3 world = WorkshopManager.Instance.workshopStage.tilemapWorkshopObjects.transform.position + new Vector3(x + 0.5f, -y + 0.5f);
-		Vector3 p = CameraController.Instance._camera.WorldToScreenPoint(world);
-		return (int)p.x + " " + (int)p.y;
-	}
-
-	static string DropAt(string tab, int i, int x, int y)
-	{
-		Vector3 world = WorkshopManager.Instance.workshopStage.tilemapWorkshopObjects.transform.position + new Vector3(x + 0.5f, -y + 0.5f);
-		Vector3 p = CameraController.Instance._camera.WorldToScreenPoint(world) - (Vector3)WorkshopManager.Instance.distanceFromFingerSelectingItem;
-		string button = tab + "/ButtonWorkshopObject(Clone)[" + i + "]", to = (int)p.x + " " + (int)p.y + " " + button;
-		return $"pointer press 500 200 {button}\npointer move 500 210 {button}\npointer move 500 300 {button}\npointer move {to}\npointer move {to}\npointer release {to}\nwait 0.5\n";
-	}
 
 	[Fact]
-	public void Scratch2()
-	{
-		using Session s = Start();
-		string o = s.Run(ToWorkshop + "call ScreenWorkshop ButtonCreateStage\nwait 2\ncall ScreenWorkshopCreateMode ButtonGoToWorldSelection\nwait 1\n"
-			+ "call ScreenWorkshopCreateMode ButtonConfirmPlace\nwait 1\ncall ScreenWorkshopCreateMode ButtonObjects\nwait 1");
-		o += s.Run(DropAt("Villains", 2, 3, 1) + "call ScreenWorkshopCreateMode ButtonAddPathDown\ncall ScreenWorkshopCreateMode ButtonAddPathDown\ncall ScreenWorkshopCreateMode ButtonIncreaseStartTime\ncall ScreenWorkshopCreateMode ButtonIncreaseStartTime\nwait 0.2");
-		WorkshopObjectPrefab slime = WorkshopManager.Instance.selectedWorkshopObject;
-		o += "\n--slime: " + slime?.name + " path=" + string.Join(",", slime.path) + " t=" + slime.startTime + " text=" + Get("ScreenWorkshopCreateMode", "textStartTime.text")
-			+ " pathbtn=" + ScreenManager.Instance.screenWorkshopCreateMode.buttonsPath[0].interactable + " rot=" + ScreenManager.Instance.screenWorkshopCreateMode.buttonsRotate[0].interactable;
-		o += s.Run("call ScreenWorkshopCreateMode ButtonConfirmEditObject\nwait 0.5\n" + DropAt("Villains", 1, 5, 5) + "call ScreenWorkshopCreateMode ButtonRotateRight\nwait 0.2");
-		WorkshopObjectPrefab shooter = WorkshopManager.Instance.selectedWorkshopObject;
-		o += "\n--shooter: " + shooter?.name + " rot=" + shooter.currentRotation + " pathbtn=" + ScreenManager.Instance.screenWorkshopCreateMode.buttonsPath[0].interactable;
-		o += s.Run("call ScreenWorkshopCreateMode ButtonConfirmEditObject\nwait 0.5\ncall ScreenWorkshopCreateMode ButtonTab 2\nwait 0.5\n" + DropAt("Decorations", 0, 6, 2) + "call ScreenWorkshopCreateMode ButtonConfirmEditObject\nwait 0.5");
-		o += "\n--items: " + WorkshopManager.Instance.workshopStage.addedItems.Count + " sel=" + WorkshopManager.Instance.selectedWorkshopObject;
-		o += s.Run("pointer press " + Cell(6, 2) + "\nwait 0.1\npointer release " + Cell(6, 2) + "\nwait 0.5");
-		o += "\n--tapped: sel=" + WorkshopManager.Instance.selectedWorkshopObject?.name + " delbtn=" + Get("ScreenWorkshopCreateMode", "buttonDeleteObject.activeSelf");
-		o += s.Run("call ScreenWorkshopCreateMode ButtonDeleteObject\nwait 0.5");
-		o += "\n--deleted: items=" + WorkshopManager.Instance.workshopStage.addedItems.Count;
-		o += s.Run("call ScreenWorkshopCreateMode ButtonTerrain\nwait 0.5\ncall ButtonWorkshopObjectTerrain(Clone) ButtonObject\nwait 0.2\npointer press " + Cell(4, 4) + "\nwait 0.1\npointer move " + Cell(4, 5) + "\nwait 0.1\npointer move " + Cell(4, 6) + "\nwait 0.1\npointer release " + Cell(4, 6) + "\nwait 0.2");
-		WorkshopStage st = WorkshopManager.Instance.workshopStage;
-		o += "\n--terrain: " + !st.PropIsEmpty(new[] { 4, 4 }) + !st.PropIsEmpty(new[] { 4, 5 }) + !st.PropIsEmpty(new[] { 4, 6 }) + " str=" + st.GetStageString();
-		o += s.Run("call ScreenWorkshopCreateMode ButtonStartTest\nwait 1.5");
-		Enemy e = st.GetComponentsInChildren<EnemyBlueSlime>()[0];
-		o += "\n--test: slime at " + e.transform.position + " idx=" + string.Join(",", e.currentPosIndex);
-		for (int k = 0; k < 16; k++) { s.Run("wait 0.5"); o += "\n--t" + k + ": " + string.Join(",", e.currentPosIndex) + " " + LocationManager.Instance.GetAboveFloorTileData(new[] { 3, 3 }).id; }
-		File.WriteAllText("/tmp/workshop2-out2.txt", o);
-	}
-	const string DeathStage = "2|3,3|/_1,3,1,0,3//_1,3,1,0,1/_0,0,1,0,/_1,3,1,0,0//_1,3,1,0,2/";
-
-	[Fact]
-	public void Scratch3()
-	{
-		using Session s = Start(DeathStage);
-		string o = s.Run(ToWorkshop + "call ScreenWorkshop ButtonStagesList\nwait 1\ncall ScreenWorkshop ButtonNewestStages\nwait 2\ncall ContainerWorkshopStageInfo(Clone) ButtonPlayStage\nwait 2");
-		for (int k = 0; k < 12; k++) { s.Run("wait 1"); o += "\n--t" + k + ": dead=" + GameManager.Instance.player.dead + " hp=" + GameHost.Get(GameManager.Instance.player.gameObject, "hp") + " revive=" + ScreenManager.Instance.IsScreenOpen(ScreenManager.Instance.screenReviveWorkshop); }
-		o += "\n--price " + Get("ScreenReviveWorkshop", "textDiamond.text") + " video=" + Get("ScreenReviveWorkshop", "buttonReviveWithVideo.activeSelf") + " gems=" + SaveManager.Instance.Gems;
-		o += s.Run("call ScreenReviveWorkshop ButtonReviveWithDiamond\nwait 1");
-		o += "\n--nogems popup=" + Get("ScreenPopup", "textMessage.text") + " dead=" + GameManager.Instance.player.dead;
-		File.WriteAllText("/tmp/workshop2-out3.txt", o);
-	}
-	[Fact]
-	public void Scratch4()
-	{
-		using Session s = Start(DeathStage);
-		string o = s.Run(ToWorkshop + "call ScreenWorkshop ButtonStagesList\nwait 1\ncall ScreenWorkshop ButtonNewestStages\nwait 2\ncall ContainerWorkshopStageInfo(Clone) ButtonPlayStage\nwait 6");
-		o += "\n--price " + Get("ScreenReviveWorkshop", "textDiamond.text") + " video=" + Get("ScreenReviveWorkshop", "buttonReviveWithVideo.activeSelf") + " gems=" + SaveManager.Instance.Gems + " tickets=" + SaveManager.Instance.WorkshopTickets;
-		o += s.Run("call ScreenReviveWorkshop ButtonReviveWithDiamond\nwait 1");
-		o += "\n--nogems popup=" + Get("ScreenPopup", "textMessage.text") + " dead=" + GameManager.Instance.player.dead;
-		SaveManager.Instance.Gems = 5;
-		o += s.Run("call ScreenPopup ButtonNo\nwait 1\ncall ScreenReviveWorkshop ButtonReviveWithDiamond\nwait 1");
-		o += "\n--revived dead=" + GameManager.Instance.player.dead + " gems=" + SaveManager.Instance.Gems + " seq=" + GameManager.Instance.qtyRevivesInSequence + " open=" + ScreenManager.Instance.IsScreenOpen(ScreenManager.Instance.screenReviveWorkshop);
-		for (int k = 0; k < 8; k++) { s.Run("wait 1"); o += "\n--t" + k + ": dead=" + GameManager.Instance.player.dead + " revive=" + ScreenManager.Instance.IsScreenOpen(ScreenManager.Instance.screenReviveWorkshop); }
-		o += "\n--price2 " + Get("ScreenReviveWorkshop", "textDiamond.text") + " video=" + Get("ScreenReviveWorkshop", "buttonReviveWithVideo.activeSelf");
-		o += s.Run("call ScreenReviveWorkshop ButtonSkip\nwait 1\ncall ScreenReviveWorkshop ButtonRestart\nwait 2");
-		o += "\n--restart dead=" + GameManager.Instance.player.dead + " tickets=" + SaveManager.Instance.WorkshopTickets + " seq=" + GameManager.Instance.qtyRevivesInSequence + " loc=" + LocationManager.Instance.currentLocation.name + " open=" + ScreenManager.Instance.IsScreenOpen(ScreenManager.Instance.screenReviveWorkshop);
-		o += s.Run("wait 6");
-		o += "\n--dead3 =" + GameManager.Instance.player.dead + " video=" + Get("ScreenReviveWorkshop", "buttonReviveWithVideo.activeSelf") + " price=" + Get("ScreenReviveWorkshop", "textDiamond.text");
-		o += s.Run("wait 5\ncall ScreenReviveWorkshop ButtonMenu\nwait 2");
-		o += "\n--menu workshop=" + ScreenManager.Instance.IsScreenOpen(ScreenManager.Instance.screenWorkshop) + " loc=" + LocationManager.Instance.currentLocation.name + " video=" + GameManager.Instance.canReviveWithVideo;
-		o += s.Run("call ContainerWorkshopStageInfo(Clone) ButtonPlayStage\nwait 6");
-		o += "\n--dead4 =" + GameManager.Instance.player.dead + " video=" + Get("ScreenReviveWorkshop", "buttonReviveWithVideo.activeSelf") + " tickets=" + SaveManager.Instance.WorkshopTickets;
-		o += s.Run("call ScreenReviveWorkshop ButtonReviveWithVideo\nwait 3");
-		o += "\n--video dead=" + GameManager.Instance.player.dead + " seq=" + GameManager.Instance.qtyRevivesInSequence + " withvideo=" + ScreenManager.Instance.screenReviveWorkshop.revivedWithVideo;
-		File.WriteAllText("/tmp/workshop2-out3.txt", o);
-	}
-	[Fact]
-	public void Scratch5()
+	public void BrowseListsLockedStageRefusedRandomAndRecent()
 	{
 		using Session s = Start(SlimeStage);
-		GameServer.Instance.SaveStage(new GameServerStage { userId = 998, username = "Bo", world = 3, stringStage = SlimeStage.Replace("2|", "3|"), width = 3, height = 3, qtyEnemies = 1, contentLevel = 1 });
-		GameServer.Instance.SaveStage(new GameServerStage { userId = 998, username = "Bo", world = 4, stringStage = SlimeStage.Replace("2|", "4|"), width = 3, height = 3, qtyEnemies = 1, contentLevel = 2 });
-		string o = s.Run(ToWorkshop);
-		GameServer.Instance.SaveStage(new GameServerStage { userId = AccountManager.Instance.UserId, world = 2, stringStage = SlimeStage, width = 3, height = 3, qtyEnemies = 1 });
-		o += s.Run("call ScreenWorkshop ButtonStagesList\nwait 1\ncall ScreenWorkshop ButtonMyStages\nwait 2");
-		o += "\n--my: " + WorkshopManager.Instance.myStages.Count + " " + WorkshopManager.Instance.myStages[0].username + " cur=" + Get("ScreenWorkshop", "currentScreen.name");
-		o += s.Run("call ScreenWorkshop ButtonRefresh\nwait 1");
-		o += "\n--refresh popup=" + Get("ScreenPopup", "textMessage.text");
-		o += s.Run("call ScreenPopup ButtonOk\nwait 5\ncall ScreenWorkshop ButtonRefresh\nwait 2");
-		o += "\n--refresh2 my=" + WorkshopManager.Instance.myStages.Count;
-		o += s.Run("call ScreenWorkshop ButtonBack\nwait 1\ncall ScreenWorkshop ButtonNewestStages\nwait 2");
-		o += "\n--newest: " + string.Join(",", WorkshopManager.Instance.newestStages.Select(x => x.stageID + ":" + x.world));
-		o += s.Run("call ContainerWorkshopStageInfo(Clone)[0] ButtonPlayStage\nwait 1");
-		o += "\n--cave popup=" + Get("ScreenPopup", "textMessage.text") + " tickets=" + SaveManager.Instance.WorkshopTickets + " loc=" + LocationManager.Instance.currentLocation.name;
-		o += s.Run("call ScreenPopup ButtonNo\nwait 1\ncall ScreenWorkshop ButtonBack\nwait 1\ncall ScreenWorkshop ButtonTopStages\nwait 2");
-		o += "\n--top0: " + string.Join(",", WorkshopManager.Instance.currentStageList.Select(x => x.stageID + ":" + x.world));
-		o += s.Run("call ScreenWorkshop/dropdownTopStagesWorlds set_value 1\nwait 2");
-		o += "\n--top1: " + string.Join(",", WorkshopManager.Instance.currentStageList.Select(x => x.stageID + ":" + x.world)) + " rows=" + Engine.Objects.Count(g => g.name == "ContainerWorkshopStageInfo(Clone)" && g.activeInHierarchy);
-		o += s.Run("call ScreenWorkshop ButtonBack\nwait 1\ncall ScreenWorkshop ButtonDiscoverStages\nwait 1\ncall ScreenWorkshop ButtonChangePlace 1\ncall ScreenWorkshop ButtonChangePlace 1\ncall ScreenWorkshop ButtonChangePlace 1\ncall ScreenWorkshop ButtonConfirmFilterStage\nwait 2");
-		o += "\n--disc: place=" + Get("ScreenWorkshop", "textPlace.text") + " " + string.Join(",", WorkshopManager.Instance.filteredStages.Select(x => x.stageID + ":" + x.world)) + " cur=" + Get("ScreenWorkshop", "currentScreen.name");
-		o += s.Run("call ScreenWorkshop ButtonChangePlace 1\ncall ScreenWorkshop ButtonConfirmFilterStage\nwait 2");
-		o += "\n--disc2: place=" + Get("ScreenWorkshop", "textPlace.text") + " popup=" + Get("ScreenPopup", "textMessage.text") + " " + string.Join(",", WorkshopManager.Instance.filteredStages.Select(x => x.stageID + ":" + x.world));
-		o += s.Run("call ScreenPopup ButtonOk\nwait 1\ncall ScreenWorkshop ButtonBack\nwait 1\ncall ScreenWorkshop ButtonBack\nwait 1\ncall ScreenWorkshop ButtonRandomStages\nwait 2");
-		o += "\n--random: " + string.Join(",", WorkshopManager.Instance.randomStages.Select(x => x.stageID + ":" + x.world)) + " loaded=" + WorkshopManager.Instance.loadedStageData?.stageID + " tickets=" + SaveManager.Instance.WorkshopTickets + " loc=" + LocationManager.Instance.currentLocation.name;
-		File.WriteAllText("/tmp/workshop2-out5.txt", o);
+		int toy = Seed(SlimeStage, 3), cave = Seed(SlimeStage, 4);
+		s.Run(ToWorkshop + "call ScreenWorkshop ButtonStagesList\nwait 1\ncall ScreenWorkshop ButtonRecentPlayedStages\nwait 1");
+		Assert.Equal(Localization.Get("NoRecentPlayedStages"), Get("ScreenPopup", "textMessage.text"));
+		int mine = Seed(SlimeStage, 2, AccountManager.Instance.UserId);
+
+		// My stages, then a refresh too soon: refused.
+		s.Run("call ScreenPopup ButtonOk\nwait 1\ncall ScreenWorkshop ButtonMyStages\nwait 2\ncall ScreenWorkshop ButtonRefresh\nwait 1");
+		Assert.Equal(new[] { mine }, WorkshopManager.Instance.currentStageList.Select(x => x.stageID));
+		Assert.Equal(Localization.Get("RefreshLevelWait"), Get("ScreenPopup", "textMessage.text"));
+		Assert.Single(WorkshopManager.Instance.myStages);
+		int mine2 = Seed(SlimeStage, 2, AccountManager.Instance.UserId);
+		s.Run("call ScreenPopup ButtonOk\nwait 5\ncall ScreenWorkshop ButtonRefresh\nwait 2");
+		Assert.Equal(new[] { mine, mine2 }, WorkshopManager.Instance.currentStageList.Select(x => x.stageID).OrderBy(x => x));
+
+		// A Cave stage (the player is in the Toy world): the badge popup, no ticket, no play.
+		s.Run("call ScreenPopup ButtonOk\nwait 1\ncall ScreenWorkshop ButtonBack\nwait 1\ncall ScreenWorkshop ButtonNewestStages\nwait 2");
+		s.Run("call " + PlayRow("parentNewestStagesItems", cave) + "\nwait 1");
+		Assert.StartsWith("You need the Cave badge", Get("ScreenPopup", "textMessage.text"));
+		Assert.Equal((10, Location.Type.Town), (SaveManager.Instance.WorkshopTickets, LocationManager.Instance.currentLocation.type));
+
+		// Top stages of the Forest, then of the Toy world (dropdown); Discover in the Toy world.
+		s.Run("call ScreenPopup ButtonNo\nwait 1\ncall ScreenWorkshop ButtonBack\nwait 1\ncall ScreenWorkshop ButtonTopStages\nwait 2");
+		Assert.Equal(new[] { 1, mine, mine2 }, WorkshopManager.Instance.currentStageList.Select(x => x.stageID).OrderBy(x => x));
+		s.Run("call ScreenWorkshop/dropdownTopStagesWorlds set_value 1\nwait 2");
+		Assert.Equal(new[] { toy }, WorkshopManager.Instance.currentStageList.Select(x => x.stageID));
+		s.Run("call ScreenWorkshop ButtonBack\nwait 1\ncall ScreenWorkshop ButtonDiscoverStages\nwait 1\ncall ScreenWorkshop ButtonChangePlace 1\ncall ScreenWorkshop ButtonChangePlace 1\n"
+			+ "call ScreenWorkshop ButtonChangePlace 1\ncall ScreenWorkshop ButtonConfirmFilterStage\nwait 2");
+		Assert.Equal(new[] { toy }, WorkshopManager.Instance.currentStageList.Select(x => x.stageID));
+
+		// Random: another player's stage the player may play (never the Cave one), for a ticket; cleared, it is the recent one.
+		s.Run("call ScreenWorkshop ButtonBack\nwait 1\ncall ScreenWorkshop ButtonBack\nwait 1\ncall ScreenWorkshop ButtonRandomStages\nwait 2");
+		int played = WorkshopManager.Instance.loadedStageData.stageID;
+		Assert.Contains(played, new[] { 1, toy });
+		Assert.DoesNotContain(WorkshopManager.Instance.randomStages, x => x.stageID == cave || x.stageID == played);
+		Assert.Equal(9, SaveManager.Instance.WorkshopTickets);
+		s.Run(KillSlime + "wait 3\ncall ScreenWorkshopStageCompleted ButtonSkipVote\ncall ScreenWorkshopStageCompleted ButtonClose\nwait 2\n"
+			+ "call ScreenWorkshop ButtonStagesList\nwait 1\ncall ScreenWorkshop ButtonRecentPlayedStages\nwait 2");
+		Assert.Equal(new[] { played }, WorkshopManager.Instance.currentStageList.Select(x => x.stageID));
+		Assert.Equal(WorkshopStageData.StageType.RecentPlayed, WorkshopManager.Instance.currentStageList[0].stageType);
+	}
+
+	[Fact]
+	public void ReviveRefusedWithoutGemsThenNextPlayStartsUpAndVideoRevives()
+	{
+		using Session s = Start(DeathStage);
+		s.Run(ToWorkshop + "call ScreenWorkshop ButtonStagesList\nwait 1\ncall ScreenWorkshop ButtonNewestStages\nwait 2\ncall ContainerWorkshopStageInfo(Clone) ButtonPlayStage\nwait 8");
+		Assert.True(IsOpen(ScreenManager.Instance.screenReviveWorkshop));
+
+		// No gems for the 2-gem revive: refused, still dead.
+		s.Run("call ScreenReviveWorkshop ButtonReviveWithDiamond\nwait 1");
+		Assert.Equal(Localization.Get("NotEnoughMoney"), Get("ScreenPopup", "textMessage.text"));
+		Assert.True(GameManager.Instance.player.dead);
+
+		// Back to the menu and played again (a ticket): the player starts up; dead again, a video revives for free.
+		s.Run("call ScreenPopup ButtonNo\nwait 1\ncall ScreenReviveWorkshop ButtonMenu\nwait 2\ncall ContainerWorkshopStageInfo(Clone) ButtonPlayStage\nwait 1.5");
+		Assert.Equal((false, 8), (GameManager.Instance.player.dead, SaveManager.Instance.WorkshopTickets));
+		s.Run("wait 7");
+		Assert.Equal(("2", "True"), (Get("ScreenReviveWorkshop", "textDiamond.text"), Get("ScreenReviveWorkshop", "buttonReviveWithVideo.activeSelf")));
+		s.Run("call ScreenReviveWorkshop ButtonReviveWithVideo\nwait 3");
+		Assert.Equal((false, 0, 1), (GameManager.Instance.player.dead, SaveManager.Instance.Gems, GameManager.Instance.qtyRevivesInSequence));
+	}
+
+	[Fact]
+	public void CreateWithPathStartTimeRotationDeleteAndTerrain()
+	{
+		using Session s = Start();
+		s.Run(ToWorkshop + "call ScreenWorkshop ButtonCreateStage\nwait 2\ncall ScreenWorkshopCreateMode ButtonGoToWorldSelection\nwait 1\n"
+			+ "call ScreenWorkshopCreateMode ButtonConfirmPlace\nwait 1\ncall ScreenWorkshopCreateMode ButtonObjects\nwait 1");
+		ScreenWorkshopCreateMode screen = ScreenManager.Instance.screenWorkshopCreateMode;
+		WorkshopStage stage = WorkshopManager.Instance.workshopStage;
+
+		// A blue slime walking two cells down, 0.2 s late; a shooter turned to face down (it has no path: its path buttons are off).
+		s.Run(Drop("Villains", 3, 1, 2) + "call ScreenWorkshopCreateMode ButtonAddPathDown\ncall ScreenWorkshopCreateMode ButtonAddPathDown\n"
+			+ "call ScreenWorkshopCreateMode ButtonIncreaseStartTime\ncall ScreenWorkshopCreateMode ButtonIncreaseStartTime");
+		Assert.Equal("200ms", screen.textStartTime.text);
+		s.Run("call ScreenWorkshopCreateMode ButtonConfirmEditObject\n" + Drop("Villains", 5, 5, 1) + "call ScreenWorkshopCreateMode ButtonRotateRight");
+		Assert.False(screen.buttonsPath[0].interactable);
+		s.Run("call ScreenWorkshopCreateMode ButtonConfirmEditObject\ncall ScreenWorkshopCreateMode ButtonTab 2");
+
+		// A tree dropped, tapped and deleted; the player can't be deleted.
+		s.Run(Drop("Decorations", 6, 2) + "call ScreenWorkshopCreateMode ButtonConfirmEditObject\n" + Tap(6, 2) + "call ScreenWorkshopCreateMode ButtonDeleteObject\n"
+			+ Tap(1, 1) + "call ScreenWorkshopCreateMode ButtonDeleteObject\ncall ScreenWorkshopCreateMode ButtonCancelEdit");
+		Assert.False(screen.buttonDeleteObject.activeSelf);
+		Assert.Equal(3, stage.addedItems.Count);
+
+		// Walls painted down a drag over three cells, the middle one erased by a tap; no enemy on a wall.
+		Vector3 a = OnScreen(4, 4), b = OnScreen(4, 5), c = OnScreen(4, 6);
+		s.Run("call ScreenWorkshopCreateMode ButtonTerrain\nwait 0.5\ncall ButtonWorkshopObjectTerrain(Clone) ButtonObject\n"
+			+ $"pointer press {a.x} {a.y}\nwait 0.1\npointer move {b.x} {b.y}\nwait 0.1\npointer move {c.x} {c.y}\nwait 0.1\npointer release {c.x} {c.y}\nwait 0.2\n"
+			+ Tap(4, 5) + "call ScreenWorkshopCreateMode ButtonObjects\nwait 0.5\ncall ScreenWorkshopCreateMode ButtonTab 0\n" + Drop("Villains", 4, 4));
+		Assert.Equal((false, true, false), (stage.PropIsEmpty(new[] { 4, 4 }), stage.PropIsEmpty(new[] { 4, 5 }), stage.PropIsEmpty(new[] { 4, 6 })));
+		Assert.Equal(3, stage.addedItems.Count);
+		Assert.Contains("_1,3,1,0.2,33/", stage.GetStageString());
+		Assert.Contains("_1,2,3,0,/", stage.GetStageString());
+
+		// In the test the slime walks its path down and back.
+		s.Run("call ScreenWorkshopCreateMode ButtonStartTest\nwait 1.2");
+		Enemy slime = stage.GetComponentsInChildren<EnemyBlueSlime>()[0];
+		string walked = "3,1";
+		for (int i = 0; i < 24; i++)
+		{
+			s.Run("wait 0.25");
+			string cell = string.Join(",", slime.currentPosIndex);
+			if (!walked.EndsWith(cell))
+				walked += " " + cell;
+		}
+		Assert.StartsWith("3,1 3,2 3,3 3,2 3,1", walked);
 	}
 }
