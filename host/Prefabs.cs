@@ -36,6 +36,16 @@ public static class Prefabs
 			holder = new GameObject("Prefabs").transform;
 			holder.gameObject.SetActive(false);
 		}
+		if (name.Contains(' '))
+		{
+			// A prefab with fields set as a scene sets them on one placed object ("EnemyBlueSlime path=Right,Left startDelay=1").
+			string[] w = name.Split(' ');
+			GameObject basic = Get(w[0]), variant = cache[name] = UnityEngine.Object.Instantiate(basic, holder);
+			variant.name = basic.name;
+			foreach (string[] setting in w.Skip(1).Select(x => x.Split('=')))
+				SceneLocations.Set(variant.GetComponents<MonoBehaviour>().First(m => m.GetType().GetField(setting[0]) != null), setting);
+			return variant;
+		}
 		string cls = name == "Block" ? "SpriteDepth" : name;
 		while (!blanks.ContainsKey(cls) && Game(cls) == null)
 		{

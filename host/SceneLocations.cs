@@ -101,7 +101,7 @@ public static class SceneLocations
 
 	/// <summary>
 	/// An inactive location of that class from Resources/Locations/&lt;layout&gt;: "@ field=value" lines set its fields,
-	/// "key = Prefab" lines name the prefabs of the grid's keys, every other line is a row of the grid.
+	/// "key = Prefab [field=value …]" lines name the prefabs of the grid's keys (with the fields a scene sets on them, arrays comma-separated), every other line is a row of the grid.
 	/// </summary>
 	public static T Make<T>(string layout, Transform parent) where T : Location
 	{
@@ -116,7 +116,7 @@ public static class SceneLocations
 			string[] w = line.Split(new[] { ' ', '\t', '\r' }, StringSplitOptions.RemoveEmptyEntries);
 			if (w.Length == 0 || w[0].StartsWith("#")) continue;
 			if (w[0] == "@") foreach (string setting in w.Skip(1)) Set(location, setting.Split('='));
-			else if (w.Length == 3 && w[1] == "=") keys[w[0]] = w[2];
+			else if (w.Length >= 3 && w[1] == "=") keys[w[0]] = string.Join(" ", w.Skip(2));
 			else rows.Add(w);
 		}
 
@@ -155,9 +155,18 @@ public static class SceneLocations
 		return go.AddComponent<T>();
 	}
 
-	static void Set(object target, string[] setting)
+	public static void Set(object target, string[] setting)
 	{
 		FieldInfo f = target.GetType().GetField(setting[0]);
-		f.SetValue(target, f.FieldType.IsEnum ? Enum.Parse(f.FieldType, setting[1]) : Convert.ChangeType(setting[1], f.FieldType, CultureInfo.InvariantCulture));
+		f.SetValue(target, Parse(f.FieldType, setting[1]));
+	}
+
+	static object Parse(Type t, string value)
+	{
+		if (!t.IsArray) return t.IsEnum ? Enum.Parse(t, value) : Convert.ChangeType(value, t, CultureInfo.InvariantCulture);
+		string[] items = value.Split(',');
+		Array a = Array.CreateInstance(t.GetElementType(), items.Length);
+		for (int i = 0; i < items.Length; i++) a.SetValue(Parse(t.GetElementType(), items[i]), i);
+		return a;
 	}
 }

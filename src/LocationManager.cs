@@ -500,7 +500,9 @@ public class LocationManager : MonoBehaviour
             location.Load();
 
         CameraController.Instance.SetCameraLimits(location.minCameraPosition, location.maxCameraPosition, location.fixCameraOnTop, true);
-        CameraController.Instance.targetTransform = GameManager.Instance.player.cachedTransform;
+        // A minigame's Load points the camera at its own character.
+        if (type != Location.Type.Minigame)
+            CameraController.Instance.targetTransform = GameManager.Instance.player.cachedTransform;
         CameraController.Instance.follow = true;
         if (colorsWorldsBackground != null && colorsWorldsBackground.Length > 0 && currentStage != null && location == currentStage)
             CameraController.Instance._camera.backgroundColor = currentStage.world == World.TestRoom ? colorBackgroundTestRoom : colorsWorldsBackground[Mathf.Clamp((int)currentStage.world - 2, 0, colorsWorldsBackground.Length - 1)];

@@ -274,7 +274,7 @@ public class MinigameMinecart : Minigame
     {
         // Stops the drop chain and the clock (still running when the cart's hearts ran out). BackToPlayer hides the screen and refocuses the camera 1 s later.
         CancelInvoke("DropItem");
-
+        CancelInvoke("DecrementTime");
 
         LocationManager.Instance.StartCoroutine(LocationManager.Instance.MoveToTown(false, false, 0.25f, false));
         Invoke("BackToPlayer", 1);

@@ -67,6 +67,7 @@ public class MinigameTests
 		MinigameMinecart game = Game;
 		Assert.False(GameManager.Instance.player.gameObject.activeSelf);
 		Assert.Equal(("0:15", 3, Extensions.Direction.Right), (Time, Cart.HP, Cart.direction));
+		Assert.Equal(Cart.transform, CameraController.Instance.targetTransform);
 		// Ores fall every 1.5 s on free cells; the cart is steered onto two of them, each counted on its type's label.
 		output += CatchOre(s) + CatchOre(s);
 		int caught = Game.qtyTotal;
