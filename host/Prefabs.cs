@@ -139,6 +139,10 @@ public static class Prefabs
 			case RedPortal r:
 				r.animatorBarrier.gameObject.AddComponent<SpriteRenderer>();
 				break;
+			case FloorSpikeBossForest f:
+				// The spike's rise before it hurts, and how long it stays up.
+				(f.timeToStartDealDamage, f.timeToStopDealDamage) = (0.3f, 0.3f);
+				break;
 			case ItemDropTrophy t:
 				t.trophyId = 1;
 				break;

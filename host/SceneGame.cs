@@ -144,6 +144,8 @@ public static class SceneGame
 		PlayerAvatarManager avatars = Get<PlayerAvatarManager>();
 		avatars.playerAvatarList = Resources.Load<PlayerAvatarList>("PlayerAvatarList");
 		Get<PlayerEquipmentManager>().equipmentLists = Enum.GetNames(typeof(PlayerEquipment.Category)).Select(c => Resources.Load<PlayerEquipmentList>("PlayerEquipment/" + c)).ToArray();
+		// Each mount's prefab, which the player rides (Player.EnterMount instantiates it)
+		foreach (PlayerEquipment mount in Get<PlayerEquipmentManager>().equipmentLists[(int)PlayerEquipment.Category.Mount].equipmentList) mount.prefab = Prefabs.Get("Mount id=" + mount.id);
 		Get<HouseEditorManager>().itemLists = Enum.GetNames(typeof(DecorationItem.Category)).Select(c => Resources.Load<DecorationItemList>("Decorations/" + c)).ToArray();
 		WorkshopManager workshop = Get<WorkshopManager>();
 		workshop.themes = new[] { "TestRoom", "Forest", "Toy", "Cave" }.Select(w => Resources.Load<WorkshopTheme>("Workshop/Themes/" + w)).ToList();

@@ -270,4 +270,91 @@ public class CombatTests
 		Assert.InRange(SaveManager.Instance.Coins - coins, 2, 2 * 37);
 		Assert.DoesNotContain("Exception", s.Output);
 	}
+
+	// The room's exit door of the dungeon, as walking through it leads, until a chest room comes.
+	static void ToChestRoom(Session s)
+	{
+		LocationManager lm = LocationManager.Instance;
+		do
+		{
+			lm.StartCoroutine(lm.MoveToStage(lm.currentStage.doors.First(d => d.stageOrder == Door.StageOrder.Next)));
+			s.Run("wait 1");
+		} while (!lm.currentLocation.name.StartsWith("DungeonChest"));
+	}
+
+	[Fact]
+	public void Pickups_HeartHealsToFull_KeyOpensTheRoom_DungeonChestGrantsItsReward()
+	{
+		using var s = new Session();
+		s.Run(Start + "\ncall LocationManager LoadSpecificLevel 3\nwait 2");
+		// Forest3: hit once by the seed shooter, then the heart at (9, 1): +5, but no more than the full life.
+		s.Run("press RightArrow\nwait 0.3\npress RightArrow\nwait 0.3\npress RightArrow\nwait 0.3\npress RightArrow\nwait 5\ncall Player ToggleInvencible");
+		Assert.Equal(1, Hero.HP);
+		GoTo(s, 9, 1);
+		s.Run("wait 1");
+		Assert.Equal(Hero.maxHp, Hero.HP);
+		Assert.Equal(Hero.maxHp, FullHearts);
+
+		// The dungeon (a ticket), its first room, then a room with a slime and a key at (5, 1).
+		s.Run("call ScreenWorldSelection ButtonPlayDungeon\nwait 3\npress RightArrow\nwait 0.4\npress RightArrow\nwait 0.4\npress RightArrow\nwait 0.4\npress RightArrow\nwait 0.4\npress RightArrow\nwait 2");
+		LocationManager lm = LocationManager.Instance;
+		Stage room = lm.currentStage;
+		Assert.Equal(("DungeonLeft", 1), (room.name, room.qtyKeys));
+		// The slime dead, the key still lying there: the exit stays shut.
+		Assert.Equal(0, Hunt(s));
+		GoTo(s, 5, 2);
+		s.Run("press RightArrow\nwait 1");
+		Assert.Equal(new[] { 5, 2 }, Hero.currentPosIndex);
+		Assert.False(room.completed);
+		Assert.DoesNotContain(room.doors, d => d.stageOrder == Door.StageOrder.Next && d.open);
+		GoTo(s, 5, 1);
+		s.Run("wait 1");
+		Assert.Equal(0, room.qtyKeys);
+		Assert.True(room.completed);
+		Assert.All(room.doors.Where(d => d.stageOrder == Door.StageOrder.Next), d => Assert.True(d.open));
+
+		// A chest room (tier 1): its draw is the shirt 28, granted and saved; the same draw again, owned, turns into its coins.
+		ToChestRoom(s);
+		Assert.Equal(1, DungeonManager.Instance.currentChestRewardLevel);
+		DungeonManager.Instance.currentChestReward = DungeonManager.chestRewardsLv1[0];
+		s.Run("press UpArrow\nwait 0.4\npress UpArrow\nwait 0.4\npress UpArrow\nwait 3\ncall ScreenItemEarned ButtonSkip\nwait 1");
+		Assert.True(PlayerEquipmentManager.Instance.IsEquipmentOwned(PlayerEquipment.Category.Shirt, 28));
+		Assert.True(lm.currentStage.completed);
+		ToChestRoom(s);
+		DungeonManager.Instance.currentChestReward = DungeonManager.chestRewardsLv1[0];
+		s.Run("press UpArrow\nwait 0.4\npress UpArrow\nwait 0.4\npress UpArrow\nwait 3");
+		CollectAll(s);
+		// 2 gold and 10 silver coins.
+		Assert.Equal((2 * 25 + 10 * 5, 0), (SaveManager.Instance.Coins, SaveManager.Instance.Gems));
+		Assert.DoesNotContain("Exception", s.Output);
+		using var again = s.Restart();
+		again.Run("wait 3");
+		Assert.True(PlayerEquipmentManager.Instance.IsEquipmentOwned(PlayerEquipment.Category.Shirt, 28));
+		Assert.Equal(100, SaveManager.Instance.Coins);
+	}
+
+	[Fact]
+	public void Props_PortalsLightUpNearTheHero_TheRedPortalThrowsHimBack()
+	{
+		using var s = new Session();
+		s.Run(Start + "\ncall Player ToggleInvencible");
+		LocationManager lm = LocationManager.Instance;
+		lm.currentPlayingWorldId = 0;
+		lm.currentPlayingStageId = lm.stageIdWhenReachCheckpoint = 0;
+		lm.StartCoroutine(lm.MoveToCheckpoint(true));
+		s.Run("wait 1");
+		// Arrived by the checkpoint's portal: it is lit.
+		Assert.True(lm.checkpoint.townPortal.currentState);
+		lm.playingHardStage = true;
+		s.Run("press DownArrow\nwait 0.4\npress RightArrow\nwait 0.4\npress RightArrow\nwait 0.4\npress RightArrow\nwait 1.5");
+		// ForestHard0: walking into the red portal at (7, 2) he is thrown back and can walk on afterwards.
+		Assert.Equal("ForestHard0", lm.currentLocation.name);
+		GoTo(s, 6, 2);
+		s.Run("press RightArrow\nwait 1.5");
+		Assert.Equal(new[] { 6, 2 }, Hero.currentPosIndex);
+		Assert.Equal("RP", lm.GetAboveFloorId(new[] { 7, 2 }));
+		s.Run("press LeftArrow\nwait 0.5");
+		Assert.Equal(new[] { 5, 2 }, Hero.currentPosIndex);
+		Assert.DoesNotContain("Exception", s.Output);
+	}
 }

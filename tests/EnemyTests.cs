@@ -26,9 +26,9 @@ public class EnemyTests
 
 		// The hero stands on the path's end (3,2): the slime does not walk into him, it attacks him.
 		s.Run("press RightArrow\nwait 0.4\npress RightArrow\nwait 0.4");
-		for (int i = 0; i < 20 && !(slime.currentPosIndex[0] > 3 && Hero.currentPosIndex[1] == 3); i++) s.Run("wait 0.1");
+		for (int i = 0; i < 20 && slime.currentPosIndex[0] == 3; i++) s.Run("wait 0.1");
 		s.Run("press UpArrow\nwait 0.4");
-		Assert.True(Hero.currentPosIndex.SequenceEqual(new[] { 3, 2 }), string.Join(":", Hero.currentPosIndex) + " " + string.Join(":", slime.currentPosIndex) + " " + slime.hp);
+		Assert.Equal(new[] { 3, 2 }, Hero.currentPosIndex);
 		for (int i = 0; i < 100 && lm.hpLost == 0; i++) { Assert.NotEqual(Hero.currentPosIndex, slime.currentPosIndex); s.Run("wait 0.1"); }
 		Assert.Equal(1, lm.hpLost);
 

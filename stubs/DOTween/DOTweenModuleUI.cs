@@ -26,12 +26,12 @@ namespace DG.Tweening
 			return ShortcutExtensions.Float(() => target.alpha, v => target.alpha = v, endValue, duration, target);
 		}
 
-		public static Tweener DOAnchorPos(this RectTransform target, Vector2 endValue, float duration, bool snapping = false)
+		public static Tweener DOAnchorPos(this RectTransform target, Vector2 endValue, float duration)
 		{
 			return ShortcutExtensions.Vector(() => target.anchoredPosition, v => target.anchoredPosition = v, endValue, duration, target);
 		}
 
-		public static Tweener DOAnchorPosX(this RectTransform target, float endValue, float duration, bool snapping = false)
+		public static Tweener DOAnchorPosX(this RectTransform target, float endValue, float duration)
 		{
 			return ShortcutExtensions.Float(() => target.anchoredPosition.x, x => target.anchoredPosition = new Vector2(x, target.anchoredPosition.y), endValue, duration, target);
 		}
@@ -41,12 +41,12 @@ namespace DG.Tweening
 			return ShortcutExtensions.Float(() => target.anchoredPosition.y, y => target.anchoredPosition = new Vector2(target.anchoredPosition.x, y), endValue, duration, target);
 		}
 
-		public static Tweener DOValue(this Slider target, float endValue, float duration, bool snapping = false)
+		public static Tweener DOValue(this Slider target, float endValue, float duration)
 		{
 			return ShortcutExtensions.Float(() => target.value, v => target.value = v, endValue, duration, target);
 		}
 
-		public static Tweener DOVerticalNormalizedPos(this ScrollRect target, float endValue, float duration, bool snapping = false)
+		public static Tweener DOVerticalNormalizedPos(this ScrollRect target, float endValue, float duration)
 		{
 			return ShortcutExtensions.Float(() => target.verticalNormalizedPosition, v => target.verticalNormalizedPosition = v, endValue, duration, target);
 		}

@@ -21,7 +21,7 @@ namespace DG.Tweening
 			return new Tweener(() => { Color c = get(); return new[] { c.r, c.g, c.b, c.a }; }, v => set(new Color(v[0], v[1], v[2], v[3])), new[] { end.r, end.g, end.b, end.a }, duration, target);
 		}
 
-		public static Tweener DOMove(this Transform target, Vector3 endValue, float duration, bool snapping = false)
+		public static Tweener DOMove(this Transform target, Vector3 endValue, float duration)
 		{
 			return Vector(() => target.position, v => target.position = v, endValue, duration, target);
 		}

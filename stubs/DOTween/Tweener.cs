@@ -41,7 +41,6 @@ namespace DG.Tweening
 		public Tweener SetLoops(int loops) { this.loops = loops == 0 ? 1 : loops; return this; }
 		public Tweener SetLoops(int loops, LoopType loopType) { this.loopType = loopType; return SetLoops(loops); }
 		public Tweener SetId(object id) { this.id = id; return this; }
-		public Tweener SetTarget(object target) { this.target = target; return this; }
 		public Tweener SetUpdate(bool isIndependentUpdate) { unscaled = isIndependentUpdate; return this; }
 		public Tweener OnStart(TweenCallback action) { onStart = action; return this; }
 		public Tweener OnComplete(TweenCallback action) { onComplete = action; return this; }

@@ -11,9 +11,8 @@ namespace Firebase.Analytics
 		public const string ParameterVirtualCurrencyName = "virtual_currency_name";
 		public const string ParameterValue = "value";
 
-		// Host/test-facing: the events logged so far and the screen last set.
+		// Host/test-facing: the events logged so far.
 		public static readonly List<(string name, Parameter[] parameters)> LoggedEvents = new List<(string, Parameter[])>();
-		public static string CurrentScreen;
 		static bool collectionEnabled = true;
 
 		public static void SetAnalyticsCollectionEnabled(bool enabled)
@@ -32,9 +31,6 @@ namespace Firebase.Analytics
 				if (collectionEnabled) LoggedEvents.Add((name, parameters));
 		}
 
-		public static void SetCurrentScreen(string screenName, string screenClass)
-		{
-			CurrentScreen = screenName;
-		}
+		public static void SetCurrentScreen(string screenName, string screenClass) { }
 	}
 }

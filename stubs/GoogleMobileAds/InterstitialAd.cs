@@ -8,9 +8,6 @@ namespace GoogleMobileAds.Api
 		public event EventHandler<EventArgs> OnAdLoaded, OnAdOpening, OnAdClosed;
 		public event EventHandler<AdFailedToLoadEventArgs> OnAdFailedToLoad { add { } remove { } }
 
-		// Host/test-facing: how many times this ad was shown.
-		public int TimesShown { get; private set; }
-
 		public InterstitialAd(string adUnitId) { }
 
 		public void LoadAd(AdRequest request) { OnAdLoaded?.Invoke(this, EventArgs.Empty); }
@@ -19,7 +16,6 @@ namespace GoogleMobileAds.Api
 
 		public void Show()
 		{
-			TimesShown++;
 			OnAdOpening?.Invoke(this, EventArgs.Empty);
 			OnAdClosed?.Invoke(this, EventArgs.Empty);
 		}

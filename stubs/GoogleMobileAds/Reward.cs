@@ -1,11 +1,7 @@
-// Stand-in for GoogleMobileAds.Api.Reward (Google Mobile Ads Unity plug-in): what a watched rewarded video grants.
+// Stand-in for GoogleMobileAds.Api.Reward (Google Mobile Ads Unity plug-in): the event arguments of a watched rewarded video.
 using System;
 
 namespace GoogleMobileAds.Api
 {
-	public class Reward : EventArgs
-	{
-		public string Type { get; set; }
-		public double Amount { get; set; }
-	}
+	public class Reward : EventArgs { }
 }

@@ -22,7 +22,7 @@ namespace GoogleMobileAds.Api
 		{
 			TimesShown++;
 			OnAdOpening?.Invoke(this, EventArgs.Empty);
-			OnAdRewarded?.Invoke(this, new Reward { Type = "reward", Amount = 1 });
+			OnAdRewarded?.Invoke(this, new Reward());
 			OnAdClosed?.Invoke(this, EventArgs.Empty);
 		}
 	}

@@ -6,11 +6,10 @@ namespace NesScripts.Controls.PathFind
 {
 	public class Pathfinding
 	{
-		public enum DistanceType { Euclidean, Manhattan }
+		public enum DistanceType { Manhattan }
 
-		// Manhattan walks in four directions, Euclidean in eight. A step costs its distance (10 straight, 14 diagonal)
-		// times 10 x the entered cell's cost, unless ignorePrices.
-		public static List<Point> FindPath(Grid grid, Point startPos, Point targetPos, DistanceType distance = DistanceType.Euclidean, bool ignorePrices = false)
+		// Manhattan walks in four directions. A step costs its distance (10) times 10 x the entered cell's cost, unless ignorePrices.
+		public static List<Point> FindPath(Grid grid, Point startPos, Point targetPos, DistanceType distance, bool ignorePrices)
 		{
 			List<Point> path = new List<Point>();
 			if (!grid.Walkable(targetPos.x, targetPos.y) || startPos.x < 0 || startPos.y < 0 || startPos.x >= grid.Width || startPos.y >= grid.Height)
@@ -26,8 +25,8 @@ namespace NesScripts.Controls.PathFind
 				Point cur = openList[0];
 				foreach (Point p in openList)
 				{
-					int f = g[p.x, p.y] + Distance(p, targetPos, distance), fc = g[cur.x, cur.y] + Distance(cur, targetPos, distance);
-					if (f < fc || f == fc && Distance(p, targetPos, distance) < Distance(cur, targetPos, distance)) cur = p;
+					int f = g[p.x, p.y] + Distance(p, targetPos), fc = g[cur.x, cur.y] + Distance(cur, targetPos);
+					if (f < fc || f == fc && Distance(p, targetPos) < Distance(cur, targetPos)) cur = p;
 				}
 				openList.Remove(cur);
 				open[cur.x, cur.y] = false;
@@ -41,10 +40,10 @@ namespace NesScripts.Controls.PathFind
 				for (int dx = -1; dx <= 1; dx++)
 					for (int dy = -1; dy <= 1; dy++)
 					{
-						if (dx == 0 && dy == 0 || distance == DistanceType.Manhattan && dx != 0 && dy != 0) continue;
+						if (Math.Abs(dx) + Math.Abs(dy) != 1) continue;
 						Point n = new Point(cur.x + dx, cur.y + dy);
 						if (!grid.Walkable(n.x, n.y) || closed[n.x, n.y]) continue;
-						int cost = g[cur.x, cur.y] + Distance(cur, n, distance) * (ignorePrices ? 1 : (int)(10f * grid.costs[n.x, n.y]));
+						int cost = g[cur.x, cur.y] + Distance(cur, n) * (ignorePrices ? 1 : (int)(10f * grid.costs[n.x, n.y]));
 						if (open[n.x, n.y] && cost >= g[n.x, n.y]) continue;
 						g[n.x, n.y] = cost;
 						parent[n.x, n.y] = cur;
@@ -54,11 +53,6 @@ namespace NesScripts.Controls.PathFind
 			return path;
 		}
 
-		static int Distance(Point a, Point b, DistanceType distance)
-		{
-			int dx = Math.Abs(a.x - b.x), dy = Math.Abs(a.y - b.y);
-			if (distance == DistanceType.Manhattan) return 10 * (dx + dy);
-			return 14 * Math.Min(dx, dy) + 10 * Math.Abs(dx - dy);
-		}
+		static int Distance(Point a, Point b) { return 10 * (Math.Abs(a.x - b.x) + Math.Abs(a.y - b.y)); }
 	}
 }

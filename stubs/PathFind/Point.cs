@@ -10,7 +10,5 @@ namespace NesScripts.Controls.PathFind
 			this.x = x;
 			this.y = y;
 		}
-
-		public override string ToString() { return "(" + x + ", " + y + ")"; }
 	}
 }

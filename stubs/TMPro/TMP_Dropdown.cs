@@ -9,12 +9,7 @@ namespace TMPro
 	public class TMP_Dropdown : Selectable
 	{
 		[System.Serializable]
-		public class OptionData
-		{
-			public string text;
-
-			public OptionData(string text) { this.text = text; }
-		}
+		public class OptionData { }
 
 		[System.Serializable]
 		public class DropdownEvent : UnityEvent<int> { }
@@ -23,7 +18,7 @@ namespace TMPro
 
 		public List<OptionData> options { get; set; } = new List<OptionData>();
 
-		public DropdownEvent onValueChanged { get; set; } = new DropdownEvent();
+		public DropdownEvent onValueChanged { get; } = new DropdownEvent();
 
 		public int value
 		{
@@ -39,7 +34,7 @@ namespace TMPro
 
 		public void AddOptions(List<string> optionList)
 		{
-			foreach (string s in optionList) options.Add(new OptionData(s));
+			foreach (string s in optionList) options.Add(new OptionData());
 		}
 
 		public void ClearOptions()

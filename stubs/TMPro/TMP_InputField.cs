@@ -11,7 +11,7 @@ namespace TMPro
 
 		string m_Text = "";
 
-		public OnChangeEvent onValueChanged { get; set; } = new OnChangeEvent();
+		public OnChangeEvent onValueChanged { get; } = new OnChangeEvent();
 
 		public string text
 		{

@@ -10,12 +10,11 @@ namespace UnityEngine.UI.Extensions
 		[Serializable]
 		public class SelectionPageChangedEvent : UnityEvent<int> { }
 
-		public int StartingScreen;
 		public SelectionPageChangedEvent OnSelectionPageChangedEvent = new SelectionPageChangedEvent();
-		int currentPage = -1;
+		int currentPage;
 		Vector2 dragStart;
 
-		public int CurrentPage { get { return currentPage < 0 ? StartingScreen : currentPage; } }
+		public int CurrentPage { get { return currentPage; } }
 
 		Transform ScreensContainer
 		{

@@ -10,8 +10,6 @@ namespace UnityEngine.Events
 
 		public void AddListener(UnityAction<T0> call) { calls += call; }
 
-		public void RemoveListener(UnityAction<T0> call) { calls -= call; }
-
 		public void Invoke(T0 arg0) { calls?.Invoke(arg0); }
 	}
 }

@@ -1,13 +1,5 @@
-// Stand-in for UnityEngine.UI.Button (Unity UI): its onClick event, invoked by whoever clicks it.
-using UnityEngine.Events;
-
+// Stand-in for UnityEngine.UI.Button (Unity UI): a selectable; its clicks are the host's calls.
 namespace UnityEngine.UI
 {
-	public class Button : Selectable
-	{
-		[System.Serializable]
-		public class ButtonClickedEvent : UnityEvent { }
-
-		public ButtonClickedEvent onClick { get; set; } = new ButtonClickedEvent();
-	}
+	public class Button : Selectable { }
 }

@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.UI.ScrollRect (Unity UI): content, velocity and normalized positions kept as state; drags move nothing.
+// Stand-in for UnityEngine.UI.ScrollRect (Unity UI): content and normalized positions kept as state; velocity stays zero and drags move nothing.
 using UnityEngine.EventSystems;
 
 namespace UnityEngine.UI
@@ -7,7 +7,7 @@ namespace UnityEngine.UI
 	{
 		public RectTransform content;
 
-		public Vector2 velocity { get; set; }
+		public Vector2 velocity { get; }
 
 		public float horizontalNormalizedPosition { get; set; }
 

@@ -14,7 +14,7 @@ namespace UnityEngine.UI
 
 		public float maxValue = 1f;
 
-		public SliderEvent onValueChanged { get; set; } = new SliderEvent();
+		public SliderEvent onValueChanged { get; } = new SliderEvent();
 
 		public virtual float value
 		{

@@ -10,7 +10,7 @@ namespace UnityEngine.UI
 
 		bool m_IsOn;
 
-		public ToggleEvent onValueChanged { get; set; } = new ToggleEvent();
+		public ToggleEvent onValueChanged { get; } = new ToggleEvent();
 
 		public bool isOn
 		{

@@ -1,17 +1,14 @@
-// Stand-in for UnityEngine.Animator (Unity engine): keeps its triggers, speed, controller and the state last played (no state graph, nothing animates).
-using System.Collections.Generic;
-
+// Stand-in for UnityEngine.Animator (Unity engine): keeps its speed, controller and the state last played (no state graph, nothing animates).
 namespace UnityEngine
 {
     public class Animator : Behaviour
     {
-        readonly HashSet<string> triggers = new HashSet<string>();
         string stateName = "";
 
         public float speed { get; set; } = 1f;
         public RuntimeAnimatorController runtimeAnimatorController { get; set; }
 
-        public void SetTrigger(string name) { triggers.Add(name); }
+        public void SetTrigger(string name) { }
 
         public void Play(string stateName) { Play(stateName, -1, 0f); }
         public void Play(string stateName, int layer, float normalizedTime) { this.stateName = stateName; }

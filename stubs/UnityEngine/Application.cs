@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.Application (Unity engine): paths, version, language (host-settable), URL and level loading.
+// Stand-in for UnityEngine.Application (Unity engine): paths, version, language, URL and level loading.
 using System;
 using System.IO;
 
@@ -6,7 +6,7 @@ namespace UnityEngine
 {
 	public class Application
 	{
-		public static SystemLanguage systemLanguage { get; set; } = SystemLanguage.English;
+		public static SystemLanguage systemLanguage { get; } = SystemLanguage.English;
 		public static NetworkReachability internetReachability { get; set; } = NetworkReachability.ReachableViaLocalAreaNetwork;
 		public static int targetFrameRate { get; set; } = -1;
 		public static string version { get { return "1.0"; } }
@@ -30,7 +30,7 @@ namespace UnityEngine
 		[Obsolete] public static AsyncOperation LoadLevelAsync(int index) { return SceneManagement.SceneManager.LoadSceneAsync(index); }
 	}
 
-	public enum NetworkReachability { NotReachable, ReachableViaCarrierDataNetwork, ReachableViaLocalAreaNetwork }
+	public enum NetworkReachability { NotReachable = 0, ReachableViaLocalAreaNetwork = 2 }
 
-	public enum SystemLanguage { English = 10, Portuguese = 28, Spanish = 34, Unknown = 42 }
+	public enum SystemLanguage { English = 10, Portuguese = 28, Spanish = 34 }
 }

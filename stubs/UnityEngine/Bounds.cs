@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.Bounds (Unity engine): an axis-aligned box by centre and size.
+// Stand-in for UnityEngine.Bounds (Unity engine): an axis-aligned box; only its size is kept.
 using System;
 
 namespace UnityEngine
@@ -6,9 +6,9 @@ namespace UnityEngine
     [Serializable]
     public struct Bounds
     {
-        public Vector3 center, size;
+        public Vector3 size;
 
-        public Bounds(Vector3 center, Vector3 size) { this.center = center; this.size = size; }
+        public Bounds(Vector3 center, Vector3 size) { this.size = size; }
 
     }
 }

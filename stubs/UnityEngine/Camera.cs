@@ -5,7 +5,7 @@ namespace UnityEngine
 {
     public class Camera : Behaviour
     {
-        public float orthographicSize { get; set; } = 5f;
+        public float orthographicSize { get; } = 5f;
         public Color backgroundColor { get; set; }
         public RenderTexture targetTexture { get; set; }
 

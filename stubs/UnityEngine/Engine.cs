@@ -21,7 +21,7 @@ namespace UnityEngine
 		internal static double time, unscaledTime;
 		const double Epsilon = 1e-5;
 
-		public static event Action FrameStarted, Updated, FrameEnded, Resetting;
+		public static event Action Updated, FrameEnded, Resetting;
 
 		/// <summary>Set by Application.Quit; the host ends the run when it sees it.</summary>
 		public static bool QuitRequested;
@@ -40,7 +40,6 @@ namespace UnityEngine
 			Time.deltaTime = deltaTime * Time.timeScale;
 			Time.realtimeSinceStartup = (float)unscaledTime;
 			Time.time = (float)time;
-			FrameStarted?.Invoke();
 			LoadPendingScene();
 			foreach (MonoBehaviour mb in behaviours.ToArray())
 				if (mb.enabledState && !mb.started && !mb.destroyed) { mb.started = true; Messages.Run(mb, "Start", null); }
@@ -72,13 +71,6 @@ namespace UnityEngine
 			Resources.loaded.Clear();
 			Input.Clear();
 			Resetting?.Invoke();
-		}
-
-		/// <summary>Sends OnApplicationPause(paused) to the behaviours of active objects.</summary>
-		public static void ApplicationPause(bool paused)
-		{
-			foreach (MonoBehaviour mb in behaviours.ToArray())
-				if (mb.awoken && !mb.destroyed && mb.gameObject.activeInHierarchy) Messages.Run(mb, "OnApplicationPause", paused);
 		}
 
 		static void Each(string message)

@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.Object (Unity engine): names, instance ids, Instantiate (deep copy), Destroy and Unity's "fake null".
+// Stand-in for UnityEngine.Object (Unity engine): names, Instantiate (deep copy), Destroy and Unity's "fake null".
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -13,8 +13,6 @@ namespace UnityEngine
 		internal bool destroyed;
 
 		public virtual string name { get { return objectName; } set { objectName = value; } }
-
-		public int GetInstanceID() { return instanceId; }
 
 		public override string ToString() { return IsAlive(this) ? name + " (" + GetType().FullName + ")" : "null"; }
 		public override bool Equals(object other) { return other is Object o ? this == o : other == null && !IsAlive(this); }

@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.Physics (Unity engine): ray casts against the enabled colliders of active objects, nearest first.
+// Stand-in for UnityEngine.Physics (Unity engine): ray casts against the colliders of active objects, nearest first.
 
 namespace UnityEngine
 {
@@ -11,7 +11,7 @@ namespace UnityEngine
             float best = float.MaxValue;
             foreach (Collider c in Object.FindObjectsOfType<Collider>())
             {
-                if (!c.enabled || (layerMask & (1 << c.gameObject.layer)) == 0) continue;
+                if ((layerMask & (1 << c.gameObject.layer)) == 0) continue;
                 float? d = c.Intersect(ray);
                 if (d == null || d > maxDistance || d >= best) continue;
                 best = d.Value;

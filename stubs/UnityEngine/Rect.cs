@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.Rect (Unity engine): a 2D rectangle.
+// Stand-in for UnityEngine.Rect (Unity engine): a 2D rectangle (nothing reads its values here).
 using System;
 
 namespace UnityEngine
@@ -6,8 +6,6 @@ namespace UnityEngine
     [Serializable]
     public struct Rect
     {
-        public float x, y, width, height;
-
-        public Rect(float x, float y, float width, float height) { this.x = x; this.y = y; this.width = width; this.height = height; }
+        public Rect(float x, float y, float width, float height) { }
     }
 }

@@ -1,11 +1,11 @@
-// Stand-in for UnityEngine.Screen (Unity engine): a 1080x1920 portrait phone screen; the host may set the size.
+// Stand-in for UnityEngine.Screen (Unity engine): a 1080x1920 portrait phone screen.
 namespace UnityEngine
 {
     public static class Screen
     {
-        public static int width { get; set; } = 1080;
-        public static int height { get; set; } = 1920;
-        public static float dpi { get; set; } = 420f;
+        public static int width { get; } = 1080;
+        public static int height { get; } = 1920;
+        public static float dpi { get; } = 420f;
         public static ScreenOrientation orientation { get; set; } = ScreenOrientation.Portrait;
     }
 }

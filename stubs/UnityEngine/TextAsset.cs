@@ -5,6 +5,5 @@ namespace UnityEngine
 	{
 		internal byte[] data;
 		public string text { get { return System.Text.Encoding.UTF8.GetString(data); } }
-		public byte[] bytes { get { return data; } }
 	}
 }

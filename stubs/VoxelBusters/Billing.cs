@@ -52,7 +52,6 @@ namespace VoxelBusters.NativePlugins
 			{
 				t.TransactionState = eBillingTransactionState.FAILED;
 				t.VerificationState = eBillingTransactionVerificationState.FAILED;
-				t.Error = "The payment was not made.";
 			}
 			DidFinishProductPurchaseEvent?.Invoke(t);
 		}

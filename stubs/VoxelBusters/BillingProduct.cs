@@ -5,18 +5,12 @@ namespace VoxelBusters.NativePlugins
 {
 	public class BillingProduct
 	{
-		string localizedPrice;
-
 		public string ProductIdentifier { get; set; }
 		public bool IsConsumable { get; set; }
 		public float Price { get; set; }
-		public string CurrencyCode { get; set; } = "USD";
+		public string CurrencyCode { get; } = "USD";
 
-		// Unless set, the price with its currency code, e.g. "USD 1.99".
-		public string LocalizedPrice
-		{
-			get { return localizedPrice ?? CurrencyCode + " " + Price.ToString("0.00", CultureInfo.InvariantCulture); }
-			set { localizedPrice = value; }
-		}
+		// The price with its currency code, e.g. "USD 1.99".
+		public string LocalizedPrice { get { return CurrencyCode + " " + Price.ToString("0.00", CultureInfo.InvariantCulture); } }
 	}
 }

@@ -12,6 +12,5 @@ namespace VoxelBusters.NativePlugins
 		public eBillingTransactionVerificationState VerificationState { get; set; }
 		public string TransactionReceipt { get; set; }
 		public string RawPurchaseData { get; set; }
-		public string Error { get; set; }
 	}
 }

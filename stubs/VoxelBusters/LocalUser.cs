@@ -5,8 +5,8 @@ namespace VoxelBusters.NativePlugins
 {
 	public class LocalUser
 	{
-		public string Identifier { get; set; } = "local-player";
-		public string Name { get; set; } = "Player";
+		public string Identifier { get; } = "local-player";
+		public string Name { get; } = "Player";
 		public bool IsAuthenticated { get; private set; }
 
 		public void Authenticate(Action<bool, string> _onCompletion)

@@ -4,16 +4,15 @@ using System.Collections.Generic;
 namespace VoxelBusters.NativePlugins
 {
 	[System.Flags]
-	public enum NotificationType { None = 0, Badge = 1, Sound = 2, Alert = 4 }
+	public enum NotificationType { Badge = 1, Sound = 2, Alert = 4 }
 
 	public class NotificationService
 	{
 		// Host/test-facing: copies of the notifications scheduled and not cancelled.
 		public readonly List<CrossPlatformNotification> ScheduledNotifications = new List<CrossPlatformNotification>();
-		public NotificationType RegisteredTypes { get; private set; }
 		int lastId;
 
-		public void RegisterNotificationTypes(NotificationType _notificationTypes) { RegisteredTypes = _notificationTypes; }
+		public void RegisterNotificationTypes(NotificationType _notificationTypes) { }
 
 		// Clears delivered notifications from the tray; scheduled ones stay.
 		public void ClearNotifications() { }
