@@ -16,6 +16,7 @@ public class MountTests
 
 	static Player P => GameManager.Instance.player;
 	static string Equipped => SaveManager.Instance.EquipmentsEquipped;
+	static object StepTime => GameHost.Get(P.gameObject, "currentMoveTime");
 
 	[Fact]
 	public void Mount_EquippedFromBag_Ridden_Changed_Removed_KeptAfterRestart()
@@ -35,7 +36,7 @@ public class MountTests
 		Assert.Same(P.currentMount.transform, P.spritesParent.parent);
 		int x = P.currentPosIndex[0];
 		o += s.Run("press LeftArrow\nwait 0.5");
-		Assert.Equal((x - 1, 0.12f), (P.currentPosIndex[0], P.currentMoveTime)); // a mount's quicker step
+		Assert.Equal((x - 1, (object)0.12f), (P.currentPosIndex[0], StepTime)); // a mount's quicker step
 
 		o += s.Run(Bag + "\ncall ButtonPlayerEquipmentInventory(Clone)[1] ButtonEquipment\nwait 0.3\n" + Close);
 		Assert.Equal((3, "||||||3"), (P.currentMount.playerEquipment.id, Equipped));
@@ -43,7 +44,7 @@ public class MountTests
 
 		o += s.Run(Bag + "\ncall ScreenInventory ButtonRemoveMount\n" + Close);
 		Assert.False(P.mountEnabled);
-		Assert.Equal(("||||||", 0.2f), (Equipped, P.currentMoveTime));
+		Assert.Equal(("||||||", (object)0.2f), (Equipped, StepTime));
 		Assert.Same(P.body, P.spritesParent.parent);
 
 		o += s.Run(Bag + "\ncall ButtonPlayerEquipmentInventory(Clone)[1] ButtonEquipment\nwait 0.3\n" + Close);
