@@ -187,7 +187,11 @@ public class FlowTests
 			SaveManager.Instance.Gems = 5;
 			string output = s.Run(Skip);
 			Assert.Equal("TreasureRoom", Where);
-			output += s.Run(Presses("Right Right Right Up") + "\nwait 3\n" + Presses("Left Left Left") + "\nwait 2");
+			output += s.Run(Presses("Right Right Right Up") + "\nwait 3");
+			// The chest's spill lands at random and may hold the hero up a step on the way back.
+			for (int i = 0; i < 6 && Where == "TreasureRoom"; i++)
+				output += s.Run(Presses("Left") + "\nwait 1");
+			output += s.Run("wait 2");
 			Assert.True(SaveManager.Instance.Coins > 0);
 			Assert.Equal(("Checkpoint", 2, 0), (Where, LocationManager.Instance.currentPlayingWorldId, LocationManager.Instance.currentPlayingStageId));
 			Assert.Equal((2, 0), (SaveManager.Instance.currentWorldId, SaveManager.Instance.currentStageId));
