@@ -69,6 +69,9 @@ public static class SceneLocations
 		locationManager.particleWall = Particle("ParticleWall", parent);
 		locationManager.particleCut = Particle("ParticleCut", parent);
 		locationManager.particleAttack = Particle("ParticleAttack", parent);
+		// Camera backgrounds of the Forest, Toy and Cave worlds, and of the workshop's test room.
+		locationManager.colorsWorldsBackground = new[] { new Color(0.36f, 0.6f, 0.3f), new Color(0.55f, 0.45f, 0.7f), new Color(0.25f, 0.22f, 0.3f) };
+		locationManager.colorBackgroundTestRoom = new Color(0.3f, 0.3f, 0.35f);
 	}
 
 	static Stage[] Templates(string[] names, int world, Transform templates)

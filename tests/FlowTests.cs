@@ -32,20 +32,13 @@ public class FlowTests
 		return output;
 	}
 
-	// A fresh install: a new save and a server that has not seen this player (no cloud save to choose from).
-	static Session Fresh()
-	{
-		GameServer.Instance = new GameServer();
-		return new Session();
-	}
-
 	static string Where => LocationManager.Instance.currentLocation.name;
 	static int[] PlayerCell => (int[])GameManager.Instance.player.currentPosIndex.Clone();
 
 	[Fact]
 	public void FirstLaunchPicksAvatarPlaysOnAndResumesSavedStage()
 	{
-		Session s = Fresh();
+		Session s = new Session();
 		try
 		{
 			string output = s.Run("wait 5");
@@ -83,7 +76,7 @@ public class FlowTests
 	[Fact]
 	public void ControlSchemesFromOptionsMoveThePlayerAndAreSaved()
 	{
-		Session s = Fresh();
+		Session s = new Session();
 		try
 		{
 			string output = s.Run(FirstLaunch);
@@ -120,18 +113,7 @@ public class FlowTests
 		return s;
 	}
 
-	static Session InTown(int world, int stage)
-	{
-		Session s = Fresh();
-		s.Run("wait 3");
-		SaveManager.Instance.currentWorldId = world;
-		SaveManager.Instance.currentStageId = stage;
-		SaveManager.Instance.SaveProgress();
-		SaveManager.Instance.VisitedTown = true;
-		s = s.Restart();
-		s.Run("wait 6");
-		return s;
-	}
+	static Session InTown(int world, int stage) => Session.Returning(world, stage);
 
 	// Town (the daily reward closed if it opened) > portal > the stage's button > through the checkpoint's right door.
 	static string ToStage(Session s, int button) => s.Run((ScreenManager.Instance.screenDailyReward.gameObject.activeSelf ? "wait 1\ncall ScreenDailyReward ButtonClose\nwait 1\n" : "") + "call ScreenIngame ButtonTown\nwait 1\ncall ScreenWarp ButtonPortal\nwait 4\ncall ButtonPortalWorldSelection(Clone)[" + button + "] ButtonPortal\nwait 3\n" + Presses("Down Right Right Right") + "\nwait 2");
@@ -247,7 +229,7 @@ public class FlowTests
 	[Fact]
 	public void DeathInTheSecondTutorialStageRestartsItFree()
 	{
-		Session s = Fresh();
+		Session s = new Session();
 		try
 		{
 			string output = s.Run(FirstLaunch) + ClearAndExit(s);

@@ -9,13 +9,7 @@ public class HouseTests
 	// A returning player in town with coins and gems, then the warp menu's house.
 	static Session InHouse(int coins = 500, int gems = 0)
 	{
-		Session s = new Session();
-		s.Run("wait 3");
-		SaveManager.Instance.currentWorldId = 1;
-		SaveManager.Instance.SaveProgress();
-		SaveManager.Instance.VisitedTown = true;
-		s = s.Restart();
-		s.Run("wait 6");
+		Session s = Session.Returning(1);
 		SaveManager.Instance.Coins = coins;
 		SaveManager.Instance.Gems = gems;
 		s.Run("call ScreenIngame ButtonTown\nwait 1\ncall ScreenWarp ButtonHouse\nwait 8");

@@ -9,13 +9,8 @@ public class MinigameTests
 	// A returning player in town (daily reward screen closed).
 	static Session InTown()
 	{
-		Session s = new Session();
-		s.Run("wait 3");
-		SaveManager.Instance.currentWorldId = 1;
-		SaveManager.Instance.SaveProgress();
-		SaveManager.Instance.VisitedTown = true;
-		s = s.Restart();
-		s.Run("wait 6\ncall ScreenDailyReward ButtonClose\nwait 1");
+		Session s = Session.Returning(1);
+		s.Run("call ScreenDailyReward ButtonClose\nwait 1");
 		return s;
 	}
 

@@ -47,28 +47,23 @@ public class MoneyTests
 	[Fact]
 	public void Energy_RefillsEvery30MinutesOfServerTime()
 	{
-		GameServer.Instance = new GameServer();
-		try {
-			var s = new Session();
-			s.Run(Town + "\ncall SaveManager set_Energy 1");
-			GameServer.Instance.clockOffset = TimeSpan.FromMinutes(29);
-			s = s.Restart();
-			s.Run("wait 3");
-			Assert.Equal(1, Save.Energy);
-			Assert.Contains(NPBinding.NotificationService.ScheduledNotifications, n => n.FireDate > DateTime.Now.AddHours(1.9));
-			GameServer.Instance.clockOffset = TimeSpan.FromMinutes(61);
-			s = s.Restart();
-			s.Run("wait 3");
-			Assert.Equal(3, Save.Energy); // two units; the minute over counts toward the next
-			Assert.InRange(EnergySystem.Instance.remainingSecondsToNextRefill, 1700, 1740);
-			GameServer.Instance.clockOffset = TimeSpan.FromHours(5);
-			s = s.Restart();
-			s.Run("wait 3");
-			Assert.Equal(5, Save.Energy);
-			s.Dispose();
-		} finally {
-			GameServer.Instance = new GameServer();
-		}
+		var s = new Session();
+		s.Run(Town + "\ncall SaveManager set_Energy 1");
+		GameServer.Instance.clockOffset = TimeSpan.FromMinutes(29);
+		s = s.Restart();
+		s.Run("wait 3");
+		Assert.Equal(1, Save.Energy);
+		Assert.Contains(NPBinding.NotificationService.ScheduledNotifications, n => n.FireDate > DateTime.Now.AddHours(1.9));
+		GameServer.Instance.clockOffset = TimeSpan.FromMinutes(61);
+		s = s.Restart();
+		s.Run("wait 3");
+		Assert.Equal(3, Save.Energy); // two units; the minute over counts toward the next
+		Assert.InRange(EnergySystem.Instance.remainingSecondsToNextRefill, 1700, 1740);
+		GameServer.Instance.clockOffset = TimeSpan.FromHours(5);
+		s = s.Restart();
+		s.Run("wait 3");
+		Assert.Equal(5, Save.Energy);
+		s.Dispose();
 	}
 
 	[Fact]

@@ -252,6 +252,43 @@ public class ServicesTests : IDisposable
 		Assert.Contains("gems=0\n", cloud);
 	}
 
+	// Started offline (not signed in), behind this game-services user's cloud save: Connect is refused outside the town;
+	// in town the conflict screen opens over the options, and keeping the cloud save loads it for good.
+	[Fact]
+	public void CloudSave_FromOptionsConnect_RefusedOutsideTown_KeepCloudLoadsIt()
+	{
+		using (Session first = Progressed(gems: 40))
+		{
+			SaveManager.Instance.Coins = 700;
+			first.Run("call ScreenIngame ButtonShop\nwait 2\ncall ScreenShop ButtonClose\nwait 1");
+		}
+		Application.internetReachability = NetworkReachability.NotReachable;
+		using Session s = Progressed(gems: 5, stage: 2);
+		Application.internetReachability = NetworkReachability.ReachableViaLocalAreaNetwork;
+		const string connect = "call ScreenIngame ButtonOptions\nwait 1\ncall ScreenOptions ButtonGameData\nwait 1\ncall ScreenOptions ButtonPlayServicesConnect\nwait 1";
+		string o = s.Run(connect);
+		Assert.Equal("Available only in town.", Popup());
+		Assert.False(SaveManager.Instance.GameServicesSignedIn);
+
+		o += s.Run("call ScreenPopup ButtonOk\nwait 1\ncall ScreenOptions ButtonCloseUponScreen\nwait 1\ncall ScreenOptions ButtonClose\nwait 1\n"
+			+ "call ScreenIngame ButtonMap\nwait 1\ncall ScreenMap ButtonBackToTown\nwait 1\ncall ScreenPopup ButtonYes\nwait 3\n" + connect);
+		ScreenSaveOverrideChecker checker = ScreenManager.Instance.screenSaveOverrideChecker;
+		Assert.Equal(checker, ScreenManager.Instance.currentScreen);
+		Assert.Equal(("3", "2"), (checker.textCurrentStageCloud.text, checker.textCurrentStageLocal.text));
+		o += s.Run("call ScreenSaveOverrideChecker ButtonKeepCloud\nwait 2");
+		Assert.Equal("Account connected!", Popup());
+		SaveManager save = SaveManager.Instance;
+		Assert.Equal((0, 3, 40, 700), (save.currentWorldId, save.currentStageId, save.Gems, save.Coins));
+		Assert.Equal("700", ScreenManager.Instance.screenInfoAboveUI.textCoins.text);
+
+		// The next start signs in without a conflict: the cloud save stays.
+		using Session r = s.Restart();
+		o += r.Run("wait 4");
+		Assert.False(ScreenManager.Instance.IsScreenOpen(ScreenManager.Instance.screenSaveOverrideChecker));
+		Assert.Equal((3, 40, 700), (SaveManager.Instance.currentStageId, SaveManager.Instance.Gems, SaveManager.Instance.Coins));
+		Assert.DoesNotContain("Exception", o);
+	}
+
 	[Fact]
 	public void Username_TimeAttackLobby_2To14Characters_RenamesAccountOnServer()
 	{

@@ -37,6 +37,23 @@ public sealed class Session : IDisposable
 		Application.internetReachability = NetworkReachability.ReachableViaLocalAreaNetwork;
 	}
 
+	/// <summary>
+	/// A returning player: a first run reaches the world and stage (the town tutorial done or not), then the
+	/// game starts again on that save.
+	/// </summary>
+	public static Session Returning(int world, int stage = 0, bool visitedTown = true)
+	{
+		Session s = new Session();
+		s.Run("wait 3");
+		SaveManager.Instance.currentWorldId = world;
+		SaveManager.Instance.currentStageId = stage;
+		SaveManager.Instance.SaveProgress();
+		SaveManager.Instance.VisitedTown = visitedTown;
+		s = s.Restart();
+		s.Run("wait 6");
+		return s;
+	}
+
 	/// <summary>Runs typed commands, one a line; returns what was printed meanwhile.</summary>
 	public string Run(string commands)
 	{

@@ -7,17 +7,7 @@ public class TownTests
 	public TownTests() { Session.NewWorld(); }
 
 	// A returning player's save (world reached, town tutorial done or not), started again: the game opens in town.
-	static Session InTown(int world = 1, bool tutorialDone = true)
-	{
-		Session s = new Session();
-		s.Run("wait 3");
-		SaveManager.Instance.currentWorldId = world;
-		SaveManager.Instance.SaveProgress();
-		SaveManager.Instance.VisitedTown = tutorialDone;
-		s = s.Restart();
-		s.Run("wait 6");
-		return s;
-	}
+	static Session InTown(int world = 1, bool tutorialDone = true) => Session.Returning(world, 0, tutorialDone);
 
 	static string Where => LocationManager.Instance.currentLocation.name;
 	static ButtonPortalWorldSelection[] StageButtons => ScreenManager.Instance.screenWorldSelection.contentStages.GetComponentsInChildren<ButtonPortalWorldSelection>();

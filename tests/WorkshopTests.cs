@@ -278,4 +278,22 @@ public class WorkshopTests
 		}
 		Assert.StartsWith("3,1 3,2 3,3 3,2 3,1", walked);
 	}
+	[Fact]
+	public void ShareStage_FromListAndResults_PictureSheetLogged()
+	{
+		using Session s = Start(SlimeStage);
+		int sheets = VoxelBusters.NativePlugins.NPBinding.Sharing.SharedSheets.Count;
+		string o = s.Run(ToWorkshop + "call ScreenWorkshop ButtonStagesList\nwait 1\ncall ScreenWorkshop ButtonNewestStages\nwait 2\ncall ContainerWorkshopStageInfo(Clone) ButtonShare\nwait 2");
+		// The stage drawn in the picture (a copy in front of the share camera), its id on it; the copy is gone once shown.
+		Assert.True(IsOpen(ScreenManager.Instance.screenSharer));
+		Assert.NotNull(ScreenManager.Instance.screenSharer.imageShare.texture);
+		Assert.Equal(Base36.Encode(1), Sharer.Instance.textStageId.text);
+		Assert.Null(Sharer.Instance.shareCameraGame.GetComponentInChildren<WorkshopStage>(true));
+		o += s.Run("call ScreenSharer ButtonShare\nwait 0.5\ncall ScreenSharer ButtonClose\nwait 1\ncall ContainerWorkshopStageInfo(Clone) ButtonPlayStage\nwait 2\n" + KillSlime
+			+ "wait 3\ncall ScreenWorkshopStageCompleted ButtonShareStage\nwait 2\ncall ScreenSharer ButtonShare\nwait 0.5\ncall ScreenSharer ButtonClose\nwait 1");
+		Assert.Equal(sheets + 2, VoxelBusters.NativePlugins.NPBinding.Sharing.SharedSheets.Count);
+		Assert.Equal(new object[] { "CommunityStage", "MyStage" }, UnityEngine.Analytics.Analytics.Events.Where(e => e.name == "share_content").Select(e => e.data["type"]).TakeLast(2));
+		Assert.True(IsOpen(ScreenManager.Instance.screenWorkshopStageCompleted));
+		Assert.DoesNotContain("Exception", o);
+	}
 }

@@ -70,6 +70,7 @@ namespace UnityEngine
 			Time.timeScale = 1f;
 			Resources.loaded.Clear();
 			Input.Clear();
+			Random.Reset();
 			Resetting?.Invoke();
 		}
 
