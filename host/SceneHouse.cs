@@ -2,7 +2,6 @@
 using System.Linq;
 using CreativeSpore.SuperTilemapEditor;
 using UnityEngine;
-using UnityEngine.UI;
 
 public static class SceneHouse
 {

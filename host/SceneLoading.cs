@@ -1,6 +1,5 @@
 // Scene 0 of the build, as Unity would load it: LoadingScene with the loading screen and its slider.
 using UnityEngine;
-using UnityEngine.UI;
 
 public static class SceneLoading
 {

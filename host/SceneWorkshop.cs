@@ -1,5 +1,4 @@
 // The workshop part of scene 1: the workshop stage with the tilemaps WorkshopStage reads, its play tiles and the catalogue's object prefabs.
-using System.Collections.Generic;
 using System.Linq;
 using CreativeSpore.SuperTilemapEditor;
 using UnityEngine;

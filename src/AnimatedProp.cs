@@ -5,11 +5,8 @@ using UnityEngine;
 /// </summary>
 public class AnimatedProp : MonoBehaviour
 {
-    public int[] currentPosIndex;
-
     public void Set(int[] posIndex)
     {
-        currentPosIndex = posIndex;
         foreach (SpriteRenderer spriteRenderer in GetComponentsInChildren<SpriteRenderer>(true))
             spriteRenderer.UpdateSpriteDepth(posIndex[1], 1);
     }

@@ -1,5 +1,3 @@
-using UnityEngine;
-
 /// <summary>
 /// The dead tree beside the intro's red portal ("IP"): walked into, it falls on the portal and
 /// the cutscene destroys it (once).

@@ -26,7 +26,6 @@ public class WorkshopStageData
     }
 
     public int stageID;
-    public int userId;
     public string username;
     public LocationManager.World world;
     public int contentLevel;
@@ -51,7 +50,6 @@ public class WorkshopStageData
 
     public WorkshopStageData(int userId, string username, LocationManager.World world, int contentLevel, string stringStage, int width, int height, bool isPuzzle, int qtyEnemies)
     {
-        this.userId = userId;
         this.username = username;
         this.world = world;
         this.contentLevel = contentLevel;
