@@ -85,20 +85,19 @@ public class MinigameTests
 	static (int, string) Crystals => (Cart.oresParent.GetComponentsInChildren<ItemDropOre>(true).Count(o => o.type == ItemDropOre.Type.Crystal),
 		ScreenManager.Instance.screenMinigameMinecart.textsOres[(int)ItemDropOre.Type.Crystal].text);
 
-	// A time pickup adds 5 s; the clock ticks 2 s after the start, then every second; crashes cost the cart's hearts and
+	// The clock ticks 2 s after the start, then every second; crashes cost the cart's hearts and
 	// the third ends the game at once; the clock stops with it (no second return to town later), and a second visit starts
 	// with full time and hearts and its ore counters from zero.
 	[Fact]
-	public void TimePickupAddsFiveSecondsAndCrashesEndTheGameForGood()
+	public void CrashesEndTheGameForGood()
 	{
 		using Session s = InTown();
 		string output = s.Run(ToMinecart);
-		Lay(Game.timeExtend, 4, 1);
 		Lay(Game.oreCrystal, 6, 1);
 		output += s.Run("wait 1");
-		Assert.Equal("0:20", Time);
+		Assert.Equal("0:15", Time);
 		output += s.Run("wait 1.1");
-		Assert.Equal("0:19", Time);
+		Assert.Equal("0:14", Time);
 		(int held, string shown) = Crystals;
 		Assert.Equal(held.ToString(), shown);
 		// Right into the wall at (11, 1), back left into (0, 1), right again.

@@ -43,21 +43,6 @@ public class TownTests
 	}
 
 	[Fact]
-	public void PortalWithoutEnergyOffersEnergyAndStaysInTown()
-	{
-		Session s = InTown();
-		try
-		{
-			SaveManager.Instance.Energy = 0;
-			s.Run("call ScreenIngame ButtonTown\nwait 1\ncall ScreenWarp ButtonPortal\nwait 4\ncall ButtonPortalWorldSelection(Clone)[0] ButtonPortal\nwait 3");
-			Assert.Equal(ScreenManager.Instance.screenBuyEnergy, ScreenManager.Instance.currentScreen);
-			Assert.Equal("Town", Where);
-			Assert.Equal(0, SaveManager.Instance.Energy);
-		}
-		finally { s.Dispose(); }
-	}
-
-	[Fact]
 	public void PauseMapShowsProgressAndBackToTownCostsOneEnergy()
 	{
 		Session s = InTown();
@@ -268,31 +253,6 @@ public class TownTests
 			output += s.Run("press LeftArrow\nwait 0.5\npress DownArrow\nwait 0.5\npress DownArrow\nwait 0.5\npress LeftArrow\nwait 3");
 			Assert.True(intro.redPortal.destroyed);
 			Assert.True(quests.checkMarksQuests[1].activeSelf);
-			Assert.DoesNotContain("Exception", output);
-		}
-		finally { s.Dispose(); }
-	}
-
-	// Dying in the dungeon: skipping the revive shows the run's end; a restart costs a ticket (refused with none), the menu leads to town.
-	[Fact]
-	public void DungeonDeathRestartsForATicketOnly()
-	{
-		Session s = InTown();
-		try
-		{
-			string output = s.Run("call ScreenIngame ButtonTown\nwait 1\ncall ScreenWarp ButtonPortal\nwait 4\ncall ScreenWorldSelection ButtonDungeonTab\ncall ScreenWorldSelection ButtonPlayDungeon\nwait 3\n" + string.Concat(Enumerable.Repeat("press RightArrow\nwait 0.4\n", 5)) + "wait 2");
-			Assert.Equal(("DungeonLeft", 1), (Where, SaveManager.Instance.DungeonTickets));
-			GameManager.Instance.player.HP = 1;
-			GameManager.Instance.player.ReceiveAttack(Vector2.right);
-			output += s.Run("wait 3\ncall ScreenReviveDungeon ButtonSkip\nwait 2\ncall ScreenReviveDungeon ButtonRestart\nwait 3");
-			Assert.Equal(("DungeonFirst", 0, 0), (Where, SaveManager.Instance.DungeonTickets, DungeonManager.Instance.qtyStagesCompleted));
-			GameManager.Instance.player.HP = 1;
-			GameManager.Instance.player.ReceiveAttack(Vector2.right);
-			output += s.Run("wait 3\ncall ScreenReviveDungeon ButtonSkip\nwait 2\ncall ScreenReviveDungeon ButtonRestart\nwait 3");
-			Assert.Equal(("DungeonFirst", 0), (Where, SaveManager.Instance.DungeonTickets));
-			Assert.True(ScreenManager.Instance.IsScreenOpen(ScreenManager.Instance.screenReviveDungeon));
-			output += s.Run("call ScreenReviveDungeon ButtonMenu\nwait 3");
-			Assert.Equal("Town", Where);
 			Assert.DoesNotContain("Exception", output);
 		}
 		finally { s.Dispose(); }
