@@ -319,14 +319,15 @@ public class BossForestHard : Boss
     {
         yield return new WaitForSeconds(0.4f);
 
-        // Takes the front cell. Occupied cells are skipped and put back at the end of the list,
-        // except "DP" cells, which are allowed as targets.
+        // Takes the front cell. Occupied cells are skipped and removed from the list without being
+        // put back, except "DP" cells, which are allowed as targets. If every remaining cell is
+        // occupied, the index runs past the end of the list.
         int[] posIndexToSpawn = positionsToSpawn[0];
         positionsToSpawn.RemoveAt(0);
         int index = 0;
         while (!LocationManager.Instance.AboveFloorIsEmpty(posIndexToSpawn) && LocationManager.Instance.GetAboveFloorId(posIndexToSpawn) != "DP")
         {
-            positionsToSpawn.Add(posIndexToSpawn);
+            index++;
             posIndexToSpawn = positionsToSpawn[index];
             positionsToSpawn.RemoveAt(index);
         }
@@ -487,7 +488,7 @@ public class BossForestHard : Boss
             int index = 0;
             while (!LocationManager.Instance.AboveFloorIsEmpty(posIndexToSpawn) && LocationManager.Instance.GetAboveFloorId(posIndexToSpawn) != "DP")
             {
-                positionsToSpawn.Add(posIndexToSpawn);
+                index++;
                 posIndexToSpawn = positionsToSpawn[index];
                 positionsToSpawn.RemoveAt(index);
             }

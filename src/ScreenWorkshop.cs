@@ -198,7 +198,7 @@ public class ScreenWorkshop : MonoBehaviour, IScreen
     {
         // 99 sits above any content level, so every badge shows as unlocked. Otherwise badge i is
         // unlocked when i is not above the current content level.
-        int currentContentLevel = SaveManager.Instance.WorkshopUnlocked ? 99 : WorkshopManager.Instance.CurrentWorkshopContentLevel();
+        int currentContentLevel = WorkshopManager.Instance.workshopIsUnlocked ? 99 : WorkshopManager.Instance.CurrentWorkshopContentLevel();
 
         for (int i = 0; i < buttonsBadges.Length; i++)
         {
