@@ -202,7 +202,7 @@ public class DailyRewardManager : MonoBehaviour
     {
         if (canCheckApplicationPause && !paused)
         {
-            // Relies on the declaration order of Tutorial: tutorials up to and including Chef
+            // Relies on the declaration order of Tutorial: tutorials up to and including EndAccessories
             // suppress the popup.
             if (TutorialManager.Instance.activeTutorial != TutorialManager.TutorialName.None && TutorialManager.Instance.activeTutorial <= TutorialManager.TutorialName.EndAccessories)
             {

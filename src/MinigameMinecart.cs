@@ -272,7 +272,7 @@ public class MinigameMinecart : Minigame
 
     public override void EndMinigame()
     {
-        // Stops the drop chain and the clock (still running when the cart's hearts ran out). BackToPlayer hides the screen and refocuses the camera 1 s later.
+        // Stops the drop chain. BackToPlayer hides the screen and refocuses the camera 1 s later.
         CancelInvoke("DropItem");
         CancelInvoke("DecrementTime");
 

@@ -170,7 +170,7 @@ public class ScreenReviveDungeon : MonoBehaviour, IScreen
             textProgress.text = string.Format(Localization.Get("RemainingLevelsToDungeonChest", true), (DungeonManager.qtyStagesBetweenChestRooms - progressToChest));
         }
 
-        // The arrays must hold at least qtyStagesBetweenChest entries.
+        // The arrays must hold at least qtyStagesBetweenChestRooms entries.
         for (int i = 0; i < DungeonManager.qtyStagesBetweenChestRooms; i++)
         {
             imagesStageFilled[i].enabled =i <= progressToChest;

@@ -81,9 +81,14 @@ public class HouseTests
 	{
 		using Session s = InHouse(coins: 40);
 		string saved = SaveManager.Instance.HousePlacedItems;
-		// The throne can't be bought: a balloon, nothing placed.
+		// The throne can't be bought, the armchair waits for the forest's stage 5: a balloon each, nothing placed.
 		string output = s.Run("call ScreenHouse ButtonEdit\nwait 1\n" + DragIn(DecorationItem.Category.Seat, 41, 3, 5) + "\nwait 0.5");
 		Assert.Equal("This decoration can't be bought", ScreenManager.Instance.screenNotifications.textNotificationBalloon.text);
+		Assert.Equal(4, Room.addedItems.Count);
+		SaveManager.Instance.currentWorldId = 0;
+		output += s.Run(DragIn(DecorationItem.Category.Seat, 3, 3, 5) + "\nwait 0.5");
+		SaveManager.Instance.currentWorldId = 1;
+		Assert.Equal("Reach stage 5 of Forest to unlock", ScreenManager.Instance.screenNotifications.textNotificationBalloon.text);
 		Assert.Equal(4, Room.addedItems.Count);
 		// A plant (50 coins) with 40: the game offers the shop; declined, nothing is spent or saved and editing goes on.
 		output += s.Run(DragIn(DecorationItem.Category.Decorative, 3, 3, 5) + "\nwait 0.5\ncall ScreenHouse ButtonBuyAll\nwait 0.5");
