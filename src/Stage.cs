@@ -6,7 +6,8 @@ using UnityEngine;
 /// <summary>
 /// A playable room: tiles come from the "Objects" and "Objects Floor" tilemaps (prefab name
 /// "&lt;id&gt;-..." at cell (x, -y)) and the "Walls Info" tilemap (tile 13 wall, 14 half wall).
-/// Cleared when every enemy is dead, every key collected and the puzzle solved.
+/// Cleared when every enemy is dead, every key collected and the puzzle solved; a boss stage only
+/// once its boss is dead (the count drifts with the enemies a boss throws).
 /// </summary>
 public class Stage : Location
 {
@@ -242,7 +243,7 @@ public class Stage : Location
 
     public void CheckCompleted()
     {
-        if (!completed && currentQtyEnemies <= 0 && qtyKeys <= 0 && (puzzleFloors.Count == 0 || alreadySolvedPuzzle))
+        if (!completed && currentQtyEnemies <= 0 && qtyKeys <= 0 && (puzzleFloors.Count == 0 || alreadySolvedPuzzle) && (!bossStage || enemies.OfType<Boss>().All(x => x.dead)))
             LocationManager.Instance.EndStage();
     }
 
