@@ -176,7 +176,8 @@ public class CombatTests
 	public void Bosses_FallOnlyToHitsInTheirOpenings_AndLeaveATrophy(int world, int stage, bool hard)
 	{
 		using var s = new Session();
-		s.Run(Start + "\ncall Player ToggleInvencible");
+		s.Run(Start);
+		Hero.ToggleInvencible();
 		Enter(s, world, stage, hard);
 		Boss boss = LocationManager.Instance.currentStage.enemies.OfType<Boss>().Single();
 		Assert.True(ScreenManager.Instance.screenIngame.bossHealthBar.gameObject.activeSelf);
@@ -189,6 +190,8 @@ public class CombatTests
 			// (Shut in by the boss's summons, he fights his way out.)
 			s.Run("press " + (KeyToward(targets) ?? KeyToward(Cells("E")) ?? "UpArrow") + "\nwait 0.2");
 			if (i < 8 && boss.hp < boss.maxHp) hitsBeforeOpening++;
+			// (The forest bosses' summons are not in the stage's count: the stage ends only with the boss.)
+			Assert.False(LocationManager.Instance.currentStage.completed && !boss.dead, "ended by itself after " + i + " presses");
 		}
 		Assert.Equal(0, hitsBeforeOpening);
 		Assert.True(boss.dead);
