@@ -319,14 +319,14 @@ public class BossForestHard : Boss
     {
         yield return new WaitForSeconds(0.4f);
 
-        // Takes the front cell. Occupied cells are skipped and removed from the list without being
-        // put back, except "DP" cells, which are allowed as targets. If every remaining cell is
-        // occupied, the index runs past the end of the list.
+        // Takes the front cell. Occupied cells are skipped and put back in their place, except "DP"
+        // cells, which are allowed as targets. If every cell is occupied, the last one is taken.
         int[] posIndexToSpawn = positionsToSpawn[0];
         positionsToSpawn.RemoveAt(0);
         int index = 0;
-        while (!LocationManager.Instance.AboveFloorIsEmpty(posIndexToSpawn) && LocationManager.Instance.GetAboveFloorId(posIndexToSpawn) != "DP")
+        while (index < positionsToSpawn.Count && !LocationManager.Instance.AboveFloorIsEmpty(posIndexToSpawn) && LocationManager.Instance.GetAboveFloorId(posIndexToSpawn) != "DP")
         {
+            positionsToSpawn.Insert(index, posIndexToSpawn);
             index++;
             posIndexToSpawn = positionsToSpawn[index];
             positionsToSpawn.RemoveAt(index);
@@ -486,8 +486,9 @@ public class BossForestHard : Boss
         {
             positionsToSpawn.RemoveAt(0);
             int index = 0;
-            while (!LocationManager.Instance.AboveFloorIsEmpty(posIndexToSpawn) && LocationManager.Instance.GetAboveFloorId(posIndexToSpawn) != "DP")
+            while (index < positionsToSpawn.Count && !LocationManager.Instance.AboveFloorIsEmpty(posIndexToSpawn) && LocationManager.Instance.GetAboveFloorId(posIndexToSpawn) != "DP")
             {
+                positionsToSpawn.Insert(index, posIndexToSpawn);
                 index++;
                 posIndexToSpawn = positionsToSpawn[index];
                 positionsToSpawn.RemoveAt(index);
