@@ -204,6 +204,20 @@ public class CombatTests
 		Assert.DoesNotContain("Exception", s.Output);
 	}
 
+	// The hero standing by, the hard forest boss's summons fill every cell he throws at; he goes on throwing.
+	[Fact]
+	public void BossForestHard_ThrowsOnWhenHisSummonsFillTheLandingArea()
+	{
+		using var s = new Session();
+		s.Run(Start);
+		Hero.ToggleInvencible();
+		Enter(s, 0, 1, true);
+		s.Run("wait 480");
+		Assert.Empty(Cells("F").Where(c => c[0] >= 1 && c[0] <= 9 && c[1] >= 6 && c[1] <= 11));
+		Assert.False(LocationManager.Instance.currentStage.completed);
+		Assert.DoesNotContain("Exception", s.Output);
+	}
+
 	[Fact]
 	public void Pickups_CurrencyCreditedAfterTheCountUpAndSaved()
 	{
