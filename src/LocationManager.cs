@@ -469,6 +469,11 @@ public class LocationManager : MonoBehaviour
     /// </summary>
     private void SetLocation(Location location, Location.Type type)
     {
+        // The hero's mark leaves with him (SetPosition clears the old cell in the new location's grid).
+        RemoveObjectFromPosition(GameManager.Instance.player.currentPosIndex, "P");
+        // The first stage's tutorial ends as the first stage is left (its restart stays in it).
+        if (GameManager.Instance.firstStageTutorial && location.name != currentLocation.name)
+            EndFirstTutorial();
         if (currentLocation != null)
         {
             lastLocationType = currentLocation.type;
@@ -492,7 +497,7 @@ public class LocationManager : MonoBehaviour
             ScreenManager.Instance.screenIngame.HideDailyRewardButton();
             ScreenManager.Instance.screenIngame.HideTimedChestButton();
         }
-        if (type == Location.Type.Stage || type == Location.Type.TreasureRoom || type == Location.Type.Dungeon || type == Location.Type.TimeAttackStage || type == Location.Type.WorkshopStage || type == Location.Type.WorkshopStageCreate)
+        if (type == Location.Type.Stage || type == Location.Type.Checkpoint || type == Location.Type.TreasureRoom || type == Location.Type.Dungeon || type == Location.Type.TimeAttackStage || type == Location.Type.WorkshopStage || type == Location.Type.WorkshopStageCreate)
             currentStage = (Stage)location;
         location.gameObject.SetActive(true);
         if (!location.alreadyLoaded)
@@ -506,6 +511,46 @@ public class LocationManager : MonoBehaviour
         if (colorsWorldsBackground != null && colorsWorldsBackground.Length > 0 && currentStage != null && location == currentStage)
             CameraController.Instance._camera.backgroundColor = currentStage.world == World.TestRoom ? colorBackgroundTestRoom : colorsWorldsBackground[Mathf.Clamp((int)currentStage.world - 2, 0, colorsWorldsBackground.Length - 1)];
         hpLost = 0;
+        StartCoroutine(SetBottomBar(type));
+    }
+
+    /// <summary>
+    /// The bottom bar of the location entered: the map in the worlds' places, the warp in town, the
+    /// workshop's buttons in its stages; the house and the workshop editor show their own. Set a frame
+    /// on, as SetBottomBar runs after ScreenIngame's Start (the frame after the game first shows it).
+    /// </summary>
+    private IEnumerator SetBottomBar(Location.Type type)
+    {
+        yield return null;
+        switch (type)
+        {
+            case Location.Type.Stage:
+            case Location.Type.Checkpoint:
+            case Location.Type.TreasureRoom:
+            case Location.Type.Dungeon:
+                ScreenManager.Instance.screenIngame.SetBottomBar(ScreenIngame.BottomBarTypes.CompleteWithMap);
+                break;
+            case Location.Type.Town:
+                ScreenManager.Instance.screenIngame.SetBottomBar(ScreenIngame.BottomBarTypes.CompleteWithTown);
+                break;
+            case Location.Type.WorkshopStage:
+                ScreenManager.Instance.screenIngame.SetBottomBar(ScreenIngame.BottomBarTypes.Workshop);
+                break;
+            case Location.Type.PlayerHouse:
+            case Location.Type.WorkshopStageCreate:
+                ScreenManager.Instance.screenIngame.SetBottomBar(ScreenIngame.BottomBarTypes.Hidden);
+                break;
+        }
+    }
+
+    /// <summary>
+    /// The first stage's tutorial stops holding back swipes from the top of the screen, and its screen closes.
+    /// </summary>
+    private void EndFirstTutorial()
+    {
+        GameManager.Instance.firstStageTutorial = false;
+        if (ScreenManager.Instance.IsScreenOpen(ScreenManager.Instance.screenFirstTutorial))
+            ScreenManager.Instance.Hide(ScreenManager.Instance.screenFirstTutorial);
     }
 
     /// <summary>
@@ -795,7 +840,8 @@ public class LocationManager : MonoBehaviour
             GameManager.Instance.MovePlayerToPortal(Location.Type.Town);
         else
             GameManager.Instance.MovePlayerToLastPosition();
-        if (!SaveManager.Instance.VisitedTown || SaveManager.Instance.StartedTownTutorialAndHaventCompleted)
+        // The town tutorial starts on the first visit, or again on a later run that left it unfinished.
+        if ((!SaveManager.Instance.VisitedTown || SaveManager.Instance.StartedTownTutorialAndHaventCompleted) && TutorialManager.Instance.activeTutorial == TutorialManager.TutorialName.None)
         {
             SaveManager.Instance.VisitedTown = true;
             TutorialManager.Instance.StartTutorial(TutorialManager.TutorialName.TownEntrance);
@@ -883,7 +929,9 @@ public class LocationManager : MonoBehaviour
         Stage stage = LoadStageCopy(timeAttackStages[TimeAttackManager.Instance.currentStageId], Location.Type.TimeAttackStage);
         PlacePlayerInStage(stage, Extensions.Direction.None);
         BeginStage(stage);
-        ScreenManager.Instance.ShowUpon(ScreenManager.Instance.screenTimeAttack, 0f);
+        // Shown once a run: its next stages and a restart find it open.
+        if (!ScreenManager.Instance.IsScreenOpen(ScreenManager.Instance.screenTimeAttack))
+            ScreenManager.Instance.ShowUpon(ScreenManager.Instance.screenTimeAttack, 0f);
         if (TimeAttackManager.Instance.currentStageId == 0)
             TimeAttackManager.Instance.StartTimeAttack();
         FadeIn();
