@@ -15,13 +15,14 @@ public static class SceneHouse
 		Transform prefabs = Child("House prefabs", parent).transform;
 		prefabs.gameObject.SetActive(false);
 
-		// The town's house: the holder the editor puts the loaded house in (its room becomes the current location).
+		// The town's house, behind its entrance at (7, 1): the holder the editor puts the loaded house in (its room becomes the current location).
 		GameObject holder = Child("House", parent);
 		holder.SetActive(false);
 		Stage house = holder.AddComponent<Stage>();
 		house.type = Location.Type.PlayerHouse;
 		house.alreadyLoaded = true;
 		town.buildingEntranceHouse = house;
+		town.tilemapGroup.FindTilemapByName("Objects Floor").transform.Find("BE-BuildingEntrance-7x1").GetComponent<BuildingEntrance>().building = house;
 		editor.houseParent = holder.transform;
 		BoxCollider pan = Child("Move House", holder.transform).AddComponent<BoxCollider>();
 		pan.gameObject.layer = layerMoveHouse;

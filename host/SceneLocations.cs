@@ -30,13 +30,17 @@ public static class SceneLocations
 		town.npcTimeAttack = town.GetComponentInChildren<NpcTimeAttack>(true);
 		town.npcWorkshop = town.GetComponentInChildren<NpcWorkshop>(true);
 		town.clothesStore = town.tilemapGroup.GetComponentsInChildren<Transform>(true).First(t => t.name.StartsWith("BE-"));
-		// The minecart minigame, behind the town's entrance at (9, 1); its cart, and the ores and time pickups it drops.
+		// The minecart minigame; its cart, and the ores and time pickups it drops.
 		MinigameMinecart minecart = Make<MinigameMinecart>("MinigameMinecart", parent);
 		minecart.tilemapObjectsFloor = minecart.tilemapGroup.FindTilemapByName("Objects");
 		Child<Minecart>("Minecart", minecart.transform);
 		(minecart.oreBronze, minecart.oreSilver, minecart.oreGold, minecart.oreCrystal) = (Prefabs.Get("ItemDropOreBronze").transform, Prefabs.Get("ItemDropOreSilver").transform, Prefabs.Get("ItemDropOreGold").transform, Prefabs.Get("ItemDropOreCrystal").transform);
 		minecart.timeExtend = Prefabs.Get("ItemDropTimeExtend").transform;
-		town.tilemapGroup.FindTilemapByName("Objects Floor").transform.Find("BE-BuildingEntrance-9x1").GetComponent<BuildingEntrance>().building = minecart;
+		// The town's entrances, left to right: the clothes store, the accessories store, the house (SceneHouse), the minecart minigame.
+		Transform entrances = town.tilemapGroup.FindTilemapByName("Objects Floor").transform;
+		entrances.Find("BE-BuildingEntrance-1x1").GetComponent<BuildingEntrance>().building = town.buildingEntranceClothesStore;
+		entrances.Find("BE-BuildingEntrance-4x1").GetComponent<BuildingEntrance>().building = town.buildingEntranceAccessories;
+		entrances.Find("BE-BuildingEntrance-9x1").GetComponent<BuildingEntrance>().building = minecart;
 
 		locationManager.worldStages = worlds.Select((names, w) => Templates(names, w, templates)).ToList();
 		locationManager.worldStagesHard = worldsHard.Select((names, w) => Templates(names, w, templates)).ToList();

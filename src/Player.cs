@@ -356,7 +356,24 @@ public class Player : PlayerFriend
             else
                 LeaveMinecart();
         }
+        if (TryLeaveBuilding(dir))
+            return;
         base.TryMove(dir);
+    }
+
+    /// <summary>
+    /// The exit of a building entered from the town (a store, the house; a friend's house is left by
+    /// its screen) leads back to the town, in front of the building's door.
+    /// </summary>
+    private bool TryLeaveBuilding(Direction dir)
+    {
+        LocationManager locationManager = LocationManager.Instance;
+        Vector2 step = dir.ToVector2();
+        if (dead || !canMove || locationManager.lastPosition.location != locationManager.town || locationManager.GetFloorId(new int[] { currentPosIndex[0] + (int)step.x, currentPosIndex[1] - (int)step.y }) != "BEX")
+            return false;
+        canMove = false;
+        locationManager.StartCoroutine(locationManager.MoveToTown(false, false, 0.3f, false));
+        return true;
     }
 
     private Direction RailDirection(string floorId)

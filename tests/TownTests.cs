@@ -169,7 +169,7 @@ public class TownTests
 	}
 
 	// First stage: after 7 steps the quest list and the "keep pressing" hint; a held swipe walks on (quest 0),
-	// the slime's death (quest 1) clears the list, and the open exit leads to the second stage.
+	// the slime's death (quest 1) clears the list, and the open exit leads to the second stage, where a swipe from the top walks.
 	[Fact]
 	public void FirstTutorialQuestsCompleteByWalkingAndDefeatingTheSlime()
 	{
@@ -189,6 +189,12 @@ public class TownTests
 			Assert.False(quests.gameObject.activeSelf);
 			Assert.Equal("Forest1", Where);
 			Assert.Equal(1, SaveManager.Instance.currentStageId);
+			// The first stage left, its tutorial is over: after the second stage's intro, a swipe from the top of the screen walks too.
+			Assert.False(ScreenManager.Instance.IsScreenOpen(ScreenManager.Instance.screenFirstTutorial));
+			output += s.Run("wait 8");
+			int x = GameManager.Instance.player.currentPosIndex[0];
+			output += s.Run("pointer press 100 1800\nwait 0.1\npointer move 900 1800\nwait 0.1\npointer release 900 1800\nwait 1");
+			Assert.True(GameManager.Instance.player.currentPosIndex[0] > x);
 			Assert.DoesNotContain("Exception", output);
 		}
 		finally { s.Dispose(); }
@@ -211,7 +217,7 @@ public class TownTests
 			// The seller's desk keeps its shop shut until the pants are found.
 			output += s.Run("call ScreenIngame ButtonTown\nwait 1\ncall ScreenWarp ButtonClothes\nwait 3\npress UpArrow\nwait 0.5\npress UpArrow\nwait 0.5\npress UpArrow\nwait 0.5\npress UpArrow\nwait 0.5\npress UpArrow\nwait 1");
 			Assert.False(ScreenManager.Instance.IsScreenOpen(ScreenManager.Instance.screenClothesShop));
-			output += s.Run("press DownArrow\nwait 0.5\npress DownArrow\nwait 0.5\npress DownArrow\nwait 0.5\npress DownArrow\nwait 0.5\npress RightArrow\nwait 0.5\npress RightArrow\nwait 3");
+			output += s.Run("press DownArrow\nwait 0.5\npress RightArrow\nwait 0.5\npress RightArrow\nwait 3");
 			Assert.Equal(ScreenManager.Instance.screenItemEarned, ScreenManager.Instance.currentScreen);
 			Assert.True(PlayerEquipmentManager.Instance.IsEquipmentOwned(PlayerEquipment.Category.Pants, 2));
 			output += s.Run("call ScreenItemEarned ButtonSkip\nwait 2" + string.Concat(Enumerable.Repeat("\ncall ScreenTutorialHighlight ButtonHighlight\nwait 2", 3)));
