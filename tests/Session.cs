@@ -25,12 +25,15 @@ public sealed class Session : IDisposable
 	}
 
 	/// <summary>
-	/// A new player in a new world: a server and a store that know nobody, analytics unblocked.
-	/// They outlive a session (a second device, a restart), so each test class starts from here.
+	/// A new player in a new world: the default game-services user, a server (its own file) and a store that
+	/// know nobody, analytics unblocked. They outlive a session (a second device, a restart), so each test class
+	/// starts from here.
 	/// </summary>
 	public static void NewWorld()
 	{
-		GameServer.Instance = new GameServer();
+		Environment.SetEnvironmentVariable("GAME_SERVICES_USER", null);
+		Environment.SetEnvironmentVariable("GAME_SERVER_FILE", Path.Combine(Path.GetTempPath(), "game-server-" + Guid.NewGuid().ToString("N") + ".json"));
+		GameServer.Instance = GameServer.Open();
 		VoxelBusters.NativePlugins.Billing.TestAnswersPaid = false;
 		VoxelBusters.NativePlugins.NPBinding.Billing.PurchasedProducts.Clear();
 		AnalyticsManager.blockLogAnalytics = false;

@@ -6,6 +6,8 @@ using Xunit;
 
 public class WorkshopTests
 {
+	public WorkshopTests() { Session.NewWorld(); }
+
 	// A 3x3 Forest stage: the player at (1, 1), a red slime at (3, 1).
 	const string SlimeStage = "2|3,3|_0,0,2,0,//_1,1,2,0,//////";
 
@@ -15,12 +17,11 @@ public class WorkshopTests
 	const string ToWorkshop = "wait 5\ncall ScreenDailyReward ButtonClose\nwait 1\ncall ScreenWarp ButtonWorkshop\nwait 2\npress UpArrow\nwait 2\n";
 	static readonly string KillSlime = "wait 1.5\n" + string.Concat(Enumerable.Repeat("press RightArrow\nwait 0.5\n", 6)) + "wait 2\n";
 
-	// A player who reached the Toy world (the workshop opens after the Forest's stage), on a server of its own.
+	// A player who reached the Toy world (the workshop opens after the Forest's stage).
 	static Session Start(params string[] otherPlayersStages) => Start(1, otherPlayersStages);
 
 	static Session Start(int worldId, params string[] otherPlayersStages)
 	{
-		GameServer.Instance = new GameServer();
 		foreach (string stage in otherPlayersStages)
 			Seed(stage);
 		string folder = Path.Combine(Path.GetTempPath(), "game-test-" + Guid.NewGuid().ToString("N"));

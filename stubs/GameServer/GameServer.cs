@@ -1,12 +1,18 @@
-// Stand-in for the game's server: in process, no network; keeps in memory what clients send (accounts, cloud saves, workshop stages, time-attack scores) and answers from that, on its own clock.
+// Stand-in for the game's server: in process, no network; keeps what clients send (accounts, cloud saves, workshop stages, time-attack scores) in one JSON file that all runs share and answers from that, on its own clock.
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
+using System.Text.Json;
+using System.Text.Json.Serialization;
 
 public class GameServer
 {
-	/// <summary>The one server of the process; a test may replace it with a fresh one.</summary>
-	public static GameServer Instance = new GameServer();
+	/// <summary>The one server of the process, read from its file; a test may open another.</summary>
+	public static GameServer Instance = Open();
+
+	static readonly JsonSerializerOptions json = new JsonSerializerOptions { IncludeFields = true, WriteIndented = true };
+	string path;
 
 	class Account
 	{
@@ -20,8 +26,8 @@ public class GameServer
 	const int maxStagesPerUser = 20;
 	const int qtyStagesInList = 20;
 
-	readonly List<Account> accounts = new List<Account>();
-	readonly List<GameServerStage> stages = new List<GameServerStage>();
+	[JsonInclude] List<Account> accounts = new List<Account>();
+	[JsonInclude] List<GameServerStage> stages = new List<GameServerStage>();
 	readonly Random random = new Random();
 
 	/// <summary>The server clock runs this far from the machine's (UTC) clock.</summary>
@@ -31,14 +37,14 @@ public class GameServer
 	/// <summary>How many time-attack stage sequences the game has; events go through them in turn.</summary>
 	public int timeAttackSequences = 1;
 
-	int timeAttackEvent;
-	DateTime timeAttackStart;
+	[JsonInclude] int timeAttackEvent;
+	[JsonInclude] DateTime timeAttackStart;
 	const int timeAttackHours = 168;
 	const string timeAttackPrizes = "1,1000,50,$3,600,30,$10,300,15,$100,150,5,$1000000,50,0,";
-	readonly Dictionary<int, int> timeAttackScores = new Dictionary<int, int>();
-	readonly Dictionary<int, string> timeAttackResults = new Dictionary<int, string>();
+	[JsonInclude] Dictionary<int, int> timeAttackScores = new Dictionary<int, int>();
+	[JsonInclude] Dictionary<int, string> timeAttackResults = new Dictionary<int, string>();
 
-	DateTime offersStart;
+	[JsonInclude] DateTime offersStart;
 	const string offersCycle = "1,2,3,4,5,6,7";
 
 	public GameServer()
@@ -47,12 +53,28 @@ public class GameServer
 		offersStart = Now.Date;
 	}
 
-	public DateTime Now { get { return DateTime.UtcNow + clockOffset; } }
+	/// <summary>
+	/// The server of the file that GAME_SERVER_FILE names (default: game-server.json beside the default save
+	/// folder); a new one, its event and offers starting today, when there is no file.
+	/// </summary>
+	public static GameServer Open()
+	{
+		string path = Environment.GetEnvironmentVariable("GAME_SERVER_FILE");
+		if (string.IsNullOrEmpty(path)) path = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "game-server.json");
+		GameServer server = File.Exists(path) ? JsonSerializer.Deserialize<GameServer>(File.ReadAllText(path), json) : new GameServer();
+		server.path = path;
+		server.Save();
+		return server;
+	}
+
+	void Save() { File.WriteAllText(path, JsonSerializer.Serialize(this, json)); }
+
+	[JsonIgnore] public DateTime Now { get { return DateTime.UtcNow + clockOffset; } }
 
 	#region ACCOUNTS AND SAVES
 	Account Find(int userId) { return accounts.Find(a => a.id == userId); }
 
-	/// <summary>A client's account; one the server does not hold (it keeps nothing between runs) is taken in as known.</summary>
+	/// <summary>A client's account; one the server does not hold (a save made on another server file) is taken in as known.</summary>
 	Account Known(int userId)
 	{
 		Account account = Find(userId);
@@ -84,12 +106,15 @@ public class GameServer
 			if (account.name.Length == 0)
 				account.name = username ?? "";
 		}
+		Save();
 		return new[] { account.id.ToString(), account.name, string.Concat(account.data.Select(d => d.Key + "=" + d.Value + "\n")) };
 	}
 
 	public int CreateUser(string name)
 	{
-		return NewAccount(name).id;
+		int id = NewAccount(name).id;
+		Save();
+		return id;
 	}
 
 	public bool SetUsername(int userId, string name)
@@ -98,6 +123,7 @@ public class GameServer
 		if (account == null)
 			return false;
 		account.name = name;
+		Save();
 		return true;
 	}
 
@@ -113,6 +139,7 @@ public class GameServer
 			if (i > 0)
 				account.data[line.Substring(0, i)] = line.Substring(i + 1);
 		}
+		Save();
 		return true;
 	}
 
@@ -122,6 +149,7 @@ public class GameServer
 		Account account = Known(userId);
 		if (account == null || !promocodes.ContainsKey(code) || !account.usedPromocodes.Add(code))
 			return "";
+		Save();
 		return promocodes[code];
 	}
 	#endregion
@@ -161,6 +189,7 @@ public class GameServer
 			timeAttackScores.Clear();
 			timeAttackStart = timeAttackStart.AddHours(timeAttackHours);
 			timeAttackEvent++;
+			Save();
 		}
 	}
 
@@ -170,6 +199,7 @@ public class GameServer
 		Known(userId).name = username;
 		if (!timeAttackScores.TryGetValue(userId, out int best) || milliseconds < best)
 			timeAttackScores[userId] = milliseconds;
+		Save();
 	}
 
 	/// <summary>
@@ -195,7 +225,9 @@ public class GameServer
 
 	public bool ClaimTimeAttackReward(int userId)
 	{
-		return timeAttackResults.Remove(userId);
+		bool claimed = timeAttackResults.Remove(userId);
+		Save();
+		return claimed;
 	}
 	#endregion
 
@@ -217,6 +249,7 @@ public class GameServer
 		stage.created = Now;
 		stage.username = Find(stage.userId)?.name ?? stage.username;
 		stages.Add(stage);
+		Save();
 		return stage.id;
 	}
 
@@ -283,6 +316,7 @@ public class GameServer
 			stage.qtyLikes++;
 		if (vote >= 0 && vote < 4 && stage.votedBy.Add(userId))
 			stage.qtyVotes[vote]++;
+		Save();
 	}
 	#endregion
 }
