@@ -133,10 +133,20 @@ public class HouseTests
 	[Fact]
 	public void VisitFriendsHousesByIdAndAtRandom()
 	{
+		// Player A (the cat avatar) buys a plant and places it; started again, A's save goes up to the server.
+		Session a = InHouse();
+		SaveManager.Instance.CurrentAvatar = 2;
+		a.Run("call ScreenHouse ButtonEdit\nwait 1\n" + DragIn(DecorationItem.Category.Decorative, 3, 3, 5) + "\nwait 1\ncall ScreenHouse ButtonBuyAll\nwait 0.5\ncall ScreenPopup ButtonYes\nwait 1");
+		int friend = AccountManager.Instance.UserId;
+		using (Session again = a.Restart())
+			again.Run("wait 6");
+
+		// Player B: another user on a device of its own, a new run of the server on its file.
+		System.Environment.SetEnvironmentVariable("GAME_SERVICES_USER", "player-b");
+		GameServer.Instance = GameServer.Open();
 		using Session s = InHouse();
-		int friend = GameServer.Instance.CreateUser("Friend");
-		GameServer.Instance.SaveUserData(friend, "housePlacedItems=0-0|2;2;5,1,4,4,1/2,7,6,5,0/&\ncurrentAvatar=2\nequipmentsEquipped=-1|-1|-1");
 		PlayerHouseRoom own = Room;
+		const string House = "PIH-Chair@6,3:Up HIA-Table@5,2:Right C-Rug@3,2:Right PIH-Chair@5,3:Up HIA-Plant@3,5:Right";
 		string output = s.Run("call ScreenHouse ButtonVisitFriends\nwait 0.5\ncall ScreenHouse ButtonSearchFriend\nwait 0.5");
 		Assert.Equal(AccountManager.Instance.UserIdBase36, ScreenManager.Instance.screenHouse.textUserId.text);
 		// An id nobody has: the game says so and the player stays home.
@@ -148,14 +158,14 @@ public class HouseTests
 		ScreenManager.Instance.screenHouse.inputFriendId.text = Base36.Encode(friend);
 		output += s.Run("call ScreenPopup ButtonOk\nwait 0.5\ncall ScreenHouse ButtonConfirmSearchFriend\nwait 2");
 		Assert.Equal(Editor.loadedFriendHouse.CurrentRoom, Room);
-		Assert.Equal("HIA-ForestBossTrophy@4,4:Right HIA-Lamp@6,5:Left", Items);
+		Assert.Equal(House, Items);
 		Assert.Equal("Cat Body", Editor.playerFriend.animators[0].runtimeAnimatorController.name);
 		Assert.True(ScreenManager.Instance.screenHouse.visitFriendsButtons.activeSelf);
 		output += s.Run("call ScreenHouse ButtonExitFriendHouse\nwait 2");
 		Assert.Equal(own, Room);
 		// At random: the only other house there is.
 		output += s.Run("call ScreenHouse ButtonRandomFriends\nwait 2");
-		Assert.Equal("HIA-ForestBossTrophy@4,4:Right HIA-Lamp@6,5:Left", Items);
+		Assert.Equal(House, Items);
 		output += s.Run("call ScreenHouse ButtonExitFriendHouse\nwait 2");
 		Assert.Equal(own, Room);
 		Assert.False(ScreenManager.Instance.screenHouse.visitFriendsButtons.activeSelf);
