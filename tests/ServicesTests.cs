@@ -64,6 +64,14 @@ public class ServicesTests : IDisposable
 		Assert.False(ScreenManager.Instance.screenShop.offers[0].gameObject.activeSelf);
 		TimeSpan left = GameServer.Instance.Now.Date.AddDays(1) - GameServer.Instance.Now;
 		Assert.StartsWith(string.Format("{0:D2}h", (int)(left.TotalHours - 0.001)), ScreenManager.Instance.screenShop.textsTimeRemaining[1].text);
+
+		// A run a day later, the server started again on its file: the cycle's next offer.
+		o += s.Run("call ScreenShop ButtonClose\nwait 1");
+		GameServer.Instance = GameServer.Open();
+		GameServer.Instance.clockOffset = TimeSpan.FromDays(1);
+		using Session r = s.Restart();
+		o += r.Run("wait 4\ncall ScreenDailyReward ButtonClose\nwait 1\ncall ScreenIngame ButtonShop\nwait 2");
+		Assert.Equal(2, ShopOffersSystem.Instance.GetCurrentOffer());
 		Assert.DoesNotContain("Exception", o);
 	}
 
@@ -189,8 +197,10 @@ public class ServicesTests : IDisposable
 	[Fact]
 	public void Options_Account_PromoCode_Credits_Support()
 	{
+		// The server's operator adds a code to the server's file; the server starts on it.
+		System.IO.File.WriteAllText(Environment.GetEnvironmentVariable("GAME_SERVER_FILE"), "{ \"promocodes\": { \"GIFT\": \"100,5\" } }");
+		GameServer.Instance = GameServer.Open();
 		using Session s = Progressed();
-		GameServer.Instance.promocodes["GIFT"] = "100,5";
 		string o = s.Run("call ScreenIngame ButtonOptions\nwait 1\ncall ScreenOptions ButtonGameData\nwait 1\ncall ScreenOptions ButtonPlayServicesDisconnect\nwait 1");
 		Assert.Equal("Account disconnected.", Popup());
 		Assert.False(SaveManager.Instance.GameServicesSignedIn);
@@ -211,7 +221,8 @@ public class ServicesTests : IDisposable
 		Assert.DoesNotContain("Exception", o);
 	}
 
-	// Progress made on one device and saved to its account; then a new device signs in with the same game-services user.
+	// Progress made on one device and saved to its account; then a new device (its own folder, a new run of the server
+	// on its file) signs in with the same game-services user.
 	static Session NewDeviceAfterProgress()
 	{
 		using (Session first = Progressed(gems: 40))
@@ -219,6 +230,7 @@ public class ServicesTests : IDisposable
 			SaveManager.Instance.Coins = 700;
 			first.Run("call ScreenIngame ButtonShop\nwait 2\ncall ScreenShop ButtonClose\nwait 1");
 		}
+		GameServer.Instance = GameServer.Open();
 		Session s = new Session();
 		s.Run("wait 4");
 		return s;
