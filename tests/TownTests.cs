@@ -155,7 +155,8 @@ public class TownTests
 			Assert.Equal(ScreenManager.Instance.screenTimeAttack.textTimeElapsed.text, TimeAttackManager.Instance.FormatTime(TimeAttackManager.Instance.bestTime));
 			Assert.Contains("," + best, server.GetTimeAttackInfo(AccountManager.Instance.UserId)[6]);
 
-			// The event ends (a week on the server's clock): back at the NPC the prize waits; claimed once.
+			// The event ends (a week on the server's clock, the server started again on its file): back at the NPC the prize waits; claimed once.
+			GameServer.Instance = server = GameServer.Open();
 			server.clockOffset = System.TimeSpan.FromHours(169);
 			int coins = SaveManager.Instance.Coins;
 			output += s.Run("call ScreenTimeAttack ButtonBackToTown\nwait 3\n" + ToTimeAttack + "\ncall ScreenEnterTimeAttack ButtonGetReward\nwait 5");

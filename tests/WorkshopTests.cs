@@ -64,9 +64,9 @@ public class WorkshopTests
 	}
 
 	[Fact]
-	public void CreateTestSaveAndFindBySearch()
+	public void CreateTestSaveThenAnotherPlayerFindsPlaysAndLikesIt()
 	{
-		using Session s = Start();
+		Session s = Start();
 		s.Run(ToWorkshop + "call ScreenWorkshop ButtonCreateStage\nwait 2\ncall ScreenWorkshopCreateMode ButtonGoToWorldSelection\nwait 1\n"
 			+ "call ScreenWorkshopCreateMode ButtonConfirmPlace\nwait 1\ncall ScreenWorkshopCreateMode ButtonObjects\nwait 1");
 		s.Run(Drop("Villains", 3, 1) + "call ScreenWorkshopCreateMode ButtonConfirmEditObject\ncall ScreenWorkshopCreateMode ButtonTab 2");
@@ -85,13 +85,34 @@ public class WorkshopTests
 		Assert.Equal("1", Get("ScreenWorkshopCreateMode", "textStageId.text"));
 		Assert.StartsWith("2|8,7|_0,0,", GameServer.Instance.GetStage(1).stringStage);
 
-		// Back in town, the stage is found by its id, free to play.
-		s.Run("call ScreenWorkshopCreateMode ButtonExitStageCreated\nwait 2\n" + ToWorkshop.Substring(ToWorkshop.IndexOf("call ScreenWarp")) + "call ScreenWorkshop ButtonStagesList\nwait 1\n"
-			+ "call ScreenWorkshop ButtonOpenSearchStage\ncall ScreenWorkshop/inputStageId set_text 1\ncall ScreenWorkshop ButtonSearch\nwait 2");
-		Assert.Equal(LocationManager.Instance.workshopStage, LocationManager.Instance.currentLocation);
-		Assert.Equal(WorkshopStageData.StageType.Search, WorkshopManager.Instance.loadedStageData.stageType);
-		Assert.Equal(1, LocationManager.Instance.workshopStage.currentQtyEnemies);
-		Assert.Equal(10, SaveManager.Instance.WorkshopTickets);
+		s.Run("call ScreenWorkshopCreateMode ButtonExitStageCreated\nwait 2");
+		s.Dispose();
+
+		// Player B (another user, a device of its own, a new run of the server on its file) finds it by its id, free
+		// to play, clears it and likes it; it is in Newest and comes at Random.
+		Environment.SetEnvironmentVariable("GAME_SERVICES_USER", "player-b");
+		GameServer.Instance = GameServer.Open();
+		using (Session b = Start())
+		{
+			b.Run(ToWorkshop + "call ScreenWorkshop ButtonStagesList\nwait 1\n"
+				+ "call ScreenWorkshop ButtonOpenSearchStage\ncall ScreenWorkshop/inputStageId set_text 1\ncall ScreenWorkshop ButtonSearch\nwait 2");
+			Assert.Equal(LocationManager.Instance.workshopStage, LocationManager.Instance.currentLocation);
+			Assert.Equal(WorkshopStageData.StageType.Search, WorkshopManager.Instance.loadedStageData.stageType);
+			Assert.Equal(1, LocationManager.Instance.workshopStage.currentQtyEnemies);
+			Assert.Equal(10, SaveManager.Instance.WorkshopTickets);
+			b.Run(KillSlime + "wait 3\ncall ScreenWorkshopStageCompleted ButtonVote 3\ncall ScreenWorkshopStageCompleted ButtonLike\nwait 1\n"
+				+ "call ScreenWorkshopStageCompleted ButtonClose\nwait 2\ncall ScreenWorkshop ButtonStagesList\nwait 1\ncall ScreenWorkshop ButtonNewestStages\nwait 2");
+			Assert.Equal(new[] { 1 }, WorkshopManager.Instance.newestStages.Select(x => x.stageID));
+			b.Run("call ScreenWorkshop ButtonBack\nwait 1\ncall ScreenWorkshop ButtonBack\nwait 1\ncall ScreenWorkshop ButtonRandomStages\nwait 2");
+			Assert.Equal((1, WorkshopStageData.StageType.Random), (WorkshopManager.Instance.loadedStageData.stageID, WorkshopManager.Instance.loadedStageData.stageType));
+		}
+
+		// Player A's next run: the like shows in Top.
+		Environment.SetEnvironmentVariable("GAME_SERVICES_USER", null);
+		GameServer.Instance = GameServer.Open();
+		using Session again = new Session(s.folder);
+		again.Run(ToWorkshop + "call ScreenWorkshop ButtonStagesList\nwait 1\ncall ScreenWorkshop ButtonTopStages\nwait 2");
+		Assert.Equal((1, 1), (WorkshopManager.Instance.currentStageList.Single().stageID, WorkshopManager.Instance.currentStageList.Single().qtyLikes));
 	}
 
 	[Fact]
