@@ -65,12 +65,15 @@ public class ServicesTests : IDisposable
 		TimeSpan left = GameServer.Instance.Now.Date.AddDays(1) - GameServer.Instance.Now;
 		Assert.StartsWith(string.Format("{0:D2}h", (int)(left.TotalHours - 0.001)), ScreenManager.Instance.screenShop.textsTimeRemaining[1].text);
 
-		// A run a day later, the server started again on its file: the cycle's next offer.
+		// A run a day later: the server starts again on its file as that run left it (its rotation's start a day back), the cycle's next offer.
 		o += s.Run("call ScreenShop ButtonClose\nwait 1");
+		string file = Environment.GetEnvironmentVariable("GAME_SERVER_FILE");
+		System.Text.Json.Nodes.JsonNode state = System.Text.Json.Nodes.JsonNode.Parse(System.IO.File.ReadAllText(file));
+		state["offersStart"] = state["offersStart"].GetValue<DateTime>().AddDays(-1);
+		System.IO.File.WriteAllText(file, state.ToJsonString());
 		GameServer.Instance = GameServer.Open();
-		GameServer.Instance.clockOffset = TimeSpan.FromDays(1);
 		using Session r = s.Restart();
-		o += r.Run("wait 4\ncall ScreenDailyReward ButtonClose\nwait 1\ncall ScreenIngame ButtonShop\nwait 2");
+		o += r.Run("wait 4\ncall ScreenIngame ButtonShop\nwait 2");
 		Assert.Equal(2, ShopOffersSystem.Instance.GetCurrentOffer());
 		Assert.DoesNotContain("Exception", o);
 	}
