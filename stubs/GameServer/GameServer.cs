@@ -8,10 +8,9 @@ using System.Text.Json.Serialization;
 
 public class GameServer
 {
+	static readonly JsonSerializerOptions json = new JsonSerializerOptions { IncludeFields = true, WriteIndented = true };
 	/// <summary>The one server of the process, read from its file; a test may open another.</summary>
 	public static GameServer Instance = Open();
-
-	static readonly JsonSerializerOptions json = new JsonSerializerOptions { IncludeFields = true, WriteIndented = true };
 	string path;
 
 	class Account
