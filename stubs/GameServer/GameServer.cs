@@ -31,7 +31,7 @@ public class GameServer
 
 	/// <summary>The server clock runs this far from the machine's (UTC) clock.</summary>
 	public TimeSpan clockOffset;
-	/// <summary>Promo code (upper case) to its reward "coins,gems"; each account can use a code once.</summary>
+	/// <summary>Promo code (upper case) to its reward "coins,gems", as the operator writes them in the file; each account can use a code once.</summary>
 	public Dictionary<string, string> promocodes = new Dictionary<string, string>();
 	/// <summary>How many time-attack stage sequences the game has; events go through them in turn.</summary>
 	public int timeAttackSequences = 1;
