@@ -107,11 +107,11 @@ public class WorkshopTests
 			Assert.Equal((1, WorkshopStageData.StageType.Random), (WorkshopManager.Instance.loadedStageData.stageID, WorkshopManager.Instance.loadedStageData.stageType));
 		}
 
-		// Player A's next run: the like shows in Top.
+		// Player A's next run (no daily reward the same day): the like shows in Top.
 		Environment.SetEnvironmentVariable("GAME_SERVICES_USER", null);
 		GameServer.Instance = GameServer.Open();
 		using Session again = new Session(s.folder);
-		again.Run(ToWorkshop + "call ScreenWorkshop ButtonStagesList\nwait 1\ncall ScreenWorkshop ButtonTopStages\nwait 2");
+		again.Run("wait 5\n" + ToWorkshop.Substring(ToWorkshop.IndexOf("call ScreenWarp")) + "call ScreenWorkshop ButtonStagesList\nwait 1\ncall ScreenWorkshop ButtonTopStages\nwait 2");
 		Assert.Equal((1, 1), (WorkshopManager.Instance.currentStageList.Single().stageID, WorkshopManager.Instance.currentStageList.Single().qtyLikes));
 	}
 
