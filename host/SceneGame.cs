@@ -92,6 +92,8 @@ public static class SceneGame
 		(typeof(ScreenShop), "textsTimeRemaining", 8, null),
 		// The minecart's ore counters: bronze, silver, gold, crystal
 		(typeof(ScreenMinigameMinecart), "textsOres", 4, null), (typeof(ScreenMinigameMinecart), "textsBackOres", 4, null),
+		// The time-attack ranking's medals of positions 1 to 3
+		(typeof(ScreenRankingTimeAttack), "spritesMedal", 3, null),
 	};
 
 	static readonly string[] Products = { "gempack1", "gempack2", "gempack3", "gempack4", "gempack5", "gempack6", "starterpack",

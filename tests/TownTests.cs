@@ -155,10 +155,15 @@ public class TownTests
 			Assert.Equal(ScreenManager.Instance.screenTimeAttack.textTimeElapsed.text, TimeAttackManager.Instance.FormatTime(TimeAttackManager.Instance.bestTime));
 			Assert.Contains("," + best, server.GetTimeAttackInfo(AccountManager.Instance.UserId)[6]);
 
+			// Back at the NPC, the ranking lists the player first, with the medal.
+			output += s.Run("call ScreenTimeAttack ButtonBackToTown\nwait 3\n" + ToTimeAttack);
+			TimeAttackRankingItem row = ScreenManager.Instance.screenRankingTimeAttack.contentRanking.GetComponentInChildren<TimeAttackRankingItem>();
+			Assert.Equal(("Tester", true), (row.textName.text, row.imageMedal.enabled));
+
 			// The event ends (a week on the server's clock): back at the NPC the prize waits; claimed once.
 			server.clockOffset = System.TimeSpan.FromHours(169);
 			int coins = SaveManager.Instance.Coins;
-			output += s.Run("call ScreenTimeAttack ButtonBackToTown\nwait 3\n" + ToTimeAttack + "\ncall ScreenEnterTimeAttack ButtonGetReward\nwait 5");
+			output += s.Run("call ScreenEnterTimeAttack ButtonBack\nwait 2\n" + ToTimeAttack + "\ncall ScreenEnterTimeAttack ButtonGetReward\nwait 5");
 			Assert.Equal(coins + 1000, SaveManager.Instance.Coins);
 			Assert.False(TimeAttackManager.Instance.HaveReward);
 			output += s.Run("call ScreenEnterTimeAttack ButtonGetReward\nwait 5");
