@@ -111,20 +111,20 @@ public static class Prefabs
 				b.enemyToSpawn = Get("EnemyShooter").transform;
 				b.seedToSpawn = Get("Seed").transform;
 				b.floorSpike = Get("FloorSpikeBossForest").transform;
-				b.prefabItemTrophy = Get<ItemDrop>("ItemDropTrophy");
+				b.prefabItemTrophy = Get<ItemDrop>("ItemDropTrophy trophyId=1");
 				break;
 			case BossForestHard b:
 				b.enemyToSpawn = Get("EnemyShooter").transform;
 				b.seedToSpawn = Get("Seed").transform;
 				b.floorSpike = Get("FloorSpikeBossForest").transform;
-				b.prefabItemTrophy = Get<ItemDrop>("ItemDropTrophy");
+				b.prefabItemTrophy = Get<ItemDrop>("ItemDropTrophy trophyId=2");
 				break;
 			case BossToy b:
 				b.enemyToSpawn = Get<Enemy>("EnemyToyHopper");
 				b.enemyToSpawn2 = Get<Enemy>("EnemyToyRobot");
 				b.seedToSpawn = Get("Seed").transform;
 				b.floorSpike = Get("FloorSpikeBossForest").transform;
-				b.prefabItemTrophy = Get<ItemDrop>("ItemDropTrophy");
+				b.prefabItemTrophy = Get<ItemDrop>("ItemDropTrophy trophyId=3");
 				b.projectile = Get<Projectile>("Projectile");
 				break;
 			case BossToyHard b:
@@ -133,7 +133,7 @@ public static class Prefabs
 				b.enemyToSpawn3 = Get<Enemy>("EnemyToyMatryoshka");
 				b.seedToSpawn = Get("Seed").transform;
 				b.floorSpike = Get("FloorSpikeBossForest").transform;
-				b.prefabItemTrophy = Get<ItemDrop>("ItemDropTrophy");
+				b.prefabItemTrophy = Get<ItemDrop>("ItemDropTrophy trophyId=4");
 				b.projectile = Get<Projectile>("Projectile");
 				break;
 			case RedPortal r:
@@ -142,9 +142,6 @@ public static class Prefabs
 			case FloorSpikeBossForest f:
 				// The spike's rise before it hurts, and how long it stays up.
 				(f.timeToStartDealDamage, f.timeToStopDealDamage) = (0.3f, 0.3f);
-				break;
-			case ItemDropTrophy t:
-				t.trophyId = 1;
 				break;
 			case EnemySkeletonShooter e:
 				e.prefabProjectile = Get("Projectile").transform;

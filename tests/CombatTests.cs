@@ -172,8 +172,8 @@ public class CombatTests
 	}
 
 	[Theory]
-	[InlineData(0, 4, false)] [InlineData(0, 1, true)] [InlineData(1, 1, false)] [InlineData(1, 0, true)]
-	public void Bosses_FallOnlyToHitsInTheirOpenings_AndLeaveATrophy(int world, int stage, bool hard)
+	[InlineData(0, 4, false, 1)] [InlineData(0, 1, true, 2)] [InlineData(1, 1, false, 3)] [InlineData(1, 0, true, 4)]
+	public void Bosses_FallOnlyToHitsInTheirOpenings_AndLeaveTheirTrophy(int world, int stage, bool hard, int trophy)
 	{
 		using var s = new Session();
 		s.Run(Start + "\ncall Player ToggleInvencible");
@@ -196,7 +196,7 @@ public class CombatTests
 		Assert.False(ScreenManager.Instance.screenIngame.bossHealthBar.bar.activeSelf);
 		CollectAll(s);
 		Assert.Same(ScreenManager.Instance.screenItemEarned, ScreenManager.Instance.currentScreen);
-		Assert.NotNull(HouseEditorManager.Instance.GetInventoryItemById(DecorationItem.Category.Trophy, 1));
+		Assert.Equal(new[] { trophy }, HouseEditorManager.Instance.itemsInInventory.Where(i => i.category == DecorationItem.Category.Trophy).Select(i => i.id));
 		Assert.True(LocationManager.Instance.currentStage.completed);
 		Assert.DoesNotContain("Exception", s.Output);
 	}
