@@ -35,7 +35,7 @@ public class CombatTests
 	static readonly (int dx, int dy, string key)[] Steps = { (1, 0, "RightArrow"), (-1, 0, "LeftArrow"), (0, -1, "UpArrow"), (0, 1, "DownArrow") };
 
 	// The key toward the nearest target over free cells (breadth first), or the attack when one is next to the hero.
-	static string KeyToward(IList<int[]> targets)
+	internal static string KeyToward(IList<int[]> targets)
 	{
 		LocationManager lm = LocationManager.Instance;
 		int[] from = Hero.currentPosIndex;
@@ -59,7 +59,7 @@ public class CombatTests
 
 	// Walks to the living enemies and attacks them until none is left (or the presses run out); the number left.
 	// A hidden one (ghost, mole) shows itself when the hero steps next to it: he steps aside and comes again.
-	static int Hunt(Session s, int presses = 400)
+	internal static int Hunt(Session s, int presses = 400)
 	{
 		for (int i = 0; i < presses; i++)
 		{
@@ -92,8 +92,16 @@ public class CombatTests
 		for (int i = 0; i < 40 && !Hero.currentPosIndex.SequenceEqual(new[] { x, y }); i++) s.Run("press " + KeyToward(new[] { new[] { x, y } }) + "\nwait 0.3");
 	}
 
+	// Walks below the room's chest and opens it (a chest opens pushed from below).
+	internal static void OpenChest(Session s)
+	{
+		int[] chest = LocationManager.Instance.currentStage.GetComponentInChildren<TreasureChest>().currentPosIndex;
+		GoTo(s, chest[0], chest[1] + 1);
+		s.Run("press UpArrow\nwait 3");
+	}
+
 	// Steps onto every item lying in the location.
-	static void CollectAll(Session s, int presses = 60)
+	internal static void CollectAll(Session s, int presses = 60)
 	{
 		for (int i = 0; i < presses; i++)
 		{
@@ -317,12 +325,13 @@ public class CombatTests
 		ToChestRoom(s);
 		Assert.Equal(1, DungeonManager.Instance.currentChestRewardLevel);
 		DungeonManager.Instance.currentChestReward = DungeonManager.chestRewardsLv1[0];
-		s.Run("press UpArrow\nwait 0.4\npress UpArrow\nwait 0.4\npress UpArrow\nwait 3\ncall ScreenItemEarned ButtonSkip\nwait 1");
+		OpenChest(s);
+		s.Run("call ScreenItemEarned ButtonSkip\nwait 1");
 		Assert.True(PlayerEquipmentManager.Instance.IsEquipmentOwned(PlayerEquipment.Category.Shirt, 28));
 		Assert.True(lm.currentStage.completed);
 		ToChestRoom(s);
 		DungeonManager.Instance.currentChestReward = DungeonManager.chestRewardsLv1[0];
-		s.Run("press UpArrow\nwait 0.4\npress UpArrow\nwait 0.4\npress UpArrow\nwait 3");
+		OpenChest(s);
 		CollectAll(s);
 		// 2 gold and 10 silver coins.
 		Assert.Equal((2 * 25 + 10 * 5, 0), (SaveManager.Instance.Coins, SaveManager.Instance.Gems));

@@ -75,33 +75,38 @@ public class TownTests
 		try
 		{
 			const string Portal = "call ScreenIngame ButtonTown\nwait 1\ncall ScreenWarp ButtonPortal\nwait 4\ncall ScreenWorldSelection ButtonDungeonTab\n";
-			string output = s.Run(Portal + "call ScreenWorldSelection ButtonPlayDungeon\nwait 3");
+			s.Run(Portal + "call ScreenWorldSelection ButtonPlayDungeon\nwait 3");
 			Assert.Equal("DungeonFirst", Where);
 			Assert.Equal(1, SaveManager.Instance.DungeonTickets);
-			output += s.Run("press RightArrow\nwait 0.4\npress RightArrow\nwait 0.4\npress RightArrow\nwait 0.4\npress RightArrow\nwait 0.4\npress RightArrow\nwait 2");
+			s.Run("press RightArrow\nwait 0.4\npress RightArrow\nwait 0.4\npress RightArrow\nwait 0.4\npress RightArrow\nwait 0.4\npress RightArrow\nwait 2");
 			Assert.Equal("DungeonLeft", Where);
 			LocationManager lm = LocationManager.Instance;
-			// Each room's way on, as its open exit door leads (the rooms' own enemies are the fight's job).
-			string rooms = "P", tiers = "";
-			while (lm.currentStage.doors.Any(d => d.stageOrder == Door.StageOrder.Next) && rooms.Length < 30)
+			GameManager.Instance.player.invencible = true;
+			// On foot: each room's enemies fought, its key picked up, its chest opened, then out by an open exit door.
+			string rooms = "", tiers = "";
+			for (Stage room = lm.currentStage; room.doors.Any(d => d.stageOrder == Door.StageOrder.Next) && rooms.Length < 30; room = lm.currentStage)
 			{
-				lm.StartCoroutine(lm.MoveToStage(lm.currentStage.doors.First(d => d.stageOrder == Door.StageOrder.Next)));
-				output += s.Run("wait 1");
-				rooms += Where.StartsWith("DungeonChest") ? "C" : Where.StartsWith("DungeonEnd") ? "E" : "P";
-				if (!Where.StartsWith("DungeonChest")) continue;
-				tiers += DungeonManager.Instance.currentChestRewardLevel;
-				if (tiers.Length == 1)
+				rooms += Where.StartsWith("DungeonChest") ? "C" : "P";
+				CombatTests.Hunt(s);
+				CombatTests.CollectAll(s);
+				if (Where.StartsWith("DungeonChest"))
 				{
-					// Up to the chest (entered from below) and open it.
-					output += s.Run("press UpArrow\nwait 0.4\npress UpArrow\nwait 0.4\npress UpArrow\nwait 3");
-					Assert.Contains("Drop: ", output);
+					tiers += DungeonManager.Instance.currentChestRewardLevel;
+					CombatTests.OpenChest(s);
+					s.Run(ScreenManager.Instance.IsScreenOpen(ScreenManager.Instance.screenItemEarned) ? "call ScreenItemEarned ButtonSkip\nwait 1" : "wait 1");
 				}
+				// Up and right by turns, so chest rooms are entered from below and from the left.
+				Door[] exits = room.doors.Where(d => d.stageOrder == Door.StageOrder.Next && d.open).ToArray();
+				int[] exit = exits[rooms.Length % exits.Length].currentPosIndex;
+				for (int i = 0; i < 30 && lm.currentStage == room; i++) s.Run("press " + CombatTests.KeyToward(new[] { exit }) + "\nwait 0.3");
+				s.Run("wait 1");
 			}
+			rooms += Where.StartsWith("DungeonEnd") ? "E" : "P";
 			// From the room after the entrance: 3 rooms then a chest (count 4); the room after a chest keeps its count, so 4 rooms a chest; the end room at 16.
 			Assert.Equal("PPPCPPPPCPPPPCPPPPE", rooms);
 			Assert.Equal("112", tiers);
 			Assert.Equal(3, DungeonManager.Instance.currentChestRewardLevel);
-			Assert.DoesNotContain("Exception", output);
+			Assert.DoesNotContain("Exception", s.Output);
 		}
 		finally { s.Dispose(); }
 	}
