@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using VoxelBusters.NativePlugins;
 using Xunit;
@@ -150,6 +151,44 @@ public class MoneyTests
 		Assert.Equal("3,4|3,4|3,2|", Save.EquipmentInventory); // two Heart Rings (one refused first), one Sharp Sword
 		Assert.Equal((0, 25), (Save.Coins, Save.Gems));
 		Assert.Equal("2", GameHost.Find("ButtonPlayerEquipmentAccessoriesShop(Clone)").GetComponent<ButtonPlayerEquipmentAccessoriesShop>().textQty.text);
+	}
+
+	// Every accessory of the catalogue (the dungeon chests' too) has a name: picked in the shop's tabs, and held in the bag in Spanish.
+	[Fact]
+	public void AccessoriesShopAndBag_NameEveryItem()
+	{
+		using var s = new Session();
+		s.Run(Town + "\ncall ScreenWarp ButtonAccessories\n" + ToSeller);
+		var shop = new List<string>();
+		var buttons = UnityEngine.Engine.Objects.Where(o => o.name == "ButtonPlayerEquipmentAccessoriesShop(Clone)").ToList();
+		for (int tab = 0; tab < 4; tab++)
+		{
+			s.Run("call ScreenAccessoriesShop ButtonTab " + tab + "\nwait 0.5");
+			for (int i = 0; i < buttons.Count; i++)
+				if (buttons[i].activeInHierarchy && buttons[i].GetComponent<ButtonPlayerEquipmentAccessoriesShop>().playerEquipment.IsUnlocked())
+				{
+					s.Run("call ButtonPlayerEquipmentAccessoriesShop(Clone)[" + i + "] ButtonEquipment\nwait 0.5");
+					shop.Add(ScreenManager.Instance.screenAccessoriesShop.textName.text);
+				}
+		}
+		Assert.Equal("Heart Ring|Sharp Sword|Feather Boots|Dungeon Amulet|Dungeon Ring|Dungeon Crown|Dungeon Cape|Dungeon Medal|Coin Magnet", string.Join("|", shop));
+
+		foreach (PlayerEquipment accessory in PlayerEquipmentManager.Instance.equipmentLists[(int)PlayerEquipment.Category.Accessory].equipmentList)
+			PlayerEquipmentManager.Instance.AddEquipmentToInventory(accessory);
+		s.Run("call ScreenAccessoriesShop ButtonClose\nwait 1\ncall ScreenIngame ButtonOptions\nwait 1\ncall ScreenOptions ButtonLanguage\nwait 1\ncall ScreenOptions ButtonSetLanguage Spanish\nwait 1"
+			+ "\ncall ScreenOptions ButtonClose\nwait 1\ncall ScreenIngame ButtonInventory\nwait 1\ncall ScreenInventory ButtonTab 3\nwait 0.5");
+		var bag = new List<string>();
+		buttons = UnityEngine.Engine.Objects.Where(o => o.name == "ButtonPlayerEquipmentInventory(Clone)").ToList();
+		for (int i = 0; i < buttons.Count; i++)
+			if (buttons[i].activeInHierarchy)
+			{
+				s.Run("call ButtonPlayerEquipmentInventory(Clone)[" + i + "] PointerDown\nwait 0.5");
+				bag.Add(ScreenManager.Instance.screenInventory.containerEquipmentInfo.textName.text);
+				s.Run("call ButtonPlayerEquipmentInventory(Clone)[" + i + "] PointerUp\nwait 0.5");
+			}
+		Assert.Equal("Anillo del Corazón|Trébol de la Suerte|Espada Afilada|Botas de Pluma|Imán de Monedas|Amuleto de la Mazmorra|Anillo de la Mazmorra|"
+			+ "Corona de la Mazmorra|Capa de la Mazmorra|Medalla de la Mazmorra", string.Join("|", bag));
+		Assert.DoesNotContain("key not found", s.Output);
 	}
 
 	[Fact]
