@@ -222,7 +222,7 @@ public class ButtonHouseItem : MonoBehaviour, IBeginDragHandler, IDragHandler, I
             {
                 case DecorationItem.LockInfo.Stage:
 
-                    ScreenManager.Instance.screenNotifications.ShowBalloonNotificationWithParameters("LockedByStage", new object[] { decorationItem.minimumStage, Localization.Get("WorldName" + (((int)decorationItem.minimumWorld) - 3), true) }, transform.GetPositionCustomY(14f));
+                    ScreenManager.Instance.screenNotifications.ShowBalloonNotificationWithParameters("LockedByStage", new object[] { decorationItem.minimumStage, Localization.Get("WorldName" + (((int)decorationItem.minimumWorld) - 2), true) }, transform.GetPositionCustomY(14f));
                     return false;
 
                 case DecorationItem.LockInfo.World:

@@ -85,6 +85,11 @@ public class HouseTests
 		string output = s.Run("call ScreenHouse ButtonEdit\nwait 1\n" + DragIn(DecorationItem.Category.Seat, 41, 3, 5) + "\nwait 0.5");
 		Assert.Equal("This decoration can't be bought", ScreenManager.Instance.screenNotifications.textNotificationBalloon.text);
 		Assert.Equal(4, Room.addedItems.Count);
+		// The armchair, for a player not yet at stage 5 of the Forest: a balloon names that stage's world.
+		(SaveManager.Instance.currentWorldId, SaveManager.Instance.currentStageId) = (0, 2);
+		output += s.Run(DragIn(DecorationItem.Category.Seat, 3, 3, 5) + "\nwait 0.5");
+		Assert.Equal("Reach stage 5 of Forest to unlock", ScreenManager.Instance.screenNotifications.textNotificationBalloon.text);
+		Assert.Equal(4, Room.addedItems.Count);
 		// A plant (50 coins) with 40: the game offers the shop; declined, nothing is spent or saved and editing goes on.
 		output += s.Run(DragIn(DecorationItem.Category.Decorative, 3, 3, 5) + "\nwait 0.5\ncall ScreenHouse ButtonBuyAll\nwait 0.5");
 		Assert.Equal("Not enough money. Go to the shop?", Popup);
