@@ -6,6 +6,7 @@ using System.Reflection;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.SceneManagement;
+using UnityEngine.UI;
 using Object = UnityEngine.Object;
 
 public static class GameHost
@@ -74,19 +75,37 @@ public static class GameHost
 		throw new ArgumentException("no object named " + path);
 	}
 
-	/// <summary>A button's click: the method a scene would have wired, on the first component of the object that has it.</summary>
+	/// <summary>
+	/// A button's click: the public method a scene would have wired, on the first component of the shown object that has it.
+	/// Refused: a hidden object, a button or toggle that is not interactable (the object's own, or the one its component
+	/// holds as "button" or by the method's name: ButtonBuy, buttonBuy), and a setter other than what a player types, slides or ticks.
+	/// </summary>
 	public static object Call(GameObject go, string method, params string[] args)
 	{
-		EventSystem.current?.SetSelectedGameObject(go);
+		if (!go.activeInHierarchy) return Refuse(go.name + " is not shown");
 		foreach (Component c in go.GetComponents<Component>()) {
-			MethodInfo m = c.GetType().GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)
+			MethodInfo m = c.GetType().GetMethods(BindingFlags.Instance | BindingFlags.Public)
 				.FirstOrDefault(x => x.Name == method && x.GetParameters().Count(p => !p.IsOptional) <= args.Length && x.GetParameters().Length >= args.Length);
 			if (m == null) continue;
+			if (m.IsSpecialName && !Typed.Contains(c.GetType().Name + "." + method)) return Refuse(method + " is not a player's input");
+			Selectable button = go.GetComponents<Selectable>().Concat(new[] { "button", char.ToLower(method[0]) + method.Substring(1) }
+				.Select(n => c.GetType().GetField(n)?.GetValue(c))).OfType<Selectable>().FirstOrDefault(s => s is Button || s is Toggle);
+			if (button != null && !button.interactable) return Refuse(go.name + " is not interactable");
+			EventSystem.current?.SetSelectedGameObject(go);
 			ParameterInfo[] ps = m.GetParameters();
 			object[] values = ps.Select((p, i) => i < args.Length ? Convert(args[i], p.ParameterType) : p.DefaultValue).ToArray();
 			return m.Invoke(c, values);
 		}
 		throw new ArgumentException(go.name + " has no method " + method);
+	}
+
+	// The setters a player reaches: typing, sliding, ticking, picking.
+	static readonly string[] Typed = { "TMP_InputField.set_text", "Slider.set_value", "Toggle.set_isOn", "TMP_Dropdown.set_value" };
+
+	static object Refuse(string why)
+	{
+		Console.WriteLine("refused: " + why);
+		return null;
 	}
 
 	/// <summary>A field or property of the first component that has it, as the inspector shows it; "a.b" reads through.</summary>

@@ -295,8 +295,9 @@ public class CombatTests
 		Assert.Equal(Hero.maxHp, Hero.HP);
 		Assert.Equal(Hero.maxHp, FullHearts);
 
-		// The dungeon (a ticket), its first room, then a room with a slime and a key at (5, 1).
-		s.Run("call ScreenWorldSelection ButtonPlayDungeon\nwait 3\npress RightArrow\nwait 0.4\npress RightArrow\nwait 0.4\npress RightArrow\nwait 0.4\npress RightArrow\nwait 0.4\npress RightArrow\nwait 2");
+		// Back to town (1 energy), the portal's dungeon tab (a ticket), its first room, then a room with a slime and a key at (5, 1).
+		s.Run("call ScreenIngame ButtonMap\nwait 1\ncall ScreenMap ButtonBackToTown\nwait 0.5\ncall ScreenPopup ButtonYes\nwait 3\ncall ScreenIngame ButtonTown\nwait 1\n" +
+			"call ScreenWarp ButtonPortal\nwait 4\ncall ScreenWorldSelection ButtonDungeonTab\ncall ScreenWorldSelection ButtonPlayDungeon\nwait 3\npress RightArrow\nwait 0.4\npress RightArrow\nwait 0.4\npress RightArrow\nwait 0.4\npress RightArrow\nwait 0.4\npress RightArrow\nwait 2");
 		LocationManager lm = LocationManager.Instance;
 		Stage room = lm.currentStage;
 		Assert.Equal(("DungeonLeft", 1), (room.name, room.qtyKeys));

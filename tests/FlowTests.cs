@@ -278,7 +278,7 @@ public class FlowTests
 		GameServer.Instance.SaveStage(new GameServerStage { userId = 999, username = "Ana", world = 2, stringStage = "2|3,3|_0,0,2,0,//_1,1,2,0,//////", width = 3, height = 3, qtyEnemies = 1 });
 		try
 		{
-			string output = s.Run("call ScreenDailyReward ButtonClose\nwait 1\ncall ScreenWarp ButtonWorkshop\nwait 2\npress UpArrow\nwait 2\n"
+			string output = s.Run("call ScreenDailyReward ButtonClose\nwait 1\ncall ScreenIngame ButtonTown\nwait 1\ncall ScreenWarp ButtonWorkshop\nwait 2\npress UpArrow\nwait 2\n"
 				+ "call ScreenWorkshop ButtonStagesList\nwait 1\ncall ScreenWorkshop ButtonNewestStages\nwait 2\ncall ContainerWorkshopStageInfo(Clone) ButtonPlayStage\nwait 2");
 			Assert.Equal(Location.Type.WorkshopStage, LocationManager.Instance.currentLocation.type);
 			int tickets = SaveManager.Instance.WorkshopTickets;

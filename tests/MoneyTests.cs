@@ -15,7 +15,7 @@ public class MoneyTests
 	const string BackToTown = "wait 3\ncall ScreenIngame ButtonMap\nwait 1\ncall ScreenMap ButtonBackToTown\nwait 0.5\ncall ScreenPopup ButtonYes\nwait 3";
 	// Into a store through the warp menu and up to its seller.
 	const string ToSeller = "wait 2\npress UpArrow\nwait 0.5\npress UpArrow\nwait 1";
-	const string Hack = "call ScreenOptions ButtonMoneyHack"; // the options' money button: +100 coins, +50 gems
+	static void Hack() { Save.Coins += 100; Save.Gems += 50; } // what the options' dev-mode money button gives
 
 	static SaveManager Save => SaveManager.Instance;
 	static object Screen => ScreenManager.Instance.currentScreen;
@@ -30,17 +30,21 @@ public class MoneyTests
 		using var s = new Session();
 		s.Run(Town + "\ncall ScreenIngame ButtonBuyEnergy\nwait 1\ncall ScreenBuyEnergy ButtonBuy1Energy\nwait 0.5");
 		Assert.Equal((4, 0, "Not enough money. Go to the shop?"), (Save.Energy, Save.Gems, Popup));
-		s.Run("call ScreenPopup ButtonNo\nwait 0.5\n" + Hack + "\ncall ScreenBuyEnergy ButtonBuy1Energy\nwait 0.5\ncall ScreenPopup ButtonOk\nwait 1");
+		s.Run("call ScreenPopup ButtonNo\nwait 0.5");
+		Hack();
+		s.Run("call ScreenBuyEnergy ButtonBuy1Energy\nwait 0.5\ncall ScreenPopup ButtonOk\nwait 1");
 		Assert.Equal((5, 45), (Save.Energy, Save.Gems));
-		s.Run("call ScreenBuyEnergy ButtonBuy1Energy\nwait 0.5"); // full: nothing taken
+		s.Run("call ScreenIngame ButtonBuyEnergy\nwait 1\ncall ScreenBuyEnergy ButtonBuy1Energy\nwait 0.5\ncall ScreenBuyEnergy ButtonClose\nwait 1"); // full: nothing taken
 		Assert.Equal((5, 45), (Save.Energy, Save.Gems));
 
-		s.Run("call SaveManager set_Energy 0\ncall ScreenWarp ButtonPortal\nwait 4\ncall ButtonPortalWorldSelection(Clone) ButtonPortal\nwait 1");
+		Save.Energy = 0;
+		Save.currentStageId = 3; // past the tutorial's stages: the first stage button is open
+		s.Run("call ScreenIngame ButtonTown\nwait 1\ncall ScreenWarp ButtonPortal\nwait 4\ncall ButtonPortalWorldSelection(Clone) ButtonPortal\nwait 1");
 		Assert.Same(ScreenManager.Instance.screenBuyEnergy, Screen);
 		Assert.Equal(Location.Type.Town, LocationManager.Instance.currentLocation.type);
 		s.Run("call ScreenBuyEnergy ButtonBuyFullEnergy\nwait 0.5\ncall ScreenPopup ButtonOk\nwait 1");
 		Assert.Equal((5, 25), (Save.Energy, Save.Gems));
-		s.Run("call ScreenWarp ButtonPortal\nwait 4\ncall ButtonPortalWorldSelection(Clone) ButtonPortal\nwait 3");
+		s.Run("call ScreenIngame ButtonTown\nwait 1\ncall ScreenWarp ButtonPortal\nwait 4\ncall ButtonPortalWorldSelection(Clone) ButtonPortal\nwait 3");
 		Assert.Equal(Location.Type.Checkpoint, LocationManager.Instance.currentLocation.type);
 	}
 
@@ -48,7 +52,8 @@ public class MoneyTests
 	public void Energy_RefillsEvery30MinutesOfServerTime()
 	{
 		var s = new Session();
-		s.Run(Town + "\ncall SaveManager set_Energy 1");
+		s.Run(Town);
+		Save.Energy = 1;
 		GameServer.Instance.clockOffset = TimeSpan.FromMinutes(29);
 		s = s.Restart();
 		s.Run("wait 3");
@@ -119,14 +124,17 @@ public class MoneyTests
 	{
 		using var s0 = new Session();
 		// Shirt 0 (100 coins), the locked Shirt 1, Pants 2 (75 gems)
-		s0.Run(Town + "\ncall ScreenWarp ButtonClothes\n" + ToSeller + "\ncall Shirt/ButtonPlayerEquipmentShop(Clone) ButtonEquipment\nwait 0.5\n" +
-			"call Shirt/ButtonPlayerEquipmentShop(Clone)[1] ButtonEquipment\nwait 0.5\ncall Pants/ButtonPlayerEquipmentShop(Clone)[2] ButtonEquipment\nwait 0.5");
+		s0.Run(Town + "\ncall ScreenIngame ButtonTown\nwait 1\ncall ScreenWarp ButtonClothes\n" + ToSeller + "\ncall Shirt/ButtonPlayerEquipmentShop(Clone) ButtonEquipment\nwait 0.5\n" +
+			"call Shirt/ButtonPlayerEquipmentShop(Clone)[1] ButtonEquipment\nwait 0.5\ncall ScreenClothesShop ButtonTab 1\nwait 0.5\ncall Pants/ButtonPlayerEquipmentShop(Clone)[2] ButtonEquipment\nwait 0.5");
 		Assert.Same(ScreenManager.Instance.screenClothesShop, Screen);
 		Assert.Equal("Reach stage 4 of Forest to unlock", ScreenManager.Instance.screenNotifications.textNotificationBalloon.text);
-		s0.Run(Hack + "\ncall ScreenClothesShop ButtonBuy\nwait 0.5");
+		Hack();
+		s0.Run("call ScreenClothesShop ButtonBuy\nwait 0.5");
 		Assert.Equal("Not enough money. Go to the shop?", Popup); // 100 coins but 50 of 75 gems
 		Assert.Equal((100, 50, null), (Save.Coins, Save.Gems, PlayerEquipmentManager.Instance.equipedShirt));
-		s0.Run("call ScreenPopup ButtonNo\nwait 0.5\n" + Hack + "\ncall ScreenClothesShop ButtonBuy\nwait 0.5\ncall ScreenPopup ButtonOk\nwait 0.5\ncall ScreenClothesShop ButtonClose\nwait 2");
+		s0.Run("call ScreenPopup ButtonNo\nwait 0.5");
+		Hack();
+		s0.Run("call ScreenClothesShop ButtonBuy\nwait 0.5\ncall ScreenPopup ButtonOk\nwait 0.5\ncall ScreenClothesShop ButtonClose\nwait 2");
 		Assert.Equal((100, 25), (Save.Coins, Save.Gems));
 		Assert.Equal("0|2|||||", AccountManager.Instance.currentUserDataOnServer.equipmentsEquipped); // uploaded on close
 
@@ -137,15 +145,21 @@ public class MoneyTests
 	}
 
 	// The accessories store: Heart Ring (100 coins) is picked first, Sharp Sword (75 gems) is the first of the critical tab.
-	const string Accessories = "\ncall ScreenWarp ButtonAccessories\n" + ToSeller + "\ncall ScreenAccessoriesShop ButtonBuy\nwait 0.5\ncall ScreenPopup ButtonNo\nwait 0.5\n" +
-		Hack + "\ncall ScreenAccessoriesShop ButtonBuy\nwait 0.5\ncall ScreenPopup ButtonOk\n" + Hack + "\ncall ScreenAccessoriesShop ButtonBuy\nwait 0.5\ncall ScreenPopup ButtonOk\n" +
-		"call ButtonPlayerEquipmentAccessoriesShop(Clone)[1] ButtonEquipment\nwait 0.5\ncall ScreenAccessoriesShop ButtonBuy\nwait 0.5\ncall ScreenPopup ButtonOk\nwait 0.5";
+	static void Accessories(Session s)
+	{
+		s.Run(Town + "\ncall ScreenIngame ButtonTown\nwait 1\ncall ScreenWarp ButtonAccessories\n" + ToSeller + "\ncall ScreenAccessoriesShop ButtonBuy\nwait 0.5\ncall ScreenPopup ButtonNo\nwait 0.5");
+		Hack();
+		s.Run("call ScreenAccessoriesShop ButtonBuy\nwait 0.5\ncall ScreenPopup ButtonOk");
+		Hack();
+		s.Run("call ScreenAccessoriesShop ButtonBuy\nwait 0.5\ncall ScreenPopup ButtonOk\n" +
+			"call ScreenAccessoriesShop ButtonTab 1\nwait 0.5\ncall ButtonPlayerEquipmentAccessoriesShop(Clone)[1] ButtonEquipment\nwait 0.5\ncall ScreenAccessoriesShop ButtonBuy\nwait 0.5\ncall ScreenPopup ButtonOk\nwait 0.5");
+	}
 
 	[Fact]
 	public void AccessoriesShop_BuysCopies_ShowsStats()
 	{
 		using var s = new Session();
-		s.Run(Town + Accessories);
+		Accessories(s);
 		Assert.Equal(("Sharp Sword", "<color=#00A273>10%</color> chance of a critical hit"), (ScreenManager.Instance.screenAccessoriesShop.textName.text, ScreenManager.Instance.screenAccessoriesShop.textDescription.text));
 		Assert.Equal("3,4|3,4|3,2|", Save.EquipmentInventory); // two Heart Rings (one refused first), one Sharp Sword
 		Assert.Equal((0, 25), (Save.Coins, Save.Gems));
@@ -157,12 +171,15 @@ public class MoneyTests
 	{
 		using var s0 = new Session();
 		// Heart Ring in the free slot; Sharp Sword needs a slot: 1 for 100 or 2 for 150 gems (25 + 100 owned)
-		s0.Run(Town + Accessories + "\ncall ScreenAccessoriesShop ButtonClose\nwait 1\ncall ScreenIngame ButtonInventory\nwait 1\n" +
-			"call ButtonPlayerEquipmentInventory(Clone)[0] ButtonEquipment\nwait 0.3\ncall ButtonPlayerEquipmentInventory(Clone)[2] ButtonEquipment\nwait 0.5\n" +
+		Accessories(s0);
+		s0.Run("call ScreenAccessoriesShop ButtonClose\nwait 1\ncall ScreenIngame ButtonInventory\nwait 1\n" +
+			"call ScreenInventory ButtonTab 3\nwait 0.5\ncall ButtonPlayerEquipmentInventory(Clone)[0] ButtonEquipment\nwait 0.3\ncall ButtonPlayerEquipmentInventory(Clone)[2] ButtonEquipment\nwait 0.5\n" +
 			"call ScreenBuyAccessorySlot ButtonBuy1Slot\nwait 0.5\ncall ScreenPopup ButtonNo\nwait 0.5");
 		Assert.Same(ScreenManager.Instance.screenBuyAccessorySlot, Screen);
 		Assert.Equal((0, 25), (Save.AccessorySlots, Save.Gems));
-		s0.Run(Hack + "\n" + Hack + "\ncall ScreenBuyAccessorySlot ButtonBuy2Slots\nwait 0.5\ncall ScreenPopup ButtonNo\nwait 0.5");
+		Hack();
+		Hack();
+		s0.Run("call ScreenBuyAccessorySlot ButtonBuy2Slots\nwait 0.5\ncall ScreenPopup ButtonNo\nwait 0.5");
 		Assert.Equal((0, 125), (Save.AccessorySlots, Save.Gems));
 		s0.Run("call ScreenBuyAccessorySlot ButtonBuy1Slot\nwait 0.5\ncall ScreenPopup ButtonOk\nwait 1\ncall ButtonPlayerEquipmentInventory(Clone)[2] ButtonEquipment\nwait 0.3");
 		Assert.Equal((1, 25), (Save.AccessorySlots, Save.Gems));
@@ -188,7 +205,11 @@ public class MoneyTests
 		Assert.Equal(("Dog Gold", "250", "100"), (buy.selectedButtonAvatarSkin.playerAvatar.referemceName, buy.textPriceCoins.text, buy.textPriceGems.text));
 		Assert.Equal("Not enough money. Go to the shop?", Popup);
 		Assert.Equal("1|", Save.AvatarInventory);
-		s0.Run("call ScreenPopup ButtonNo\nwait 0.5\n" + Hack + "\n" + Hack + "\n" + Hack + "\ncall ScreenBuyAvatar ButtonBuyAvatar\nwait 0.5\ncall ScreenPopup ButtonOk\nwait 0.5");
+		s0.Run("call ScreenPopup ButtonNo\nwait 0.5");
+		Hack();
+		Hack();
+		Hack();
+		s0.Run("call ScreenBuyAvatar ButtonBuyAvatar\nwait 0.5\ncall ScreenPopup ButtonOk\nwait 0.5");
 		Assert.Equal((50, 50, "1|4|3|", 4), (Save.Coins, Save.Gems, Save.AvatarInventory, Save.CurrentAvatar));
 		s0.Run("call ButtonPlayerAvatarSkin(Clone)[2] ButtonSelect\nwait 0.5\ncall ScreenBuyAvatar ButtonSelectAvatar\nwait 1");
 		Assert.Equal(3, Save.CurrentAvatar); // the base, owned now, is free to select

@@ -30,6 +30,11 @@ public class ServicesTests : IDisposable
 
 	static string Popup() { return ScreenPopup.Instance.textMessage.text; }
 
+	// In the workshop (world 1 reached), create mode's world choice on the locked Cave, and its "unlock now": the workshop's store screen.
+	const string ToUnlockWorkshop = "call ScreenIngame ButtonTown\nwait 1\ncall ScreenWarp ButtonWorkshop\nwait 2\npress UpArrow\nwait 2\ncall ScreenWorkshop ButtonCreateStage\nwait 2\n" +
+		"call ScreenWorkshopCreateMode ButtonGoToWorldSelection\nwait 1\ncall ScreenWorkshopCreateMode ButtonChangePlace 1\nwait 1\ncall ScreenWorkshopCreateMode ButtonChangePlace 1\nwait 1\n" +
+		"call ScreenWorkshopCreateMode ButtonUnlockWorkshop\nwait 1\n";
+
 	[Fact]
 	public void PremiumShop_CoinPackForGems_FreeGemsByVideo_StarterOffer()
 	{
@@ -83,12 +88,12 @@ public class ServicesTests : IDisposable
 	[Fact]
 	public void Purchases_GrantOnlyWhenPaid_RestoreFindsOwnedUnlock()
 	{
-		using Session s = Progressed(gems: 10);
+		using Session s = Progressed(gems: 10, world: 1);
 		Billing.TestAnswersPaid = true;
 		string o = s.Run("call ScreenIngame ButtonShop\nwait 2\ncall ScreenShop ButtonBuyGems 1\nwait 5");
 		Assert.Equal("200 gems added!", Popup());
 		s.Run("call ScreenPopup ButtonOk\ncall ScreenShop ButtonBuyOffer 0\nwait 5\ncall ScreenPopup ButtonOk\ncall ScreenShop ButtonBuyOffer 1\nwait 5\ncall ScreenPopup ButtonOk");
-		o += s.Run("call ScreenShop ButtonClose\nwait 1\ncall ScreenUnlockWorkshop ButtonBuy\nwait 1");
+		o += s.Run("call ScreenShop ButtonClose\nwait 1\n" + ToUnlockWorkshop + "call ScreenUnlockWorkshop ButtonBuy\nwait 1");
 		Assert.DoesNotContain("Exception", o);
 		SaveManager save = SaveManager.Instance;
 		Assert.Equal((10 + 200 + 150 + 2100, 3500), (save.Gems, save.Coins));
@@ -100,7 +105,7 @@ public class ServicesTests : IDisposable
 
 		// Another device: restore brings back the workshop unlock only.
 		Billing.TestAnswersPaid = false;
-		using Session other = Progressed();
+		using Session other = Progressed(world: 1);
 		other.Run("call ScreenIngame ButtonOptions\nwait 1\ncall ScreenOptions ButtonRestorePurchases\nwait 1");
 		Assert.Equal("Purchases restored!", Popup());
 		Assert.True(SaveManager.Instance.WorkshopUnlocked);
@@ -110,10 +115,11 @@ public class ServicesTests : IDisposable
 	[Fact]
 	public void Purchases_Unpaid_NothingGranted_RestoreFindsNothing()
 	{
-		using Session s = Progressed();
+		using Session s = Progressed(world: 1);
 		s.Run("call ScreenIngame ButtonShop\nwait 2\ncall ScreenShop ButtonBuyOffer 0\nwait 5\ncall ScreenPopup ButtonOk\ncall ScreenShop ButtonClose\nwait 1");
-		s.Run("call ScreenUnlockWorkshop ButtonBuy\nwait 2\ncall ScreenPopup ButtonOk\ncall ScreenIngame ButtonOptions\nwait 1\ncall ScreenOptions ButtonRestorePurchases\nwait 1");
+		s.Run("call ScreenIngame ButtonOptions\nwait 1\ncall ScreenOptions ButtonRestorePurchases\nwait 1");
 		Assert.Equal("No purchases to restore.", Popup());
+		s.Run("call ScreenPopup ButtonOk\nwait 0.5\ncall ScreenOptions ButtonClose\nwait 1\n" + ToUnlockWorkshop + "call ScreenUnlockWorkshop ButtonBuy\nwait 2\ncall ScreenPopup ButtonOk");
 		SaveManager save = SaveManager.Instance;
 		Assert.Equal((0, 0), (save.Gems, save.Coins));
 		Assert.True(save.WelcomePackAvailable());

@@ -205,7 +205,7 @@ public class TownTests
 			TutorialManager tutorial = TutorialManager.Instance;
 			Assert.Equal(TutorialManager.TutorialName.TownEntrance, tutorial.activeTutorial);
 			Assert.Equal(ScreenManager.Instance.screenDialogue, ScreenManager.Instance.currentScreen);
-			string output = s.Run(string.Concat(Enumerable.Repeat("call ScreenDialogue ButtonDialogueBox\nwait 0.3\n", 7)) + "wait 7");
+			string output = s.Run(string.Concat(Enumerable.Repeat("call ScreenDialogue ButtonDialogueBox\nwait 0.3\n", 5)) + "wait 7");
 			Assert.Equal(TutorialManager.TutorialName.VisitClothesStore, tutorial.activeTutorial);
 			Assert.True(tutorial.arrowClothesStore.activeSelf);
 			// The seller's desk keeps its shop shut until the pants are found.

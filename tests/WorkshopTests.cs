@@ -12,7 +12,7 @@ public class WorkshopTests
 	// A 3x3 Forest stage: the player in the middle, four blue slimes around walking into it.
 	const string DeathStage = "2|3,3|/_1,3,1,0,3//_1,3,1,0,1/_0,0,1,0,/_1,3,1,0,0//_1,3,1,0,2/";
 
-	const string ToWorkshop = "wait 5\ncall ScreenDailyReward ButtonClose\nwait 1\ncall ScreenWarp ButtonWorkshop\nwait 2\npress UpArrow\nwait 2\n";
+	const string ToWorkshop = "wait 5\ncall ScreenDailyReward ButtonClose\nwait 1\ncall ScreenIngame ButtonTown\nwait 1\ncall ScreenWarp ButtonWorkshop\nwait 2\npress UpArrow\nwait 2\n";
 	static readonly string KillSlime = "wait 1.5\n" + string.Concat(Enumerable.Repeat("press RightArrow\nwait 0.5\n", 6)) + "wait 2\n";
 
 	// A player who reached the Toy world (the workshop opens after the Forest's stage), on a server of its own.
@@ -85,7 +85,7 @@ public class WorkshopTests
 		Assert.StartsWith("2|8,7|_0,0,", GameServer.Instance.GetStage(1).stringStage);
 
 		// Back in town, the stage is found by its id, free to play.
-		s.Run("call ScreenWorkshopCreateMode ButtonExitStageCreated\nwait 2\n" + ToWorkshop.Substring(ToWorkshop.IndexOf("call ScreenWarp")) + "call ScreenWorkshop ButtonStagesList\nwait 1\n"
+		s.Run("call ScreenWorkshopCreateMode ButtonExitStageCreated\nwait 2\n" + ToWorkshop.Substring(ToWorkshop.IndexOf("call ScreenIngame")) + "call ScreenWorkshop ButtonStagesList\nwait 1\n"
 			+ "call ScreenWorkshop ButtonOpenSearchStage\ncall ScreenWorkshop/inputStageId set_text 1\ncall ScreenWorkshop ButtonSearch\nwait 2");
 		Assert.Equal(LocationManager.Instance.workshopStage, LocationManager.Instance.currentLocation);
 		Assert.Equal(WorkshopStageData.StageType.Search, WorkshopManager.Instance.loadedStageData.stageType);
