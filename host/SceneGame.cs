@@ -164,7 +164,7 @@ public static class SceneGame
 		MasterAudio audio = Get<MasterAudio>();
 		audio.musicPlaylists.Add(new Playlist { playlistName = "Dungeon", MusicSettings = Enumerable.Range(1, 9).Select(i => new MusicSetting { songName = "dungeon_" + i }).ToList() });
 		audio.musicPlaylists.Add(new Playlist { playlistName = "DungeonRandom", MusicSettings = Enumerable.Range(1, 3).Select(i => new MusicSetting { songName = "dungeon_random_" + i }).ToList() });
-		NPSettings.Billing.Products = Products.Select((p, i) => new BillingProduct { ProductIdentifier = "com.fennotix.hoppiatale." + p, Price = 0.99f + i, IsConsumable = p != "workshop" }).ToArray();
+		NPSettings.Billing.Products = Products.Select((p, i) => new BillingProduct { ProductIdentifier = GameHost.Get(m[typeof(InAppPurchaseManager)], "productIdentifiedPrefix") + p, Price = 0.99f + i, IsConsumable = p != "workshop" }).ToArray();
 
 		// Waking order: the camera, the managers, the world, the canvas with its screens, the player, then LoadingManager (reads the save and the screens)
 		camera.SetActive(true);

@@ -101,7 +101,7 @@ public class ServicesTests : IDisposable
 		Assert.False(save.WelcomePackAvailable());
 		Assert.False(ScreenManager.Instance.screenShop.offers[0].gameObject.activeSelf);
 		Assert.True(save.WorkshopUnlocked && save.PayingUser && AdsManager.Instance.adsDisabled);
-		Assert.Contains(UnityEngine.Analytics.Analytics.Events, e => e.name == "transaction" && (string)e.data["productId"] == "com.fennotix.hoppiatale.gempack2");
+		Assert.Contains(UnityEngine.Analytics.Analytics.Events, e => e.name == "transaction" && (string)e.data["productId"] == GameHost.Get(GameHost.Find("InAppPurchaseManager"), "productIdentifiedPrefix") + "gempack2");
 
 		// Another device: restore brings back the workshop unlock only.
 		Billing.TestAnswersPaid = false;
