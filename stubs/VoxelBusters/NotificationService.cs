@@ -1,5 +1,6 @@
-// Stand-in for VoxelBusters.NativePlugins.NotificationService (Cross Platform Native Plugins): local notifications kept in a list; nothing is shown.
+// Stand-in for VoxelBusters.NativePlugins.NotificationService (Cross Platform Native Plugins): local notifications kept in a list; each one scheduled or cancelled is printed.
 using System.Collections.Generic;
+using UnityEngine;
 
 namespace VoxelBusters.NativePlugins
 {
@@ -21,11 +22,13 @@ namespace VoxelBusters.NativePlugins
 		{
 			_notification.id = (++lastId).ToString();
 			ScheduledNotifications.Add(_notification.Copy());
+			Debug.Log("Notification " + _notification.id + " scheduled for " + _notification.FireDate.ToString("yyyy-MM-dd HH:mm") + ": " + _notification.AlertBody);
 			return _notification.id;
 		}
 
 		public void CancelLocalNotification(string _notificationID)
 		{
+			Debug.Log("Notification " + _notificationID + " cancelled: " + ScheduledNotifications.Find(n => n.id == _notificationID)?.AlertBody);
 			ScheduledNotifications.RemoveAll(n => n.id == _notificationID);
 		}
 	}

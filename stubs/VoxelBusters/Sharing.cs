@@ -1,5 +1,6 @@
-// Stand-in for VoxelBusters.NativePlugins.Sharing (Cross Platform Native Plugins): showing a share sheet finishes at once with CLOSED.
+// Stand-in for VoxelBusters.NativePlugins.Sharing (Cross Platform Native Plugins): showing a share sheet prints what is shared and finishes at once with CLOSED.
 using System.Collections.Generic;
+using UnityEngine;
 
 namespace VoxelBusters.NativePlugins
 {
@@ -15,6 +16,7 @@ namespace VoxelBusters.NativePlugins
 		public void ShowView(ShareSheet _shareView, SharingCompletion _onCompletion)
 		{
 			SharedSheets.Add(_shareView);
+			Debug.Log("Share: " + _shareView.Text + (_shareView.Image != null ? " with a " + _shareView.Image.width + "x" + _shareView.Image.height + " picture" : ""));
 			_onCompletion?.Invoke(eShareResult.CLOSED);
 		}
 	}
