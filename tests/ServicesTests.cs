@@ -119,7 +119,8 @@ public class ServicesTests : IDisposable
 		s.Run("call ScreenIngame ButtonShop\nwait 2\ncall ScreenShop ButtonBuyOffer 0\nwait 5\ncall ScreenPopup ButtonOk\ncall ScreenShop ButtonClose\nwait 1");
 		s.Run("call ScreenIngame ButtonOptions\nwait 1\ncall ScreenOptions ButtonRestorePurchases\nwait 1");
 		Assert.Equal("No purchases to restore.", Popup());
-		s.Run("call ScreenPopup ButtonOk\nwait 0.5\ncall ScreenOptions ButtonClose\nwait 1\n" + ToUnlockWorkshop + "call ScreenUnlockWorkshop ButtonBuy\nwait 2\ncall ScreenPopup ButtonOk");
+		s.Run("call ScreenPopup ButtonOk\nwait 0.5\ncall ScreenOptions ButtonClose\nwait 1\n" + ToUnlockWorkshop + "call ScreenUnlockWorkshop ButtonBuy\nwait 2\ncall ScreenPopup ButtonOk\n" +
+			"call SaveManager set_WorkshopUnlocked true\ncall SaveManager set_Gems 99999"); // no way around the store
 		SaveManager save = SaveManager.Instance;
 		Assert.Equal((0, 0), (save.Gems, save.Coins));
 		Assert.True(save.WelcomePackAvailable());

@@ -32,6 +32,8 @@ public class TownTests
 			// World 1 reached at its stage 0: that stage open, its boss locked, no hard mode yet.
 			Assert.Equal(new[] { true, false }, StageButtons.Select(b => b.button.interactable));
 			Assert.False(ScreenManager.Instance.screenWorldSelection.buttonHardMode.activeSelf);
+			s.Run("call ButtonPortalWorldSelection(Clone)[1] ButtonPortal\nwait 1"); // the locked boss: nothing happens
+			Assert.Equal(ScreenManager.Instance.screenWorldSelection, ScreenManager.Instance.currentScreen);
 			s.Run("call ScreenWorldSelection ButtonPreviousWorld\ncall ScreenWorldSelection ButtonHardMode");
 			Assert.True(StageButtons[0].button.interactable && !StageButtons[1].button.interactable);
 			output += s.Run("call ScreenWorldSelection ButtonNextWorld\ncall ButtonPortalWorldSelection(Clone)[0] ButtonPortal\nwait 3\npress DownArrow\nwait 0.5\npress RightArrow\nwait 0.5\npress RightArrow\nwait 0.5\npress RightArrow\nwait 2");
