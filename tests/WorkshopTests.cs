@@ -14,7 +14,7 @@ public class WorkshopTests
 	// A 3x3 Forest stage: the player in the middle, four blue slimes around walking into it.
 	const string DeathStage = "2|3,3|/_1,3,1,0,3//_1,3,1,0,1/_0,0,1,0,/_1,3,1,0,0//_1,3,1,0,2/";
 
-	const string ToWorkshop = "wait 5\ncall ScreenDailyReward ButtonClose\nwait 1\ncall ScreenWarp ButtonWorkshop\nwait 2\npress UpArrow\nwait 2\n";
+	const string ToWorkshop = "wait 5\ncall ScreenDailyReward ButtonClose\nwait 1\ncall ScreenIngame ButtonTown\nwait 1\ncall ScreenWarp ButtonWorkshop\nwait 2\npress UpArrow\nwait 2\n";
 	static readonly string KillSlime = "wait 1.5\n" + string.Concat(Enumerable.Repeat("press RightArrow\nwait 0.5\n", 6)) + "wait 2\n";
 
 	// A player who reached the Toy world (the workshop opens after the Forest's stage).
@@ -111,7 +111,7 @@ public class WorkshopTests
 		Environment.SetEnvironmentVariable("GAME_SERVICES_USER", null);
 		GameServer.Instance = GameServer.Open();
 		using Session again = new Session(s.folder);
-		again.Run("wait 5\n" + ToWorkshop.Substring(ToWorkshop.IndexOf("call ScreenWarp")) + "call ScreenWorkshop ButtonStagesList\nwait 1\ncall ScreenWorkshop ButtonTopStages\nwait 2");
+		again.Run("wait 5\n" + ToWorkshop.Substring(ToWorkshop.IndexOf("call ScreenIngame")) + "call ScreenWorkshop ButtonStagesList\nwait 1\ncall ScreenWorkshop ButtonTopStages\nwait 2");
 		Assert.Equal((1, 1), (WorkshopManager.Instance.currentStageList.Single().stageID, WorkshopManager.Instance.currentStageList.Single().qtyLikes));
 	}
 
