@@ -9,11 +9,9 @@ public class MoneyTests
 {
 	public MoneyTests() { Session.NewWorld(); }
 
-	// A fresh save: pick a character, then the map's "back to town" (1 energy) from the first stage.
+	// A fresh save, or a later start still at the first stage: pick a character, then the map's "back to town" (1 energy) from the first stage.
 	const string Town = "wait 3\ncall ScreenCharacterSelect SelectCharacter 0\ncall ScreenCharacterSelect ButtonConfirm\nwait 3\n" +
 		"call ScreenIngame ButtonMap\nwait 1\ncall ScreenMap ButtonBackToTown\nwait 0.5\ncall ScreenPopup ButtonYes\nwait 3";
-	// A later start (first stage again): the map back to town.
-	const string BackToTown = "wait 3\ncall ScreenIngame ButtonMap\nwait 1\ncall ScreenMap ButtonBackToTown\nwait 0.5\ncall ScreenPopup ButtonYes\nwait 3";
 	// Into a store through the warp menu and up to its seller.
 	const string ToSeller = "wait 2\npress UpArrow\nwait 0.5\npress UpArrow\nwait 1";
 	static void Hack() { Save.Coins += 100; Save.Gems += 50; } // what the options' dev-mode money button gives
@@ -85,13 +83,13 @@ public class MoneyTests
 		Save.LocalTimeGotDailyReward = Back(Save.LocalTimeGotDailyReward, 22);
 		Save.ServerTimeGotDailyReward = Back(Save.ServerTimeGotDailyReward, 22);
 		var s = s0.Restart();
-		s.Run(BackToTown + "\ncall ScreenIngame ButtonDailyReward\nwait 1\ncall ScreenDailyReward ButtonClaim\nwait 6");
+		s.Run(Town + "\ncall ScreenIngame ButtonDailyReward\nwait 1\ncall ScreenDailyReward ButtonClaim\nwait 6");
 		Assert.Equal((130, 3), (Save.Coins, Save.CurrentDailyRewardDay)); // day 2: 80 coins
 
 		Save.LocalTimeGotDailyReward = Back(Save.LocalTimeGotDailyReward, 49);
 		Save.ServerTimeGotDailyReward = Back(Save.ServerTimeGotDailyReward, 49);
 		s = s.Restart();
-		s.Run(BackToTown + "\ncall ScreenIngame ButtonDailyReward\nwait 1\ncall ScreenDailyReward ButtonClaim\nwait 6");
+		s.Run(Town + "\ncall ScreenIngame ButtonDailyReward\nwait 1\ncall ScreenDailyReward ButtonClaim\nwait 6");
 		Assert.Equal((180, 2), (Save.Coins, Save.CurrentDailyRewardDay)); // back to day 1: 50 coins
 		s.Dispose();
 	}
@@ -114,7 +112,7 @@ public class MoneyTests
 		Save.LocalTimeGotTimedChest = Back(Save.LocalTimeGotTimedChest, 3);
 		Save.ServerTimeGotTimedChest = Back(Save.ServerTimeGotTimedChest, 3);
 		var s = s0.Restart();
-		s.Run(BackToTown + "\ncall ScreenIngame ButtonTimedChest\nwait 1\ncall ScreenTimedChest ButtonOpen\nwait 4");
+		s.Run(Town + "\ncall ScreenIngame ButtonTimedChest\nwait 1\ncall ScreenTimedChest ButtonOpen\nwait 4");
 		Assert.True(ScreenManager.Instance.screenIngame.notificationTimedChest.activeSelf == false);
 		Assert.True(Save.Coins + Save.Gems > first + second);
 		s.Dispose();
