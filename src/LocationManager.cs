@@ -846,6 +846,8 @@ public class LocationManager : MonoBehaviour
             SaveManager.Instance.VisitedTown = true;
             TutorialManager.Instance.StartTutorial(TutorialManager.TutorialName.TownEntrance);
         }
+        // A frame on, as ScreenIngame's Start (the frame after the game first shows it) hides these buttons.
+        yield return null;
         ShowTownRewards();
         FadeIn();
     }
