@@ -124,7 +124,10 @@ public static class SceneGame
 			f.SetValue(screenManager, go.GetComponent(f.FieldType));
 			screens.Add(go);
 		}
-		screens.Add(Add<ScreenPopup>("ScreenPopup", canvas.transform, typeof(RectTransform)).gameObject);
+		ScreenPopup popup = Add<ScreenPopup>("ScreenPopup", canvas.transform, typeof(RectTransform));
+		screens.Add(popup.gameObject);
+		// The popup's buttons are in its content, which shows only while it is open
+		foreach (GameObject button in new[] { popup.buttonOk, popup.buttonYes, popup.buttonNo }) button.transform.SetParent(popup.contentScreen, false);
 		GameObject uiPrefabs = New("UiPrefabs", null);
 		foreach (Type t in Parts.Select(p => p.owner).Distinct())
 			AddParts((m.TryGetValue(t, out GameObject go) ? go : canvas.transform.Find(t.Name).gameObject).GetComponent(t), uiPrefabs.transform);
