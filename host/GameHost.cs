@@ -77,8 +77,9 @@ public static class GameHost
 
 	/// <summary>
 	/// A button's click: the public method a scene would have wired, on the first component of the shown object that has it.
-	/// Refused: a hidden object, a button or toggle that is not interactable (the object's own, or the one its component
-	/// holds as "button" or by the method's name: ButtonBuy, buttonBuy), and a setter other than what a player types, slides or ticks.
+	/// Refused: a hidden object, a button its component holds (as "button" or by the method's name: ButtonBuy, buttonBuy)
+	/// that is hidden, a button or toggle that is not interactable (the object's own or that held one), and a setter other
+	/// than what a player types, slides or ticks.
 	/// </summary>
 	public static object Call(GameObject go, string method, params string[] args)
 	{
@@ -88,8 +89,10 @@ public static class GameHost
 				.FirstOrDefault(x => x.Name == method && x.GetParameters().Count(p => !p.IsOptional) <= args.Length && x.GetParameters().Length >= args.Length);
 			if (m == null) continue;
 			if (m.IsSpecialName && !Typed.Contains(c.GetType().Name + "." + method)) return Refuse(method + " is not a player's input");
-			Selectable button = go.GetComponents<Selectable>().Concat(new[] { "button", char.ToLower(method[0]) + method.Substring(1) }
-				.Select(n => c.GetType().GetField(n)?.GetValue(c))).OfType<Selectable>().FirstOrDefault(s => s is Button || s is Toggle);
+			object[] held = new[] { "button", char.ToLower(method[0]) + method.Substring(1) }.Select(n => c.GetType().GetField(n)?.GetValue(c)).ToArray();
+			GameObject hidden = held.Select(h => (h as Component)?.gameObject ?? h as GameObject).FirstOrDefault(h => h != null && !h.activeInHierarchy);
+			if (hidden != null) return Refuse(hidden.name + " is not shown");
+			Selectable button = go.GetComponents<Selectable>().Concat(held).OfType<Selectable>().FirstOrDefault(s => s is Button || s is Toggle);
 			if (button != null && !button.interactable) return Refuse(go.name + " is not interactable");
 			EventSystem.current?.SetSelectedGameObject(go);
 			ParameterInfo[] ps = m.GetParameters();

@@ -33,8 +33,6 @@ public class MoneyTests
 		Hack();
 		s.Run("call ScreenBuyEnergy ButtonBuy1Energy\nwait 0.5\ncall ScreenPopup ButtonOk\nwait 1");
 		Assert.Equal((5, 45), (Save.Energy, Save.Gems));
-		s.Run("call ScreenIngame ButtonBuyEnergy\nwait 1\ncall ScreenBuyEnergy ButtonBuy1Energy\nwait 0.5\ncall ScreenBuyEnergy ButtonClose\nwait 1"); // full: nothing taken
-		Assert.Equal((5, 45), (Save.Energy, Save.Gems));
 
 		Save.Energy = 0;
 		Save.currentStageId = 3; // past the tutorial's stages: the first stage button is open
@@ -45,6 +43,10 @@ public class MoneyTests
 		Assert.Equal((5, 25), (Save.Energy, Save.Gems));
 		s.Run("call ScreenIngame ButtonTown\nwait 1\ncall ScreenWarp ButtonPortal\nwait 4\ncall ButtonPortalWorldSelection(Clone) ButtonPortal\nwait 3");
 		Assert.Equal(Location.Type.Checkpoint, LocationManager.Instance.currentLocation.type);
+		s.Run("call ScreenIngame ButtonMap\nwait 1\ncall ScreenMap ButtonBackToTown\nwait 3\ncall ScreenIngame ButtonBuyEnergy\nwait 1");
+		EnergySystem.Instance.remainingSecondsToNextRefill = 1; // the refill comes while the screen is open: full, nothing taken
+		s.Run("wait 2\ncall ScreenBuyEnergy ButtonBuy1Energy\nwait 0.5");
+		Assert.Equal((5, 25), (Save.Energy, Save.Gems));
 	}
 
 	[Fact]

@@ -207,7 +207,7 @@ public class WorkshopTests
 		Assert.Equal(new[] { mine, mine2 }, WorkshopManager.Instance.currentStageList.Select(x => x.stageID).OrderBy(x => x));
 
 		// A Cave stage (the player is in the Toy world): the badge popup, no ticket, no play.
-		s.Run("call ScreenPopup ButtonOk\nwait 1\ncall ScreenWorkshop ButtonBack\nwait 1\ncall ScreenWorkshop ButtonNewestStages\nwait 2");
+		s.Run("call ScreenWorkshop ButtonBack\nwait 1\ncall ScreenWorkshop ButtonNewestStages\nwait 2");
 		s.Run("call " + PlayRow("parentNewestStagesItems", cave) + "\nwait 1");
 		Assert.StartsWith("You need the Cave badge", Get("ScreenPopup", "textMessage.text"));
 		Assert.Equal((10, Location.Type.Town), (SaveManager.Instance.WorkshopTickets, LocationManager.Instance.currentLocation.type));
