@@ -77,23 +77,26 @@ public static class GameHost
 
 	/// <summary>
 	/// A button's click: the public method a scene would have wired, on the first component of the shown object that has it.
-	/// Refused: a hidden object, a button its component holds (as "button" or by the method's name: ButtonBuy, buttonBuy)
-	/// that is hidden, a button or toggle that is not interactable (the object's own or that held one), and a setter other
-	/// than what a player types, slides or ticks.
+	/// Refused: a hidden object, one not under the Canvas (a click lands only on UI), a button its component holds (as
+	/// "button", by the method's name: ButtonBuy, buttonBuy, or as Held names) that is hidden, a button or toggle that is not
+	/// interactable (the object's own or that held one), and a setter other than what a player types, slides or ticks.
 	/// </summary>
 	public static object Call(GameObject go, string method, params string[] args)
 	{
 		if (!go.activeInHierarchy) return Refuse(go.name + " is not shown");
+		if (go.GetComponentInParent<Canvas>() == null) return Refuse(go.name + " is not UI");
 		foreach (Component c in go.GetComponents<Component>()) {
 			MethodInfo m = c.GetType().GetMethods(BindingFlags.Instance | BindingFlags.Public)
 				.FirstOrDefault(x => x.Name == method && x.GetParameters().Count(p => !p.IsOptional) <= args.Length && x.GetParameters().Length >= args.Length);
 			if (m == null) continue;
 			if (m.IsSpecialName && !Typed.Contains(c.GetType().Name + "." + method)) return Refuse(method + " is not a player's input");
-			object[] held = new[] { "button", char.ToLower(method[0]) + method.Substring(1) }.Select(n => c.GetType().GetField(n)?.GetValue(c)).ToArray();
+			string other = Held.FirstOrDefault(h => h.type == c.GetType().Name && h.methods.Split(' ').Contains(method)).field;
+			object[] held = new[] { "button", char.ToLower(method[0]) + method.Substring(1), other }.Select(n => n == null ? null : c.GetType().GetField(n)?.GetValue(c))
+				.Select(h => h is Array a ? a.GetValue(int.Parse(args[0])) : h).ToArray();
 			GameObject hidden = held.Select(h => (h as Component)?.gameObject ?? h as GameObject).FirstOrDefault(h => h != null && !h.activeInHierarchy);
 			if (hidden != null) return Refuse(hidden.name + " is not shown");
 			Selectable button = go.GetComponents<Selectable>().Concat(held).OfType<Selectable>().FirstOrDefault(s => s is Button || s is Toggle);
-			if (button != null && !button.interactable) return Refuse(go.name + " is not interactable");
+			if (button != null && !button.interactable) return Refuse(button.name + " is not interactable");
 			EventSystem.current?.SetSelectedGameObject(go);
 			ParameterInfo[] ps = m.GetParameters();
 			object[] values = ps.Select((p, i) => i < args.Length ? Convert(args[i], p.ParameterType) : p.DefaultValue).ToArray();
@@ -101,6 +104,13 @@ public static class GameHost
 		}
 		throw new ArgumentException(go.name + " has no method " + method);
 	}
+
+	// Buttons held under another name: the dev panel's, the free gems', the offer by its index, the created stage's share.
+	static readonly (string type, string methods, string field)[] Held = {
+		("ScreenOptions", "ButtonMoneyHack ButtonReset ButtonCompleteStage ButtonResetProgress ButtonMakePlayerInvencible ButtonBoss ButtonJumpToLevel ButtonCloseJumpToLevel " +
+			"ButtonConfirmJumpToLevel ButtonNextLevel ButtonPreviousLevel ButtonCloseDevMode ButtonTest ButtonTest2 ButtonTestAds", "devButtons"),
+		("ScreenShop", "ButtonFreeGems", "buttonFreeGem"), ("ScreenShop", "ButtonBuyOffer", "offers"), ("ScreenWorkshopCreateMode", "ButtonShareStage", "contentStageCreated"),
+	};
 
 	// The setters a player reaches: typing, sliding, ticking, picking.
 	static readonly string[] Typed = { "TMP_InputField.set_text", "Slider.set_value", "Toggle.set_isOn", "TMP_Dropdown.set_value" };

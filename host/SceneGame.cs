@@ -193,7 +193,7 @@ public static class SceneGame
 	static bool ActivatedByShow(GameObject screen)
 	{
 		Component c = screen.GetComponent<MonoBehaviour>();
-		return c is IScreen && !(c is ScreenPopup) && !(c is ScreenShop) && !(c is ScreenClothesShop) && !(c is ScreenAccessoriesShop);
+		return c is IScreen && !(c is ScreenPopup);
 	}
 
 	static void AddParts(Component owner, Transform uiPrefabs)
@@ -250,6 +250,9 @@ public static class SceneGame
 			}
 			foreach (string field in new[] { "firstTab", "currentTab" }) screen.GetType().GetField(field).SetValue(screen, tabs.GetChild(0));
 		}
+		// The town and map buttons sit in the bottom bars that show them (CompleteWithTown, CompleteWithMap)
+		s.screenIngame.buttonTown.transform.SetParent(s.screenIngame.bottomBars[(int)ScreenIngame.BottomBarTypes.CompleteWithTown].transform, false);
+		s.screenIngame.buttonMap.transform.SetParent(s.screenIngame.bottomBars[(int)ScreenIngame.BottomBarTypes.CompleteWithMap].transform, false);
 		ScreenDailyReward daily = s.screenDailyReward;
 		daily.containersDailyReward = daily.rewardsLine1.GetComponentsInChildren<ContainerDailyReward>(true).Concat(daily.rewardsLine2.GetComponentsInChildren<ContainerDailyReward>(true)).ToList();
 		New("Locked", s.screenInventory.transform, typeof(RectTransform)).SetActive(true);

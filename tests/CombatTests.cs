@@ -141,14 +141,17 @@ public class CombatTests
 	public void Fight_HitKnocksBackAndCostsAHeart_EvasionAndCriticalFromAccessories()
 	{
 		using var s = new Session();
-		s.Run(Start + "\ncall LocationManager LoadSpecificLevel 3\nwait 2");
+		s.Run(Start);
+		LocationManager.Instance.LoadSpecificLevel(3);
+		s.Run("wait 2");
 		// Forest3: the seed shooter above column 5 fires down at the hero who steps under it.
 		s.Run("press RightArrow\nwait 0.3\npress RightArrow\nwait 0.3\npress RightArrow\nwait 0.3\npress RightArrow\nwait 5");
 		Assert.Equal(1, Hero.HP);
 		Assert.Equal(1, FullHearts);
 		Assert.Equal(new[] { 5, 4 }, Hero.currentPosIndex);
 
-		s.Run("call LocationManager LoadSpecificLevel 3\nwait 2");
+		LocationManager.Instance.LoadSpecificLevel(3);
+		s.Run("wait 2");
 		Hero.RecoverHP();
 		Equip(3, a => a.evasion = 100);
 		Assert.Equal(100, Hero.evasionProbability);
@@ -171,7 +174,8 @@ public class CombatTests
 	public void Enemies_EveryKindCanBeKilled(int world, int stage)
 	{
 		using var s = new Session();
-		s.Run(Start + "\ncall Player ToggleInvencible");
+		s.Run(Start);
+		Hero.ToggleInvencible();
 		Enter(s, world, stage);
 		int left = Hunt(s);
 		Assert.True(left == 0, string.Join(",", LocationManager.Instance.currentStage.enemies.Where(e => e != null && !e.dead).Select(e => e.name + " " + string.Join(":", e.currentPosIndex))));
@@ -230,7 +234,10 @@ public class CombatTests
 	public void Pickups_CurrencyCreditedAfterTheCountUpAndSaved()
 	{
 		using var s = new Session();
-		s.Run(Start + "\ncall Player ToggleInvencible\ncall LocationManager LoadSpecificLevel 3\nwait 2");
+		s.Run(Start);
+		Hero.ToggleInvencible();
+		LocationManager.Instance.LoadSpecificLevel(3);
+		s.Run("wait 2");
 		// Forest3: the enemies, then the pot, then every coin and the gem lying about; the basic chest is opened from below.
 		Assert.Equal(0, Hunt(s));
 		for (int i = 0; i < 30 && Cells("DP").Count > 0; i++) s.Run("press " + KeyToward(Cells("DP")) + "\nwait 0.3");
@@ -251,7 +258,8 @@ public class CombatTests
 	public void Props_StonesOnBothPlatesSolveThePuzzle()
 	{
 		using var s = new Session();
-		s.Run(Start + "\ncall Player ToggleInvencible");
+		s.Run(Start);
+		Hero.ToggleInvencible();
 		Enter(s, 0, 0, true);
 		Stage stage = LocationManager.Instance.currentStage;
 		// ForestHard0: the stone is pushed twice onto the upper plate: one plate pressed is not enough.
@@ -311,9 +319,12 @@ public class CombatTests
 	public void Pickups_HeartHealsToFull_KeyOpensTheRoom_DungeonChestGrantsItsReward()
 	{
 		using var s = new Session();
-		s.Run(Start + "\ncall LocationManager LoadSpecificLevel 3\nwait 2");
+		s.Run(Start);
+		LocationManager.Instance.LoadSpecificLevel(3);
+		s.Run("wait 2");
 		// Forest3: hit once by the seed shooter, then the heart at (9, 1): +5, but no more than the full life.
-		s.Run("press RightArrow\nwait 0.3\npress RightArrow\nwait 0.3\npress RightArrow\nwait 0.3\npress RightArrow\nwait 5\ncall Player ToggleInvencible");
+		s.Run("press RightArrow\nwait 0.3\npress RightArrow\nwait 0.3\npress RightArrow\nwait 0.3\npress RightArrow\nwait 5");
+		Hero.ToggleInvencible();
 		Assert.Equal(1, Hero.HP);
 		GoTo(s, 9, 1);
 		s.Run("wait 1");
@@ -364,7 +375,8 @@ public class CombatTests
 	public void Props_PortalsLightUpNearTheHero_TheRedPortalThrowsHimBack()
 	{
 		using var s = new Session();
-		s.Run(Start + "\ncall Player ToggleInvencible");
+		s.Run(Start);
+		Hero.ToggleInvencible();
 		LocationManager lm = LocationManager.Instance;
 		lm.currentPlayingWorldId = 0;
 		lm.currentPlayingStageId = lm.stageIdWhenReachCheckpoint = 0;

@@ -14,7 +14,10 @@ public class EnemyTests
 	public void PatrollingSlimeWalksItsPathAttacksInItsWayAndDiesToHits()
 	{
 		using var s = new Session();
-		s.Run("wait 3\ncall ScreenCharacterSelect SelectCharacter 0\ncall ScreenCharacterSelect ButtonConfirm\nwait 3\ncall Player ToggleInvencible\ncall LocationManager LoadSpecificLevel 2\nwait 1");
+		s.Run("wait 3\ncall ScreenCharacterSelect SelectCharacter 0\ncall ScreenCharacterSelect ButtonConfirm\nwait 3");
+		Hero.ToggleInvencible();
+		LocationManager.Instance.LoadSpecificLevel(2);
+		s.Run("wait 1");
 		LocationManager lm = LocationManager.Instance;
 		Enemy slime = lm.currentStage.enemies.OfType<EnemyRedSlime>().Single();
 		var cells = new List<int[]>();

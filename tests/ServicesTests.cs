@@ -35,6 +35,9 @@ public class ServicesTests : IDisposable
 		"call ScreenWorkshopCreateMode ButtonGoToWorldSelection\nwait 1\ncall ScreenWorkshopCreateMode ButtonChangePlace 1\nwait 1\ncall ScreenWorkshopCreateMode ButtonChangePlace 1\nwait 1\n" +
 		"call ScreenWorkshopCreateMode ButtonUnlockWorkshop\nwait 1\n";
 
+	// From town, the warp to the time-attack lobby's keeper, and a talk to him.
+	const string ToTimeAttack = "call ScreenIngame ButtonTown\nwait 1\ncall ScreenWarp ButtonTimeAttack\nwait 2\npress UpArrow\nwait 3\n";
+
 	[Fact]
 	public void PremiumShop_CoinPackForGems_FreeGemsByVideo_StarterOffer()
 	{
@@ -103,7 +106,8 @@ public class ServicesTests : IDisposable
 		Billing.TestAnswersPaid = true;
 		string o = s.Run("call ScreenIngame ButtonShop\nwait 2\ncall ScreenShop ButtonBuyGems 1\nwait 5");
 		Assert.Equal("200 gems added!", Popup());
-		s.Run("call ScreenPopup ButtonOk\ncall ScreenShop ButtonBuyOffer 0\nwait 5\ncall ScreenPopup ButtonOk\ncall ScreenShop ButtonBuyOffer 1\nwait 5\ncall ScreenPopup ButtonOk");
+		s.Run("call ScreenPopup ButtonOk\ncall ScreenShop ButtonBuyOffer 0\nwait 5\ncall ScreenPopup ButtonOk\ncall ScreenShop ButtonClose\nwait 1\ncall ScreenIngame ButtonShop\nwait 2\n" +
+			"call ScreenShop ButtonBuyOffer 1\nwait 5\ncall ScreenPopup ButtonOk"); // the day's offer shows on the shop's next opening
 		o += s.Run("call ScreenShop ButtonClose\nwait 1\n" + ToUnlockWorkshop + "call ScreenUnlockWorkshop ButtonBuy\nwait 1");
 		Assert.DoesNotContain("Exception", o);
 		SaveManager save = SaveManager.Instance;
@@ -138,19 +142,41 @@ public class ServicesTests : IDisposable
 		Assert.False(save.WorkshopUnlocked || save.PayingUser);
 	}
 
+	// Clicks no player can make are refused and change nothing: a shop never opened, the hero and the world (not UI), the
+	// hidden dev panel, free gems already taken, a hidden offer, the town button in the house (its bar is hidden there).
+	[Fact]
+	public void Call_ClicksNoPlayerCanMake_Refused()
+	{
+		using Session s = Progressed(gems: 35, world: 1);
+		string o = s.Run("call ScreenShop ButtonBuyCoins 0\ncall Player ToggleInvencible\ncall LocationManager LoadSpecificLevel 3\n" +
+			"call ScreenIngame ButtonOptions\nwait 1\ncall ScreenOptions ButtonMoneyHack\ncall ScreenOptions ButtonClose\nwait 1\n" +
+			"call ScreenIngame ButtonShop\nwait 2\ncall ScreenShop ButtonFreeGems\nwait 5\ncall ScreenPopup ButtonOk\ncall ScreenShop ButtonFreeGems\ncall ScreenShop ButtonBuyOffer 1\n" +
+			"call ScreenShop ButtonClose\nwait 1\ncall ScreenIngame ButtonTown\nwait 1\ncall ScreenWarp ButtonHouse\nwait 4\ncall ScreenIngame ButtonTown\nwait 1");
+		Assert.Equal(new[] { "ScreenShop is not shown", "Player is not UI", "LocationManager is not UI", "devButtons is not shown", "buttonFreeGem is not interactable",
+			"offers1 is not shown", "buttonTown is not shown" }, o.Split('\n').Where(l => l.StartsWith("refused: ")).Select(l => l.Substring(9)));
+		Assert.Equal((35 + 2, 0, false), (SaveManager.Instance.Gems, SaveManager.Instance.Coins, GameManager.Instance.player.invencible));
+		Assert.Equal(Location.Type.PlayerHouse, LocationManager.Instance.currentLocation.type);
+		Assert.False(ScreenManager.Instance.screenWarp.gameObject.activeSelf);
+	}
+
 	[Fact]
 	public void Ads_Interstitial_EverySecondTry_120sApart_OffAfterPurchase()
 	{
 		using Session s = Progressed();
 		float Shown() { return (float)GameHost.Get(GameHost.Find("AdsManager"), "timeShowedAd"); }
-		s.Run("call AdsManager ShowInterstitial\nwait 0.1");
+		// The game's own call (no button: opening the workshop, a time-attack death, a workshop stage's end)
+		void Try() { AdsManager.Instance.ShowInterstitial(); s.Run("wait 0.1"); }
+		Try();
 		float first = Shown();
 		Assert.True(first > 0f);
-		s.Run("call AdsManager ShowInterstitial\nwait 60\ncall AdsManager ShowInterstitial\nwait 0.1");
+		Try();
+		s.Run("wait 60");
+		Try();
 		Assert.Equal(first, Shown());
-		s.Run("wait 61\ncall AdsManager ShowInterstitial\nwait 0.1");
+		s.Run("wait 61");
+		Try();
 		Assert.Equal(first, Shown());
-		s.Run("call AdsManager ShowInterstitial\nwait 0.1");
+		Try();
 		Assert.True(Shown() > first + 120f);
 		Assert.False(DarkTonic.MasterAudio.MasterAudio.EverythingMuted);
 
@@ -158,10 +184,12 @@ public class ServicesTests : IDisposable
 		Billing.TestAnswersPaid = true;
 		s.Run("call ScreenIngame ButtonShop\nwait 2\ncall ScreenShop ButtonBuyGems 0\nwait 5\ncall ScreenPopup ButtonOk\ncall ScreenShop ButtonClose\nwait 125");
 		float last = Shown();
-		s.Run("call AdsManager ShowInterstitial\nwait 0.1\ncall AdsManager ShowInterstitial\nwait 0.1");
+		Try();
+		Try();
 		Assert.Equal(last, Shown());
 		using Session r = s.Restart();
-		r.Run("wait 4\ncall AdsManager ShowInterstitial\nwait 0.1");
+		r.Run("wait 4");
+		Try();
 		Assert.Equal(-999f, Shown());
 	}
 
@@ -315,8 +343,7 @@ public class ServicesTests : IDisposable
 	public void Username_TimeAttackLobby_2To14Characters_RenamesAccountOnServer()
 	{
 		using Session s = Progressed(world: 1, stage: 0);
-		string npc = LocationManager.Instance.town.npcTimeAttack.name;
-		string o = s.Run("call " + npc + " Interact\nwait 2\ncall ScreenEnterTimeAttack ButtonPlayTimeAttack\nwait 1");
+		string o = s.Run("call ScreenDailyReward ButtonClose\nwait 1\n" + ToTimeAttack + "call ScreenEnterTimeAttack ButtonPlayTimeAttack\nwait 1");
 		ScreenCreateUsername screen = ScreenManager.Instance.screenCreateUsername;
 		Assert.Equal(screen, ScreenManager.Instance.currentScreen);
 		foreach (string refused in new[] { "", "a", "abcdefghijklmno" }) {
@@ -438,7 +465,7 @@ public class ServicesTests : IDisposable
 		using Session s = Progressed(world: 1, stage: 0);
 		Assert.False(AccountManager.Instance.AlreadySignup); // started offline: no account yet
 		Application.internetReachability = NetworkReachability.ReachableViaLocalAreaNetwork;
-		string o = s.Run("call " + LocationManager.Instance.town.npcTimeAttack.name + " Interact\nwait 2\ncall ScreenEnterTimeAttack ButtonPlayTimeAttack\nwait 1" +
+		string o = s.Run("call ScreenDailyReward ButtonClose\nwait 1\n" + ToTimeAttack + "call ScreenEnterTimeAttack ButtonPlayTimeAttack\nwait 1" +
 			"\ncall ScreenCreateUsername/inputUsername set_text Tester\ncall ScreenCreateUsername ButtonConfirm\nwait 1");
 		Assert.True(AccountManager.Instance.AlreadySignup);
 		Assert.Equal(new[] { "1", "Tester" }, GameServer.Instance.SyncAccount("another-device", AccountManager.Instance.UserId, "").Take(2));
