@@ -99,6 +99,7 @@ public static class Prefabs
 		if (c is Boss boss)
 		{
 			boss.size = new[] { 2, 2 };
+			boss.isBoss = true;
 			// One hit a step: the forest bosses' six-step tables, the toy bosses' five.
 			boss.hp = c is BossForest || c is BossForestHard ? 6 : 5;
 		}

@@ -193,8 +193,10 @@ public class CombatTests
 		// The forest bosses are hit on their weak spot, the toy bosses anywhere.
 		var targets = world == 0 ? new List<int[]> { new[] { p[0] + 1, p[1] } } : new List<int[]> { p, new[] { p[0] + 1, p[1] }, new[] { p[0], p[1] - 1 }, new[] { p[0] + 1, p[1] - 1 } };
 		int hitsBeforeOpening = 0;
+		int[] struckFrom = null;
 		for (int i = 0; i < 1500 && !boss.dead; i++)
 		{
+			struckFrom = (int[])Hero.currentPosIndex.Clone();
 			// (Shut in by the boss's summons, he fights his way out.)
 			s.Run("press " + (KeyToward(targets) ?? KeyToward(Cells("E")) ?? "UpArrow") + "\nwait 0.2");
 			if (i < 8 && boss.hp < boss.maxHp) hitsBeforeOpening++;
@@ -203,6 +205,8 @@ public class CombatTests
 		}
 		Assert.Equal(0, hitsBeforeOpening);
 		Assert.True(boss.dead);
+		// The killing blow leaves the hero where he struck from (the forest bosses then put him two rows below their weak spot).
+		Assert.Equal(world == 0 ? new[] { p[0] + 1, p[1] + 2 } : struckFrom, Hero.currentPosIndex);
 		s.Run("wait 10");
 		Assert.False(ScreenManager.Instance.screenIngame.bossHealthBar.bar.activeSelf);
 		CollectAll(s);
