@@ -47,6 +47,7 @@ public class MinigameMinecart : Minigame
         STETilemap walls = tilemapGroup.FindTilemapByName("Walls Info");
 
         tilesInfo = new TileInfo[ (int)tilemapObjectsAbove.MapBounds.size.y, (int)tilemapObjectsAbove.MapBounds.size.x];
+        dropPlaces.Clear();
 
         for (int y = 0; y < tilemapObjectsAbove.MapBounds.size.y; y++)
         {
@@ -119,10 +120,14 @@ public class MinigameMinecart : Minigame
 
         Minecart.Instance.direction = Extensions.Direction.Right;
 
-        // HP, time and ore counts are reset on every load, so replays start fresh.
+        // HP, time, ore counts and the last ride's pickups (on the field and in the cart) are
+        // reset on every load, so replays start fresh.
         Minecart.Instance.HP = Minecart.Instance.maxHp;
         timeRemaining = startTime;
         qtyOres = new int[4];
+        qtyTotal = 0;
+        foreach (ItemDrop item in GetComponentsInChildren<ItemDrop>(true))
+            Destroy(item.gameObject);
 
         ScreenManager.Instance.screenMinigameMinecart.UpdateTimeRemainingLabel(timeRemaining);
 

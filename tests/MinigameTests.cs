@@ -59,7 +59,6 @@ public class MinigameTests
 		using Session s = InTown();
 		string output = s.Run(ToMinecart);
 		Assert.Equal("MinigameMinecart", Where);
-		MinigameMinecart game = Game;
 		Assert.False(GameManager.Instance.player.gameObject.activeSelf);
 		Assert.Equal(("0:15", 3, Extensions.Direction.Right), (Time, Cart.HP, Cart.direction));
 		Assert.Equal(Cart.transform, CameraController.Instance.targetTransform);
@@ -75,9 +74,8 @@ public class MinigameTests
 		Assert.True(GameManager.Instance.player.gameObject.activeSelf);
 		Assert.False(ScreenManager.Instance.screenMinigameMinecart.gameObject.activeSelf);
 		// Played again, the counters start from zero.
-		caught = game.qtyTotal;
 		output += s.Run("call ScreenDailyReward ButtonClose\nwait 1\npress DownArrow\nwait 0.4\npress UpArrow\nwait 0.5") + CatchOre(s);
-		Assert.Equal(("MinigameMinecart", Game.qtyTotal - caught), (Where, OresShown));
+		Assert.Equal(("MinigameMinecart", Game.qtyTotal), (Where, OresShown));
 		Assert.DoesNotContain("Exception", output);
 	}
 
@@ -108,12 +106,28 @@ public class MinigameTests
 		Assert.Equal(0, Cart.HP);
 		output += s.Run("call ScreenDailyReward ButtonClose\nwait 1\npress DownArrow\nwait 0.4\npress DownArrow\nwait 20");
 		Assert.Equal(("Town", 9, 3), (Where, GameManager.Instance.player.currentPosIndex[0], GameManager.Instance.player.currentPosIndex[1]));
-		held = Crystals.Item1;
 		output += s.Run("press UpArrow\nwait 0.4\npress UpArrow\nwait 0.5");
 		Assert.Equal(("MinigameMinecart", "0:15", 3), (Where, Time, Cart.HP));
 		Lay(Game.oreCrystal, 4, 1);
 		output += s.Run("wait 1");
-		Assert.Equal((Crystals.Item1 - held).ToString(), Crystals.Item2);
+		(held, shown) = Crystals;
+		Assert.Equal(held.ToString(), shown);
+		Assert.DoesNotContain("Exception", output);
+	}
+
+	// A second ride starts anew: the last ride's ores are gone from the field and the cart, the counts are at 0;
+	// the one ore on the field is the new ride's first, on a cell that holds it.
+	[Fact]
+	public void ASecondRideStartsWithAnEmptyFieldAndCart()
+	{
+		using Session s = InTown();
+		string output = s.Run(ToMinecart);
+		Lay(Game.oreCrystal, 6, 1);
+		output += s.Run("wait 10\ncall ScreenDailyReward ButtonClose\nwait 1\npress DownArrow\nwait 0.4\npress UpArrow\nwait 0.5");
+		Assert.Equal("MinigameMinecart", Where);
+		int cellsHolding = Enumerable.Range(0, Game.Height * Game.Width).Count(i => Game.tilesInfo[i / Game.Width, i % Game.Width].collectible.id == "IT");
+		Assert.Equal((1, 1, 0, 0, 0), (Game.collectiblesParent.GetComponentsInChildren<ItemDrop>(true).Length, cellsHolding,
+			Cart.oresParent.GetComponentsInChildren<ItemDrop>(true).Length, Game.qtyTotal, OresShown));
 		Assert.DoesNotContain("Exception", output);
 	}
 }
