@@ -59,7 +59,7 @@ public class MoneyTests
 		s = s.Restart();
 		s.Run("wait 3");
 		Assert.Equal(1, Save.Energy);
-		Assert.Contains(NPBinding.NotificationService.ScheduledNotifications, n => n.FireDate > DateTime.Now.AddHours(1.9));
+		Assert.Contains(NPBinding.NotificationService.ScheduledNotifications, n => Math.Abs((n.FireDate - DateTime.Now).TotalMinutes - 91) < 1); // full in 1 + 3 × 30 min
 		GameServer.Instance.clockOffset = TimeSpan.FromMinutes(61);
 		s = s.Restart();
 		s.Run("wait 3");

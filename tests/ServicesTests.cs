@@ -401,6 +401,23 @@ public class ServicesTests : IDisposable
 		Assert.DoesNotContain("Exception", o);
 	}
 
+	[Fact]
+	public void Notifications_ADayLater_ClaimCancelsOnlyTheDailyRewardReminder()
+	{
+		using Session s = Progressed();
+		s.Run("call ScreenDailyReward ButtonClaim\nwait 6\ncall ScreenDailyReward ButtonClose\nwait 1");
+		// A day later, the tickets used meanwhile: they refill at the start (their reminder scheduled), then the next reward is claimed.
+		SaveManager save = SaveManager.Instance;
+		save.DungeonTickets = 0;
+		save.ServerTimeRefilledDungeonTicket = DateTime.Now.AddDays(-2).ToString();
+		save.LocalTimeGotDailyReward = DateTime.Parse(save.LocalTimeGotDailyReward).AddDays(-1).ToString();
+		save.ServerTimeGotDailyReward = DateTime.Parse(save.ServerTimeGotDailyReward).AddDays(-1).ToString();
+		using Session r = s.Restart();
+		string o = r.Run("wait 4\ncall ScreenDailyReward ButtonClaim\nwait 6");
+		Assert.Contains("cancelled: Your daily reward is waiting.", o);
+		Assert.NotNull(Scheduled(NotificationManager.NotificationType.DungeonTicket));
+	}
+
 	static int Spends(string item)
 	{
 		return UnityEngine.Analytics.Analytics.Events.Count(e => e.name == "spend_virtual_currency" && (string)e.data["item_name"] == item)

@@ -1,5 +1,6 @@
 // Stand-in for VoxelBusters.NativePlugins.CrossPlatformNotification (Cross Platform Native Plugins): a local notification's text, time and id.
 using System;
+using System.Text.Json.Serialization;
 
 namespace VoxelBusters.NativePlugins
 {
@@ -18,7 +19,7 @@ namespace VoxelBusters.NativePlugins
 			public string LargeIcon { get; set; }
 		}
 
-		internal string id;
+		[JsonInclude] internal string id;
 
 		public string AlertBody { get; set; }
 		public DateTime FireDate { get; set; }

@@ -1,5 +1,8 @@
-// Stand-in for VoxelBusters.NativePlugins.NotificationService (Cross Platform Native Plugins): local notifications kept in a list; each one scheduled or cancelled is printed.
+// Stand-in for VoxelBusters.NativePlugins.NotificationService (Cross Platform Native Plugins): local notifications kept, as a device keeps them across runs, in Notifications.json under Application.persistentDataPath; each one scheduled or cancelled is printed.
+using System;
 using System.Collections.Generic;
+using System.IO;
+using System.Text.Json;
 using UnityEngine;
 
 namespace VoxelBusters.NativePlugins
@@ -9,9 +12,10 @@ namespace VoxelBusters.NativePlugins
 
 	public class NotificationService
 	{
+		static string FilePath { get { return Path.Combine(Application.persistentDataPath, "Notifications.json"); } }
+
 		// Host/test-facing: copies of the notifications scheduled and not cancelled.
-		public readonly List<CrossPlatformNotification> ScheduledNotifications = new List<CrossPlatformNotification>();
-		int lastId;
+		public List<CrossPlatformNotification> ScheduledNotifications { get { return File.Exists(FilePath) ? JsonSerializer.Deserialize<List<CrossPlatformNotification>>(File.ReadAllText(FilePath)) : new List<CrossPlatformNotification>(); } }
 
 		public void RegisterNotificationTypes(NotificationType _notificationTypes) { }
 
@@ -20,16 +24,21 @@ namespace VoxelBusters.NativePlugins
 
 		public string ScheduleLocalNotification(CrossPlatformNotification _notification)
 		{
-			_notification.id = (++lastId).ToString();
-			ScheduledNotifications.Add(_notification.Copy());
+			// Unique across runs, as a device's: a saved id names this notification only.
+			_notification.id = Guid.NewGuid().ToString("N");
+			List<CrossPlatformNotification> scheduled = ScheduledNotifications;
+			scheduled.Add(_notification.Copy());
+			File.WriteAllText(FilePath, JsonSerializer.Serialize(scheduled));
 			Debug.Log("Notification " + _notification.id + " scheduled for " + _notification.FireDate.ToString("yyyy-MM-dd HH:mm") + ": " + _notification.AlertBody);
 			return _notification.id;
 		}
 
 		public void CancelLocalNotification(string _notificationID)
 		{
-			Debug.Log("Notification " + _notificationID + " cancelled: " + ScheduledNotifications.Find(n => n.id == _notificationID)?.AlertBody);
-			ScheduledNotifications.RemoveAll(n => n.id == _notificationID);
+			List<CrossPlatformNotification> scheduled = ScheduledNotifications;
+			Debug.Log("Notification " + _notificationID + " cancelled: " + scheduled.Find(n => n.id == _notificationID)?.AlertBody);
+			scheduled.RemoveAll(n => n.id == _notificationID);
+			File.WriteAllText(FilePath, JsonSerializer.Serialize(scheduled));
 		}
 	}
 }
