@@ -42,7 +42,9 @@ public class ScreenTutorialHighlight : MonoBehaviour
 		onClick = null;
 		if (action == null)
 			return;
-		action();
+		// In the accessories step AdvanceTutorial opens the bag itself: the bag highlight's action would open a second.
+		if (TutorialManager.Instance.activeTutorial != TutorialManager.TutorialName.VisitAccessories)
+			action();
 		// Each highlighted press moves the town tutorial on to its next step.
 		TutorialManager.Instance.AdvanceTutorial();
 	}

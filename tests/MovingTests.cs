@@ -114,4 +114,27 @@ public class MovingTests
 		}
 		finally { s.Dispose(); }
 	}
+
+	// The town tutorial's accessory, the clothes store's steps done on the way: the bag highlight opens one bag, and closing it
+	// takes it off the screen stack.
+	[Fact]
+	public void TownTutorialOpensTheBagOnceForTheAccessory()
+	{
+		Session s = Session.Returning(1, 0, false);
+		try
+		{
+			SaveManager.Instance.Coins = 500;
+			string dialogue = string.Concat(Enumerable.Repeat("call ScreenDialogue ButtonDialogueBox\nwait 0.3\n", 7)) + "wait 2";
+			string highlights = string.Concat(Enumerable.Repeat("\ncall ScreenTutorialHighlight ButtonHighlight\nwait 2", 3));
+			string output = s.Run(dialogue + "\nwait 5\n" + Presses("Left Left Left Left Up Up Up Up") + "\n" + Presses("Right Right") + "\ncall ScreenItemEarned ButtonSkip\nwait 2" + highlights
+				+ "\ncall ScreenInventory ButtonClose\nwait 2\n" + dialogue + "\n" + Presses("Left Left Up Up") + highlights + "\ncall ScreenPopup ButtonOk\nwait 1\ncall ScreenClothesShop ButtonClose\nwait 2\n" + dialogue);
+			output += s.Run(Presses("Down Down") + "\n" + Presses("Down Right Right Right Up") + "\n" + Presses("Left") + "\ncall ScreenItemEarned ButtonSkip\nwait 2\ncall ScreenTutorialHighlight ButtonHighlight\nwait 2");
+			Assert.Equal(TutorialManager.TutorialName.BagAccessoryStep1, TutorialManager.Instance.activeTutorial);
+			Assert.Single(ScreenManager.Instance.openScreens, x => x == (IScreen)ScreenManager.Instance.screenInventory);
+			output += s.Run("call ScreenTutorialHighlight ButtonHighlight\nwait 2\ncall ScreenTutorialHighlight ButtonHighlight\nwait 2\ncall ScreenInventory ButtonClose\nwait 2");
+			Assert.False(ScreenManager.Instance.IsScreenOpen(ScreenManager.Instance.screenInventory));
+			Assert.DoesNotContain("Exception", output);
+		}
+		finally { s.Dispose(); }
+	}
 }
