@@ -496,6 +496,9 @@ public class LocationManager : MonoBehaviour
         {
             ScreenManager.Instance.screenIngame.HideDailyRewardButton();
             ScreenManager.Instance.screenIngame.HideTimedChestButton();
+            // Out of the town its daily reward screen closes too (the portal opens the world selection upon it).
+            if (ScreenManager.Instance.IsScreenOpen(ScreenManager.Instance.screenDailyReward))
+                ScreenManager.Instance.Hide(ScreenManager.Instance.screenDailyReward);
         }
         if (type == Location.Type.Stage || type == Location.Type.Checkpoint || type == Location.Type.TreasureRoom || type == Location.Type.Dungeon || type == Location.Type.TimeAttackStage || type == Location.Type.WorkshopStage || type == Location.Type.WorkshopStageCreate)
             currentStage = (Stage)location;
@@ -835,6 +838,8 @@ public class LocationManager : MonoBehaviour
             GameManager.Instance.player.Reset();
             GameManager.Instance.player.RecoverHP();
         }
+        // The portal's warp moves within the town: its rewards show only to a player arriving from elsewhere.
+        bool arriving = currentLocation != town;
         SetLocation(town, Location.Type.Town);
         if (toPortal || lastPosition.indexPosition == null)
             GameManager.Instance.MovePlayerToPortal(Location.Type.Town);
@@ -848,7 +853,8 @@ public class LocationManager : MonoBehaviour
         }
         // A frame on, as ScreenIngame's Start (the frame after the game first shows it) hides these buttons.
         yield return null;
-        ShowTownRewards();
+        if (arriving)
+            ShowTownRewards();
         FadeIn();
     }
 

@@ -44,6 +44,26 @@ public class TownTests
 		finally { s.Dispose(); }
 	}
 
+	// The day's reward, closed unclaimed: the portal's warp within the town leaves it closed; arriving from a store it opens
+	// under the world selection, and stays behind when a stage is picked.
+	[Fact]
+	public void DailyRewardOpensOnArrivalInTownOnlyAndStaysThere()
+	{
+		Session s = InTown();
+		try
+		{
+			const string Portal = "call ScreenIngame ButtonTown\nwait 1\ncall ScreenWarp ButtonPortal\nwait 4";
+			string output = s.Run("call ScreenDailyReward ButtonClose\nwait 1\n" + Portal);
+			Assert.False(ScreenManager.Instance.IsScreenOpen(ScreenManager.Instance.screenDailyReward));
+			output += s.Run("call ScreenWorldSelection ButtonClose\nwait 1\ncall ScreenIngame ButtonTown\nwait 1\ncall ScreenWarp ButtonClothes\nwait 2\n" + Portal);
+			Assert.True(ScreenManager.Instance.IsScreenOpen(ScreenManager.Instance.screenDailyReward));
+			output += s.Run("call ButtonPortalWorldSelection(Clone)[0] ButtonPortal\nwait 3");
+			Assert.Equal(("Checkpoint", 1), (Where, ScreenManager.Instance.openScreens.Count));
+			Assert.DoesNotContain("Exception", output);
+		}
+		finally { s.Dispose(); }
+	}
+
 	[Fact]
 	public void PauseMapShowsProgressAndBackToTownCostsOneEnergy()
 	{
