@@ -474,6 +474,9 @@ public class LocationManager : MonoBehaviour
         // The first stage's tutorial ends as the first stage is left (its restart stays in it).
         if (GameManager.Instance.firstStageTutorial && location.name != currentLocation.name)
             EndFirstTutorial();
+        // So does the second stage's tutorial screen (IntroCutscene opens it there).
+        if (ScreenManager.Instance.IsScreenOpen(ScreenManager.Instance.screenSecondTutorial) && location.name != currentLocation.name)
+            ScreenManager.Instance.Hide(ScreenManager.Instance.screenSecondTutorial);
         if (currentLocation != null)
         {
             lastLocationType = currentLocation.type;

@@ -244,6 +244,23 @@ public class FlowTests
 		finally { s.Dispose(); }
 	}
 
+	// The second tutorial stage left, its quest list closes as the first's does: on the next stage Escape opens the options.
+	[Fact]
+	public void SecondTutorialScreenClosesWhenItsStageIsLeft()
+	{
+		Session s = new Session();
+		try
+		{
+			string output = s.Run(FirstLaunch) + ClearAndExit(s) + ClearAndExit(s);
+			Assert.Equal("Forest2", Where);
+			Assert.False(ScreenManager.Instance.IsScreenOpen(ScreenManager.Instance.screenSecondTutorial));
+			output += s.Run("press Escape\nwait 1");
+			Assert.Equal(ScreenManager.Instance.screenOptions, ScreenManager.Instance.currentScreen);
+			Assert.DoesNotContain("Exception", output);
+		}
+		finally { s.Dispose(); }
+	}
+
 	// The dungeon's revive screen: gems, then the run's end with restart for a ticket (refused without one) or back to town.
 	[Fact]
 	public void DungeonDeathRevivesForGemsThenRestartsForATicketOrGoesToTown()
