@@ -474,6 +474,9 @@ public class LocationManager : MonoBehaviour
         // The first stage's tutorial ends as the first stage is left (its restart stays in it).
         if (GameManager.Instance.firstStageTutorial && location.name != currentLocation.name)
             EndFirstTutorial();
+        // So does the second stage's tutorial screen (IntroCutscene opens it there).
+        if (ScreenManager.Instance.IsScreenOpen(ScreenManager.Instance.screenSecondTutorial) && location.name != currentLocation.name)
+            ScreenManager.Instance.Hide(ScreenManager.Instance.screenSecondTutorial);
         if (currentLocation != null)
         {
             lastLocationType = currentLocation.type;
@@ -496,6 +499,9 @@ public class LocationManager : MonoBehaviour
         {
             ScreenManager.Instance.screenIngame.HideDailyRewardButton();
             ScreenManager.Instance.screenIngame.HideTimedChestButton();
+            // Out of the town its daily reward screen closes too (the portal opens the world selection upon it).
+            if (ScreenManager.Instance.IsScreenOpen(ScreenManager.Instance.screenDailyReward))
+                ScreenManager.Instance.Hide(ScreenManager.Instance.screenDailyReward);
         }
         if (type == Location.Type.Stage || type == Location.Type.Checkpoint || type == Location.Type.TreasureRoom || type == Location.Type.Dungeon || type == Location.Type.TimeAttackStage || type == Location.Type.WorkshopStage || type == Location.Type.WorkshopStageCreate)
             currentStage = (Stage)location;
@@ -835,6 +841,8 @@ public class LocationManager : MonoBehaviour
             GameManager.Instance.player.Reset();
             GameManager.Instance.player.RecoverHP();
         }
+        // The portal's warp moves within the town: its rewards show only to a player arriving from elsewhere.
+        bool arriving = currentLocation != town;
         SetLocation(town, Location.Type.Town);
         if (toPortal || lastPosition.indexPosition == null)
             GameManager.Instance.MovePlayerToPortal(Location.Type.Town);
@@ -848,7 +856,8 @@ public class LocationManager : MonoBehaviour
         }
         // A frame on, as ScreenIngame's Start (the frame after the game first shows it) hides these buttons.
         yield return null;
-        ShowTownRewards();
+        if (arriving)
+            ShowTownRewards();
         FadeIn();
     }
 
