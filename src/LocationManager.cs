@@ -684,6 +684,8 @@ public class LocationManager : MonoBehaviour
         GameManager.Instance.player.Reset();
         PlacePlayerInStage(stage, Extensions.Direction.None);
         BeginStage(stage);
+        // Playing again, also after a death (GameManager.Die restarts world 0's second stage in place).
+        GameManager.Instance.isPlaying = true;
     }
 
     public void ResetStage()

@@ -235,10 +235,13 @@ public class FlowTests
 			string output = s.Run(FirstLaunch) + ClearAndExit(s);
 			Assert.Equal("Forest1", Where);
 			Door entrance = LocationManager.Instance.currentStage.doors.First(d => d.stageOrder == Door.StageOrder.Previous);
-			output += s.Run(Presses("Right Right")) + Die(s);
+			output += s.Run(Presses("Right")) + Die(s);
 			Assert.Equal(("Forest1", 5, false), (Where, SaveManager.Instance.Energy, GameManager.Instance.player.dead));
 			Assert.Equal(new[] { entrance.currentPosIndex[0] + 1, entrance.currentPosIndex[1] }, PlayerCell);
 			Assert.False(ScreenManager.Instance.screenRevive.gameObject.activeSelf);
+			// and the hero walks on in it
+			output += s.Run(Presses("Right"));
+			Assert.Equal(new[] { entrance.currentPosIndex[0] + 2, entrance.currentPosIndex[1] }, PlayerCell);
 			Assert.DoesNotContain("Exception", output);
 		}
 		finally { s.Dispose(); }
