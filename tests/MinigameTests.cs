@@ -85,7 +85,7 @@ public class MinigameTests
 
 	// The clock ticks 2 s after the start, then every second; crashes cost the cart's hearts and
 	// the third ends the game at once; the clock stops with it (no second return to town later), and a second visit starts
-	// with full time and hearts and its ore counters from zero.
+	// anew: full time and hearts, ore counters from zero, an empty field and cart.
 	[Fact]
 	public void CrashesEndTheGameForGood()
 	{
@@ -108,26 +108,14 @@ public class MinigameTests
 		Assert.Equal(("Town", 9, 3), (Where, GameManager.Instance.player.currentPosIndex[0], GameManager.Instance.player.currentPosIndex[1]));
 		output += s.Run("press UpArrow\nwait 0.4\npress UpArrow\nwait 0.5");
 		Assert.Equal(("MinigameMinecart", "0:15", 3), (Where, Time, Cart.HP));
+		// The last ride's ores are gone from the field and the cart; the one on the field is the new ride's first, on a cell that holds it.
+		int cellsHolding = Enumerable.Range(0, Game.Height * Game.Width).Count(i => Game.tilesInfo[i / Game.Width, i % Game.Width].collectible.id == "IT");
+		Assert.Equal((1, 1, 0, 0, 0), (Game.collectiblesParent.GetComponentsInChildren<ItemDrop>(true).Length, cellsHolding,
+			Cart.oresParent.GetComponentsInChildren<ItemDrop>(true).Length, Game.qtyTotal, OresShown));
 		Lay(Game.oreCrystal, 4, 1);
 		output += s.Run("wait 1");
 		(held, shown) = Crystals;
 		Assert.Equal(held.ToString(), shown);
-		Assert.DoesNotContain("Exception", output);
-	}
-
-	// A second ride starts anew: the last ride's ores are gone from the field and the cart, the counts are at 0;
-	// the one ore on the field is the new ride's first, on a cell that holds it.
-	[Fact]
-	public void ASecondRideStartsWithAnEmptyFieldAndCart()
-	{
-		using Session s = InTown();
-		string output = s.Run(ToMinecart);
-		Lay(Game.oreCrystal, 6, 1);
-		output += s.Run("wait 10\ncall ScreenDailyReward ButtonClose\nwait 1\npress DownArrow\nwait 0.4\npress UpArrow\nwait 0.5");
-		Assert.Equal("MinigameMinecart", Where);
-		int cellsHolding = Enumerable.Range(0, Game.Height * Game.Width).Count(i => Game.tilesInfo[i / Game.Width, i % Game.Width].collectible.id == "IT");
-		Assert.Equal((1, 1, 0, 0, 0), (Game.collectiblesParent.GetComponentsInChildren<ItemDrop>(true).Length, cellsHolding,
-			Cart.oresParent.GetComponentsInChildren<ItemDrop>(true).Length, Game.qtyTotal, OresShown));
 		Assert.DoesNotContain("Exception", output);
 	}
 }
