@@ -27,7 +27,5 @@ namespace VoxelBusters.NativePlugins
 		public AndroidSpecificProperties AndroidProperties { get; set; }
 
 		public string GetNotificationID() { return id; }
-
-		internal CrossPlatformNotification Copy() { return (CrossPlatformNotification)MemberwiseClone(); }
 	}
 }

@@ -27,7 +27,7 @@ namespace VoxelBusters.NativePlugins
 			// Unique across runs, as a device's: a saved id names this notification only.
 			_notification.id = Guid.NewGuid().ToString("N");
 			List<CrossPlatformNotification> scheduled = ScheduledNotifications;
-			scheduled.Add(_notification.Copy());
+			scheduled.Add(_notification);
 			File.WriteAllText(FilePath, JsonSerializer.Serialize(scheduled));
 			Debug.Log("Notification " + _notification.id + " scheduled for " + _notification.FireDate.ToString("yyyy-MM-dd HH:mm") + ": " + _notification.AlertBody);
 			return _notification.id;
