@@ -390,6 +390,7 @@ public class BossForest : Boss
         // A cell holding a DP is accepted and the landing hits it; any other occupied cell is
         // passed over for a later one.
         while (!LocationManager.Instance.AboveFloorIsEmpty(posIndexToSpawn) && LocationManager.Instance.GetAboveFloorId(posIndexToSpawn) != Constants.DP) {
+            positionsToSpawn.Insert(index, posIndexToSpawn);
             index ++;
 
             posIndexToSpawn = positionsToSpawn[index];
@@ -580,6 +581,7 @@ public class BossForest : Boss
         int index = 0;
 
         while (!LocationManager.Instance.AboveFloorIsEmpty(posIndexToSpawn) && LocationManager.Instance.GetAboveFloorId(posIndexToSpawn) != Constants.DP) {
+            positionsToSpawn.Insert(index, posIndexToSpawn);
             index ++;
 
             posIndexToSpawn = positionsToSpawn[index];
