@@ -14,6 +14,7 @@ public class ButtonPlayerAvatar : MonoBehaviour
     public RectTransform content;
 
     [HideInInspector] public PlayerAvatar playerAvatar;
+    private PlayerAvatar shownAvatar;
     public int scrollListIndex; // index of HorizontalScrollSnap 
     public Image imageBg;
     public GameObject contentSelected;
@@ -87,6 +88,7 @@ public class ButtonPlayerAvatar : MonoBehaviour
 
     public void ChangeAvatar(PlayerAvatar playerAvatar)
     {
+        shownAvatar = playerAvatar;
         animatorHead.runtimeAnimatorController = playerAvatar.animatorControllerHead;
         animatorBody.runtimeAnimatorController = playerAvatar.animatorControllerBody;
 
@@ -142,8 +144,8 @@ public class ButtonPlayerAvatar : MonoBehaviour
 
         imageShadow.DOFade(0.3f, 0.1f);
 
-        imageHead.sprite = playerAvatar.spriteHeadDefaultFrame;
-        imageBody.sprite = playerAvatar.spriteBodyDefaultFrame;
+        imageHead.sprite = shownAvatar.spriteHeadDefaultFrame;
+        imageBody.sprite = shownAvatar.spriteBodyDefaultFrame;
     }
     public void ButtonAvatar()
     {
