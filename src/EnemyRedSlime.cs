@@ -425,6 +425,7 @@ public class EnemyRedSlime : Enemy
         // Every scheduled action is cancelled so a dead slime neither moves nor attacks.
         CancelInvoke("PrepareAttack");
         CancelInvoke("Attack");
+        CancelInvoke("EndAttack");
         CancelInvoke("ChangePosition");
         CancelInvoke("TryMove");
 
