@@ -408,7 +408,7 @@ public class EnemySkeletonShooter : Enemy
                 0.125f
             ).SetLoops(2, LoopType.Yoyo);
             
-            body.DOKill();
+            body.DOKill(true);
             body.SetScale();
             // Resetting scale and offset first keeps repeated hits from stacking yoyo tweens away
             // from the rest pose.
