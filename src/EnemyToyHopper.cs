@@ -451,6 +451,7 @@ public class EnemyToyHopper : Enemy {
         heartsParent.gameObject.SetActive(false);
         CancelInvoke("PrepareAttack");
         CancelInvoke("Attack");
+        CancelInvoke("EndAttack");
         CancelInvoke("ChangePosition");
         // Every pending timer is cancelled so a dead enemy can't move, attack or commit a tile.
         CancelInvoke("TryMove");
