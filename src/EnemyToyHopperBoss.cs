@@ -416,6 +416,7 @@ public class EnemyToyHopperBoss : Enemy
         // Cancels every pending timer so nothing acts after death.
         CancelInvoke("PrepareAttack");
         CancelInvoke("Attack");
+        CancelInvoke("EndAttack");
         CancelInvoke("ChangePosition");
         CancelInvoke("TryMove");
         transform.DOKill();
