@@ -192,9 +192,10 @@ public class EnemyToyMatryoshka : Enemy
             open = false;
         }
 
-        // Every summon, successful or not, schedules the next attempt, so the loop only stops in
-        // OnDie.
-        coroutineTrySummonEnemy = StartCoroutine(TrySummonEnemy(spawnInterval));
+        // Every summon, successful or not, schedules the next attempt while the summoner is
+        // alive, so the loop stops once it dies.
+        if (!dead)
+            coroutineTrySummonEnemy = StartCoroutine(TrySummonEnemy(spawnInterval));
 
     }
 
