@@ -396,6 +396,7 @@ public class EnemyToyMatryoshkaSmall : Enemy
         // Every pending invoke is cancelled so a dead enemy cannot step or strike.
         CancelInvoke(nameof(PrepareAttack));
         CancelInvoke(nameof(Attack));
+        CancelInvoke(nameof(EndAttack));
         CancelInvoke(nameof(ChangePosition));
         CancelInvoke(nameof(TryMove));
 
