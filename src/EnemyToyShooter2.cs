@@ -19,6 +19,7 @@ public class EnemyToyShooter2 : Enemy
     public Transform heartsParent; public SpriteRenderer[] spriteRendererHearts; public Sprite spritesEmptyHearth;
 
     bool attacking;
+    bool charging;
     bool directionChanged;
 
     int currentDirectionIndex;
@@ -132,6 +133,7 @@ public class EnemyToyShooter2 : Enemy
         balloonExclamation.SetTrigger("Show");
         MasterAudio.PlaySound3DAtVector3AndForget("enemy_alert_start", transform.position, 1f);
         attacking = true;
+        charging = true;
         MasterAudio.PlaySound3DAtVector3AndForget("enemy_seedShooter_attack_pre", transform.position, 1f);
         // Recoils 0.2 units opposite the facing while charging.
         body.DOLocalMove(new Vector2(-0.2f * facingDirection.x, -0.2f * facingDirection.y), 0.4f);
@@ -142,6 +144,7 @@ public class EnemyToyShooter2 : Enemy
 
     void Shoot()
     {
+        charging = false;
         if (!dead)
         {
             MasterAudio.PlaySound3DAtVector3AndForget("enemy_seedShooter_attack", transform.position, 1f);
@@ -214,6 +217,8 @@ public class EnemyToyShooter2 : Enemy
             body.DOKill();
             body.SetScale(1);
             body.localPosition = Vector3.zero;
+            if (body.localEulerAngles.z != 0)
+                ChangeSprite();
             body.DOScale(new Vector2(0.8f, 1.1f), 0.1f).SetLoops(2, LoopType.Yoyo).SetEase(Ease.OutBack);
             body.DOLocalMove(body.localPosition + dir * 0.35f, 0.15f, false).SetLoops(2, LoopType.Yoyo);
             CameraController.Shake(0.08f, 2.5f);
@@ -225,6 +230,15 @@ public class EnemyToyShooter2 : Enemy
             {
                 if (particleHit != null)
                     particleHit.Play();
+                if (charging)
+                {
+                    CancelInvoke("Shoot");
+                    Invoke("Shoot", 0.3f);
+                }
+                else if (attacking)
+                {
+                    FinishShoot();
+                }
             }
             return true;
         }
