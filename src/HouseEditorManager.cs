@@ -719,7 +719,8 @@ public class HouseEditorManager : MonoBehaviour, IPointerDownHandler, IPointerEn
 
     public void OnPointerExit(PointerEventData eventData)
     {
-        TryDropObject(currentItemPrefab);
+        if (currentItemPrefab != null)
+            TryDropObject(currentItemPrefab);
         currentItemPrefab = null;
         currentDistanceFromFinger = Vector2.zero;
     }
