@@ -12,6 +12,7 @@ public class IngameUI : MonoBehaviour
 {
     public TextMeshPro textCritical;
     public TextMeshPro textEvasion;
+    private Coroutine criticalCoroutine;
 
     public void AnimateCritical(Vector2 startPosition)
     {
@@ -22,7 +23,11 @@ public class IngameUI : MonoBehaviour
         this.textCritical.transform.localPosition = startPosition;
         this.textCritical.alpha = 0;
         this.textCritical.enabled = true;
-        StartCoroutine(this.CoroutineAnimateCritical(startPosition));
+        if (this.criticalCoroutine != null)
+        {
+            StopCoroutine(this.criticalCoroutine);
+        }
+        this.criticalCoroutine = StartCoroutine(this.CoroutineAnimateCritical(startPosition));
     }
 
     private IEnumerator CoroutineAnimateCritical(Vector2 startPosition)
