@@ -271,7 +271,8 @@ public class InputManager : MonoBehaviour
                         }
                         // The angle comes from the raw axis, while IsTryingToMoveWithAxis tests
                         // the smoothed axis.
-                        newDirection = AnalogDirection360(new Vector2(Input.GetAxisRaw("Horizontal"), Input.GetAxisRaw("Vertical")).VectorToAngle());
+                        Vector2 rawAxis = new Vector2(Input.GetAxisRaw("Horizontal"), Input.GetAxisRaw("Vertical"));
+                        newDirection = rawAxis == Vector2.zero ? Extensions.Direction.None : AnalogDirection360(rawAxis.VectorToAngle());
                         if (newDirection != Extensions.Direction.None)
                         {
                             if (newDirection != direction)
