@@ -466,11 +466,11 @@ public class PlayerHouseRoom : Location
 						// reset, so cells already taken by another item are kept.
 						if (explicitItemToRemove == null)
 						{
-							tilesInfo[itemToDestroy.currentPosIndex.y - qtyY, itemToDestroy.currentPosIndex.x + qtyX].aboveFloorTile = new TileInfo.Data("F");
+							tilesInfo[itemToDestroy.currentPosIndex.y - qtyY, itemToDestroy.currentPosIndex.x + qtyX].aboveFloorTile = new TileInfo.Data(itemToDestroy.decorationItem.type == DecorationItem.Type.FurnitureWall ? "W" : "F");
 						}	
 						else if (tilesInfo[itemToDestroy.currentPosIndex.y - qtyY, itemToDestroy.currentPosIndex.x + qtyX].aboveFloorTile.transform == explicitItemToRemove.transform)
 						{
-							tilesInfo[itemToDestroy.currentPosIndex.y - qtyY, itemToDestroy.currentPosIndex.x + qtyX].aboveFloorTile = new TileInfo.Data("F");
+							tilesInfo[itemToDestroy.currentPosIndex.y - qtyY, itemToDestroy.currentPosIndex.x + qtyX].aboveFloorTile = new TileInfo.Data(itemToDestroy.decorationItem.type == DecorationItem.Type.FurnitureWall ? "W" : "F");
 						}
 					}
 					else if (itemToDestroy.decorationItem.type == DecorationItem.Type.Carpet)
