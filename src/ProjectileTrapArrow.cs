@@ -15,6 +15,8 @@ public class ProjectileTrapArrow : Projectile
     /// </summary>
     public override void ChangePosition()
     {
+        if (destroyed) return;
+
         bool allowMove = false;
 
         if (LocationManager.Instance.FloorIsEmptyForProjectile(targetPosIndex))
