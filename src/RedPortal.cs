@@ -97,11 +97,18 @@ public class RedPortal : MonoBehaviour
     }
 
     /// <summary>
-    /// Play…AndForget does not tie the destroyed loop to this object, so it must be stopped
+    /// Play…AndForget does not tie the looping sounds to this object, so they must be stopped
     /// explicitly when the object is disabled.
     /// </summary>
     void OnDisable()
     {
+        MasterAudio.StopAllOfSound("misc_redPortal_activated_loop");
         MasterAudio.StopAllOfSound("misc_redPortal_destroyed_loop");
+    }
+
+    void OnEnable()
+    {
+        if (spriteRendererBarrier != null && !destroyed)
+            MasterAudio.PlaySound3DAtVector3AndForget("misc_redPortal_activated_loop", transform.position);
     }
 }
