@@ -22,6 +22,8 @@ public class RemoveItemArea : MonoBehaviour, IPointerEnterHandler, IPointerExitH
 
         if (state)
         {
+            canvasGroup.DOKill();
+            transform.DOKill();
             canvasGroup.alpha = 0f;
             transform.SetScale(0f);
             canvasGroup.DOFade(1f, 0.2f);
