@@ -262,8 +262,8 @@ public class ScreenAccessoriesShop : MonoBehaviour, IScreen
         List<PlayerEquipment> sortedByOrder = playerEquipmentList.FindAll(x => x.isCollection == true).OrderBy(x => x.collectionId).ToList();
         List<PlayerEquipment> sortedByOrderNotCollection = playerEquipmentList.FindAll(x => x.isCollection == false).OrderBy(x => x.OrderValue).ToList();
         int maxCollectionId = sortedByOrder.Count > 0 ? sortedByOrder.Max(x => x.collectionId) : 0;
-        // Ids are read as 1..max. Every id in that range needs at least one item in this list,
-        // because x[0] is read for each group.
+        // Ids are read as 1..max. Ids with no item in this list give empty groups, which are
+        // dropped before x[0] is read for each group.
         List<PlayerEquipment>[] sortedByCollection = new List<PlayerEquipment>[maxCollectionId];
 
         for (int i = 0; i < maxCollectionId; i++)
@@ -277,12 +277,12 @@ public class ScreenAccessoriesShop : MonoBehaviour, IScreen
 
         if (sortedByOrder.Count > 0)
         {
-            sortedByCollection = sortedByCollection.OrderBy(x => x[0].OrderValue).ToArray();
+            sortedByCollection = sortedByCollection.Where(x => x.Count > 0).OrderBy(x => x[0].OrderValue).ToArray();
         }
 
         if (sortedByOrderNotCollection.Count == 0)
         {
-            for (int i = 0; i < maxCollectionId; i++)
+            for (int i = 0; i < sortedByCollection.Length; i++)
             {
                 orderedList.AddRange(sortedByCollection[i]);
             }
@@ -291,7 +291,7 @@ public class ScreenAccessoriesShop : MonoBehaviour, IScreen
         {
             orderedList.AddRange(sortedByOrderNotCollection);
 
-            for (int i = 0; i < maxCollectionId; i++)
+            for (int i = 0; i < sortedByCollection.Length; i++)
             {
                 // A group whose first OrderValue is not below the last loose item's goes after all
                 // loose items.
@@ -301,11 +301,12 @@ public class ScreenAccessoriesShop : MonoBehaviour, IScreen
                 }
                 else
                 {
-                    for (int j = sortedByOrderNotCollection.Count - 1; j >= 0; j--)
+                    for (int j = 0; j < sortedByOrderNotCollection.Count; j++)
                     {
                         if (sortedByCollection[i][0].OrderValue < sortedByOrderNotCollection[j].OrderValue)
                         {
-                            orderedList.InsertRange(j, sortedByCollection[i]);
+                            orderedList.InsertRange(orderedList.IndexOf(sortedByOrderNotCollection[j]), sortedByCollection[i]);
+                            break;
                         }
                     }
                 }
@@ -402,6 +403,10 @@ public class ScreenAccessoriesShop : MonoBehaviour, IScreen
 
             SaveManager.Instance.TrySpendCoins(totalPriceCoins);
             SaveManager.Instance.TrySpendGems(totalPriceGems);
+            if (selectedButtonAccessory != null)
+            {
+                StartCoroutine(DeselectEquipment(selectedButtonAccessory));
+            }
             UpdatePrice();
             ScreenPopup.Instance.ShowPopupOk("Message", "PurchaseSuccessful");
             MasterAudio.PlaySoundAndForget("ui_spendMoney");

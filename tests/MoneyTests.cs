@@ -152,7 +152,10 @@ public class MoneyTests
 		Hack();
 		s.Run("call ScreenAccessoriesShop ButtonBuy\nwait 0.5\ncall ScreenPopup ButtonOk");
 		Hack();
-		s.Run("call ScreenAccessoriesShop ButtonBuy\nwait 0.5\ncall ScreenPopup ButtonOk\n" +
+		// A second press on Buy is refused: the bought ring is no longer picked. It is picked again for a copy.
+		s.Run("call ScreenAccessoriesShop ButtonBuy\nwait 0.5");
+		Assert.Equal(100, Save.Coins);
+		s.Run("call ButtonPlayerEquipmentAccessoriesShop(Clone)[0] ButtonEquipment\nwait 0.5\ncall ScreenAccessoriesShop ButtonBuy\nwait 0.5\ncall ScreenPopup ButtonOk\n" +
 			"call ScreenAccessoriesShop ButtonTab 1\nwait 0.5\ncall ButtonPlayerEquipmentAccessoriesShop(Clone)[1] ButtonEquipment\nwait 0.5\ncall ScreenAccessoriesShop ButtonBuy\nwait 0.5\ncall ScreenPopup ButtonOk\nwait 0.5");
 	}
 
