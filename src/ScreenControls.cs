@@ -27,7 +27,7 @@ public class ScreenControls : MonoBehaviour, IScreen
     {
         if (delay > 0f)
         {
-            Invoke("AnimateOpen", delay);
+            DOVirtual.DelayedCall(delay, AnimateOpen, true);
         }
         else
         {
