@@ -35,7 +35,10 @@ public class ScreenCreateUsername : MonoBehaviour, IScreen
 
     public void Confirm()
     {
-        ButtonConfirm();
+        if (inputUsername.text.Length >= 2 && inputUsername.text.Length <= 14)
+        {
+            ButtonConfirm();
+        }
     }
 
     public void Back()
