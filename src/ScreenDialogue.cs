@@ -221,7 +221,7 @@ public class ScreenDialogue : MonoBehaviour, IScreen
             MasterAudio.PlaySoundAndForget("ui_dialogue_next");
             coroutineShowDialogue = StartCoroutine(ShowNextDialogue());
         }
-        else
+        else if (currentDialogueIndex == stringsDialogue.Count)
         {
             // After the last line the screen starts hiding, and the completion callback runs
             // straight away without waiting for the hide tween.
