@@ -240,6 +240,8 @@ public class ScreenEnterTimeAttack : MonoBehaviour, IScreen
             ScreenManager.Instance.screenInfoAboveUI.AnimateEarnGems(timeAttackResult.reward.qtyGems, 1f);
             ScreenPopup.Instance.ShowPopupOk(gameObject, "Message", "GemsAdded", "TryClaimDecorationReward", new string[] { timeAttackResult.reward.qtyGems.ToString() });
         }
+        else
+            TryClaimDecorationReward();
 
         // The claim is marked used and the buttons are swapped whichever branch ran above.
         TimeAttackManager.Instance.timeAttackResult.canClaimReward = false;
