@@ -21,6 +21,8 @@ public class ScreenInfoAboveUI : MonoBehaviour {
     private bool animatingEarningGems = false;
     private Coroutine coroutineAnimateEarnGems;
 
+    private Tween tweenTicketPulse;
+
     void Awake() {
         // Both counters start hidden at Y 20, the off-screen spot the show tweens slide down from.
         transformMoney.gameObject.SetActive(false);
@@ -83,13 +85,14 @@ public class ScreenInfoAboveUI : MonoBehaviour {
     }
     public void UpdateQtyTicket(string qtyFormated) {
         textWorkshopTickets.text = qtyFormated;
-        // Killing the transform's tweens stops pulses from stacking. Resetting the scale to 1
+        // Killing the previous pulse stops pulses from stacking. Resetting the scale to 1
         // keeps the pulse from growing past 1.4.
-        transformWorkshopTickets.DOKill();
+        if (tweenTicketPulse != null && tweenTicketPulse.IsActive())
+            tweenTicketPulse.Kill();
 
         transformWorkshopTickets.SetScale(1f);
         // Yoyo with 2 loops goes up to 1.4 and back to 1, 0.26 s in all.
-        transformWorkshopTickets.DOScale(1.4f, 0.13f)
+        tweenTicketPulse = transformWorkshopTickets.DOScale(1.4f, 0.13f)
             .SetLoops(2, LoopType.Yoyo)
             .SetEase(Ease.InOutQuad).SetUpdate(true);
     }

@@ -4,7 +4,7 @@ using UnityEngine;
 
 namespace DG.Tweening
 {
-	public class Tweener
+	public class Tweener : Tween
 	{
 		const float BackS = 1.70158f;
 
@@ -21,7 +21,7 @@ namespace DG.Tweening
 		AnimationCurve curve;
 		TweenCallback onStart, onComplete;
 		internal object id, target;
-		internal bool unscaled, started, killed;
+		internal bool unscaled, started;
 
 		// adjustEnd (start, end) -> the end actually reached, e.g. the shortest angle or start + offset for rotations.
 		internal Tweener(Func<float[]> getter, Action<float[]> setter, float[] endValue, float duration, object target, Func<float[], float[], float[]> adjustEnd = null)
