@@ -24,6 +24,7 @@ public class ScreenItemEarned : MonoBehaviour, IScreen {
 
     public void Show(float delay = 0f) {
         delayShow = delay;
+        canSkip = false;
         InputManager.Instance.StopPlayerMovement();
         gameObject.SetActive(true);
         // The mask stays off until the delay in the Set coroutine has passed.
