@@ -196,7 +196,8 @@ public class ScreenManager : MonoBehaviour {
             Hide (openScreens[0]);
         }
 
-        openScreens.Add (currentScreen);
+        currentScreen = screen;
+        openScreens.Add (screen);
     }
 
     /// <summary>
