@@ -265,6 +265,8 @@ public class ScreenReviveDungeon : MonoBehaviour, IScreen
     {
         if(!ScreenManager.Instance.Animating)
         {
+            CancelInvoke("Countdown");
+            imageTimeToAutoSkip.DOKill();
             ScreenManager.Instance.Hide(this);
             GameManager.Instance.canReviveWithVideo = true;
             // Started on LocationManager because EndHide deactivates this object, which would stop
