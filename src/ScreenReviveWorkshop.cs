@@ -206,6 +206,8 @@ public class ScreenReviveWorkshop : MonoBehaviour, IScreen
     {
         if(!ScreenManager.Instance.Animating)
         {
+            CancelInvoke("Countdown");
+            imageTimeToAutoSkip.DOKill();
             ScreenManager.Instance.Hide(this);
             // Leaving the stage re-enables the video revive.
             GameManager.Instance.canReviveWithVideo = true;
