@@ -240,6 +240,9 @@ public class Sharer : MonoBehaviour
 		RenderTexture.active = renderTexture;
 		screenShot.ReadPixels(new Rect(0f, 0f, (float)screenShot.width, (float)screenShot.height), 0, 0);
 		screenShot.Apply();
+		RenderTexture.active = null;
+		Destroy(renderTexture);
+		this.DestroyScreenshot();
 		this.lastGeneratedScreenshot = screenShot;
 		ScreenManager.Instance.screenSharer.imageShare.texture = screenShot;
 		yield return new WaitForEndOfFrame();
@@ -426,6 +429,10 @@ public class Sharer : MonoBehaviour
 
 	public void DestroyScreenshot()
 	{
+		if (this.lastGeneratedScreenshot != null)
+		{
+			Destroy(this.lastGeneratedScreenshot);
+		}
 		this.lastGeneratedScreenshot = null;
 	}
 
