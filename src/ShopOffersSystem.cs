@@ -248,6 +248,7 @@ public class ShopOffersSystem : MonoBehaviour
 		if (this.canCheckApplicationPause && !pauseStatus && ScreenManager.Instance.IsScreenOpen(ScreenManager.Instance.screenShop))
 		{
 			this.CheckOfferTime();
+			this.LoadFreeGemsOffer();
 		}
 	}
 
