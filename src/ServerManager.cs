@@ -178,14 +178,7 @@ public class ServerManager : MonoBehaviour
         {
             TimeAttackManager timeAttack = TimeAttackManager.Instance;
             timeAttack.SetTimeAttackInfo(info[0], int.Parse(info[1]), info[2], int.Parse(info[3]), info[4]);
-            if (info[5].Length > 0)
-                timeAttack.SetRanking(info[5], info[6]);
-            else
-            {
-                // Nobody has a time yet: SetRanking cannot read an empty ranking.
-                timeAttack.ranking = new List<TimeAttackManager.TARankingPosition>();
-                timeAttack.playerPosition = new TimeAttackManager.TARankingPosition();
-            }
+            timeAttack.SetRanking(info[5], info[6]);
             timeAttack.StartCountdown();
             ScreenManager.Instance.ShowUpon(ScreenManager.Instance.screenEnterTimeAttack, 0f, true);
         });

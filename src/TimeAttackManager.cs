@@ -171,6 +171,7 @@ public class TimeAttackManager : MonoBehaviour
 			newRecord = true;
             bestTime = currentTime;
             playerPosition.time = bestTime;
+            playerPosition.userId = AccountManager.Instance.UserId;
             InternetChecker.Instance.CheckInternetAndExecuteOnServer("SaveTimeAttackScore", new object[] { (int)currentTime.TotalMilliseconds }, false);
         }
 
@@ -184,7 +185,7 @@ public class TimeAttackManager : MonoBehaviour
 
 		// Entries are separated by '/', each as "userId,username,milliseconds". Position comes
 		// from the order in the string, starting at 1.
-		var ps = stringRanking.Split('/');
+		var ps = stringRanking.Split(new[] { '/' }, StringSplitOptions.RemoveEmptyEntries);
         string playerScore = playerScoreParam;
 
 		var i = 1;
