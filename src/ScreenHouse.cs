@@ -311,11 +311,12 @@ public class ScreenHouse : MonoBehaviour, IScreen
                 }
                 else
                 {
-                    for (int j = nonCollectionList.Count - 1; j >= 0; j--)
+                    for (int j = 0; j < nonCollectionList.Count; j++)
                     {
                         if (decorationsInCollection[i][0].OrderValue < nonCollectionList[j].OrderValue)
                         {
-                            orderedItemList.InsertRange(j, decorationsInCollection[i]);
+                            orderedItemList.InsertRange(orderedItemList.IndexOf(nonCollectionList[j]), decorationsInCollection[i]);
+                            break;
                         }
                     }
                 }
