@@ -79,38 +79,36 @@ public class ShopOffersSystem : MonoBehaviour
 		}
 		else
 		{
-			int num = 0;
 			// offersInfo[0] is the rotation start date and each later entry is the offer for one
 			// day of the cycle. It needs at least two entries; with one, the cycle length is 0 and
 			// the modulo throws.
-			DateTime dateTime = DateTime.Parse(this.offersInfo[0]);
-			DateTime d = ServerManager.Instance.GetUpdatedServerTime();
-			List<int> list = new List<int>();
-			int num2 = this.offersInfo.Length - 1;
+			DateTime rotationStart = DateTime.Parse(this.offersInfo[0]);
+			DateTime now = ServerManager.Instance.GetUpdatedServerTime();
+			List<int> dailyOffers = new List<int>();
+			int cycleLength = this.offersInfo.Length - 1;
 			for (int i = 1; i < this.offersInfo.Length; i++)
 			{
-				list.Add(int.Parse(this.offersInfo[i]));
+				dailyOffers.Add(int.Parse(this.offersInfo[i]));
 			}
 			// Whole days since the start, truncated; selects today's slot in the cycle.
-			int num3 = (int)(d - dateTime).TotalDays;
-			int num4 = num3 % num2;
-			num = num4;
-			int num5 = num3 + 1;
+			int daysElapsed = (int)(now - rotationStart).TotalDays;
+			int slot = daysElapsed % cycleLength;
+			int daysToOfferEnd = daysElapsed + 1;
 			// Extends the end over following days with the same offer, only up to the end of the
 			// cycle. Example: entries 2,2,5 and 4 days elapsed: slot 1 holds 2, slot 2 holds 5, so
 			// the offer changes at start + 5 days.
-			for (int j = num + 1; j < num2; j++)
+			for (int j = slot + 1; j < cycleLength; j++)
 			{
-				if (list[num] != list[j])
+				if (dailyOffers[slot] != dailyOffers[j])
 				{
 					break;
 				}
-				num5++;
+				daysToOfferEnd++;
 			}
-			DateTime d2 = dateTime.AddDays((double)num5);
-			this.remainingSecondsToNextOffer = (int)(d2 - d).TotalSeconds;
+			DateTime offerEnd = rotationStart.AddDays(daysToOfferEnd);
+			this.remainingSecondsToNextOffer = (int)(offerEnd - now).TotalSeconds;
 			// Stores the offer value from the list, not the slot position.
-			this.currenOfferIndex = list[num];
+			this.currenOfferIndex = dailyOffers[slot];
 		}
 	}
 
@@ -198,7 +196,7 @@ public class ShopOffersSystem : MonoBehaviour
 
 	private void UpdateFreemGemRemainingSeconds()
 	{
-		this.remainingSecondsToNextFreeGem = (int)(this.timeGotFreeGems.AddHours((double)this.hoursToFreeGem) - DateTime.Now).TotalSeconds;
+		this.remainingSecondsToNextFreeGem = (int)(this.timeGotFreeGems.AddHours(this.hoursToFreeGem) - DateTime.Now).TotalSeconds;
 	}
 
 	/// <summary>
@@ -218,13 +216,13 @@ public class ShopOffersSystem : MonoBehaviour
 	{
 		this.timeGotFreeGems = DateTime.Parse(SaveManager.Instance.TimeGotFreeGems);
 		// Strictly more than hoursToFreeGem must have passed.
-		return (DateTime.Now - this.timeGotFreeGems).TotalHours > (double)this.hoursToFreeGem;
+		return (DateTime.Now - this.timeGotFreeGems).TotalHours > this.hoursToFreeGem;
 	}
 
 	public void LoadFreeGemsOffer()
 	{
 		this.timeGotFreeGems = DateTime.Parse(SaveManager.Instance.TimeGotFreeGems);
-		if ((DateTime.Now - this.timeGotFreeGems).TotalHours > (double)this.hoursToFreeGem)
+		if ((DateTime.Now - this.timeGotFreeGems).TotalHours > this.hoursToFreeGem)
 		{
 			SaveManager.Instance.TimeGotFreeGems = this.timeGotFreeGems.ToString();
 			ScreenManager.Instance.screenShop.buttonFreeGem.interactable = true;
