@@ -185,7 +185,7 @@ public class Sharer : MonoBehaviour
 				instantiatedWorkshopStage.LoadSavedStage(this.workshopStageToShare, false);
 				// Centres the stage horizontally and raises it for stages taller than 6; z 10 puts
 				// it in front of the camera. Example: width 10, height 8 gives (-6, 4.5, 10).
-				instantiatedWorkshopStage.transform.localPosition = new Vector3(-1f - this.workshopStageToShare.width / 2f, 3.5f + ((this.workshopStageToShare.height > 6) ? ((float)(this.workshopStageToShare.height - 6) / 2f) : 0f), 10f);
+				instantiatedWorkshopStage.transform.localPosition = new Vector3(-1f - this.workshopStageToShare.width / 2f, 3.5f + ((this.workshopStageToShare.height > 6) ? ((this.workshopStageToShare.height - 6) / 2f) : 0f), 10f);
 				instantiatedWorkshopStage.gameObject.SetActive(true);
 				this.shareCameraGame.gameObject.SetActive(true);
 				break;
@@ -202,7 +202,7 @@ public class Sharer : MonoBehaviour
 				this.shareCameraGame.transform.position = new Vector3(1000f, 1000f, this.shareCameraGame.transform.position.z);
 				instantiatedWorkshopStage = Instantiate(WorkshopManager.Instance.workshopStagePrefab, this.shareCameraGame.transform);
 				instantiatedWorkshopStage.LoadSavedStage(this.workshopStageToShare, false);
-				instantiatedWorkshopStage.transform.localPosition = new Vector3(-1f - this.workshopStageToShare.width / 2f, 3.5f + ((this.workshopStageToShare.height > 6) ? ((float)(this.workshopStageToShare.height - 6) / 2f) : 0f), 10f);
+				instantiatedWorkshopStage.transform.localPosition = new Vector3(-1f - this.workshopStageToShare.width / 2f, 3.5f + ((this.workshopStageToShare.height > 6) ? ((this.workshopStageToShare.height - 6) / 2f) : 0f), 10f);
 				instantiatedWorkshopStage.gameObject.SetActive(true);
 				this.shareCameraGame.gameObject.SetActive(true);
 				break;
@@ -226,19 +226,18 @@ public class Sharer : MonoBehaviour
 		// Order matters: the game camera renders first and the UI camera draws over it into the
 		// same texture.
 		this.shareCameras = new Camera[] { this.shareCameraGame, this.shareCameraUI };
-		Camera[] array = this.shareCameras;
-		for (int i = 0; i < array.Length; i++)
+		for (int i = 0; i < this.shareCameras.Length; i++)
 		{
 			// Each camera's own target is put back after its render.
-			RenderTexture targetTexture = array[i].targetTexture;
-			array[i].targetTexture = renderTexture;
-			array[i].Render();
-			array[i].targetTexture = targetTexture;
+			RenderTexture targetTexture = this.shareCameras[i].targetTexture;
+			this.shareCameras[i].targetTexture = renderTexture;
+			this.shareCameras[i].Render();
+			this.shareCameras[i].targetTexture = targetTexture;
 		}
 		// ReadPixels copies from the active render texture, so it must be set first; Apply uploads
 		// the pixels so the sharer image can display them.
 		RenderTexture.active = renderTexture;
-		screenShot.ReadPixels(new Rect(0f, 0f, (float)screenShot.width, (float)screenShot.height), 0, 0);
+		screenShot.ReadPixels(new Rect(0f, 0f, screenShot.width, screenShot.height), 0, 0);
 		screenShot.Apply();
 		RenderTexture.active = null;
 		Destroy(renderTexture);
