@@ -179,14 +179,13 @@ public class TimeAttackManager : MonoBehaviour
             ScreenManager.Instance.screenTimeAttack.FinishAnimation(currentTime, bestTime, newRecord));
     }
 
-	public void SetRanking(string stringRanking, string playerScoreParam)
+	public void SetRanking(string stringRanking, string playerScore)
 	{
 		this.ranking = new List<TARankingPosition>();
 
 		// Entries are separated by '/', each as "userId,username,milliseconds". Position comes
 		// from the order in the string, starting at 1.
 		var ps = stringRanking.Split(new[] { '/' }, StringSplitOptions.RemoveEmptyEntries);
-        string playerScore = playerScoreParam;
 
 		var i = 1;
         foreach (var p in ps)
