@@ -114,7 +114,7 @@ public class ContainerWorkshopStageInfo : MonoBehaviour
         textQtyPlays.text = workshopStageData.qtyPlays.ToString();
         // Zero plays shows "0.0%" instead of dividing by zero. For example, 3 clears in 8 plays
         // gives "37.5%".
-        textCompletionRate.text = string.Format("{0:F1}%", (workshopStageData.qtyPlays == 0) ? 0f : ((float)workshopStageData.qtyCompleted / (float)workshopStageData.qtyPlays) * 100f);
+        textCompletionRate.text = string.Format("{0:F1}%", (workshopStageData.qtyPlays == 0) ? 0f : ((float)workshopStageData.qtyCompleted / workshopStageData.qtyPlays) * 100f);
         textQtyCompleted.text = workshopStageData.qtyCompleted.ToString();
         textQtyLikes.text = workshopStageData.qtyLikes.ToString();
         stageCompleted.SetActive(workshopStageData.alreadyCompleted);

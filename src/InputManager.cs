@@ -84,7 +84,7 @@ public class InputManager : MonoBehaviour
 		transformDpad = joystickDpad.GetComponent<RectTransform>();
 
 		// Example: a 2400 px screen at 480 dpi is 5.0 in, so the multiplier is 5.0 / 4.79 ≈ 1.04.
-		float dpi_default = (float)defaultScreenHeight / (float)defaulDpi;
+		float dpi_default = (float)defaultScreenHeight / defaulDpi;
 		float dpi_device = Screen.height / Screen.dpi;
 		multiplierScreenInch = dpi_device / dpi_default;
 

@@ -290,7 +290,7 @@ public class ScreenWorkshopStageCompleted : MonoBehaviour, IScreen
 
         textQtyPlays.text = stageData.qtyPlays.ToString();
         // For example, 3 completed out of 12 plays shows "25%".
-        textCompletionRate.text = $"{(float)stageData.qtyCompleted / (float)stageData.qtyPlays * 100f}%";
+        textCompletionRate.text = $"{(float)stageData.qtyCompleted / stageData.qtyPlays * 100f}%";
         textQtyCompleted.text = stageData.qtyCompleted.ToString();
         textLikes.text = stageData.qtyLikes.ToString();
 
