@@ -195,7 +195,12 @@ public class ScreenHouse : MonoBehaviour, IScreen
         scrollRectItems.horizontalNormalizedPosition = 0;
 
         // A button must exist for the room's current floor and wall ids, since Select is called on
-        // the lookup result without a null check.
+        // the lookup result without a null check. The buttons picked before the house was loaded
+        // again are let go first, so picking one of them again takes its copy from the inventory.
+        if (currentButtonFloorSelected != null)
+            currentButtonFloorSelected.Deselect();
+        if (currentButtonWallSelected != null)
+            currentButtonWallSelected.Deselect();
         currentButtonFloorSelected = allButtonHouseItems.Find(x => x.decorationItem.category == DecorationItem.Category.Floor && x.decorationItem.id == HouseEditorManager.Instance.currentHouse.CurrentRoom.currentFloor.id);
         currentButtonFloorSelected.Select(false);
         currentButtonWallSelected = allButtonHouseItems.Find(x => x.decorationItem.category == DecorationItem.Category.Wall && x.decorationItem.id == HouseEditorManager.Instance.currentHouse.CurrentRoom.currentWall.id);
