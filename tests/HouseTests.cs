@@ -42,6 +42,9 @@ public class HouseTests
 		return "call ScreenHouse ButtonTab " + (int)category + "\nwait 0.1\npointer press 540 100 " + button + "\npointer move 540 110 " + button + "\npointer move " + At(x, y, 0f, true) + " " + button + "\npointer move " + At(x, y, 0f, true) + " " + button + "\npointer release " + At(x, y, 0f, true) + " " + button;
 	}
 
+	// A tap on the list button of a floor.
+	static string Floor(int id) => "call ScreenHouse ButtonTab " + (int)DecorationItem.Category.Floor + "\nwait 0.1\ncall " + Button(DecorationItem.Category.Floor, id) + " ButtonDecoration\nwait 0.5";
+
 	static string Popup => ScreenPopup.Instance.textMessage.text;
 	static string Items => string.Join(" ", Room.addedItems.Select(i => i.name.Replace("(Clone)", "") + "@" + i.currentPosIndex.x + "," + i.currentPosIndex.y + ":" + i.currentRotation));
 
@@ -111,6 +114,24 @@ public class HouseTests
 		s.Run("call ScreenHouse/toggleMovePlayer set_isOn false\nwait 0.5\npress UpArrow\nwait 0.5");
 		Assert.Equal(new[] { 5, 5 }, GameManager.Instance.player.currentPosIndex);
 		Assert.True(Editor.houseEditEnabled);
+	}
+
+	[Fact]
+	public void OwnedFloorsSwappedBackAndForthAreCountedOnce()
+	{
+		using Session s = InHouse();
+		// The tiled floor bought: it is laid, the wooden one is left over.
+		string output = s.Run("call ScreenHouse ButtonEdit\nwait 1\n" + Floor(2) + "\ncall ScreenHouse ButtonBuyAll\nwait 0.5\ncall ScreenPopup ButtonYes\nwait 1\ncall ScreenPopup ButtonOk\nwait 1");
+		Assert.Equal("6,1,1|7,1,0|6,2,0|", SaveManager.Instance.HouseInventory);
+		// The wooden floor picked, then a test walk out of the door: back in, the house is as saved, the tiled floor laid.
+		output += s.Run("call ScreenHouse ButtonEdit\nwait 1\n" + Floor(1) + "\ncall ScreenHouse/toggleMovePlayer set_isOn true\nwait 0.5\npress DownArrow\nwait 3"
+			+ "\ncall ScreenIngame ButtonTown\nwait 1\ncall ScreenWarp ButtonHouse\nwait 8");
+		Assert.Equal(2, Room.currentFloor.id);
+		// The wooden floor picked again and kept: it is laid, the tiled one left over, no floor more than the two bought.
+		output += s.Run("call ScreenHouse ButtonEdit\nwait 1\n" + Floor(1) + "\ncall ScreenHouse ButtonCancel\nwait 1");
+		Assert.StartsWith("0-0|1;1;", SaveManager.Instance.HousePlacedItems);
+		Assert.Equal("6,1,0|7,1,0|6,2,1|", SaveManager.Instance.HouseInventory);
+		Assert.DoesNotContain("Exception", output);
 	}
 
 	[Fact]

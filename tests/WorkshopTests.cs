@@ -43,6 +43,9 @@ public class WorkshopTests
 
 	static bool IsOpen(IScreen screen) => ScreenManager.Instance.IsScreenOpen(screen);
 
+	// Where the ticket counter above the screens stands (-17 on screen, 20 hidden) and whether it shows.
+	static (float, bool) TicketCounter => (ScreenManager.Instance.screenInfoAboveUI.transformWorkshopTickets.anchoredPosition.y, ScreenManager.Instance.screenInfoAboveUI.transformWorkshopTickets.gameObject.activeSelf);
+
 	// The screen point of cell (x, y) of the workshop stage.
 	static Vector3 OnScreen(int x, int y) => CameraController.Instance._camera.WorldToScreenPoint(WorkshopManager.Instance.workshopStage.tilemapWorkshopObjects.transform.position + new Vector3(x + 0.5f, -y + 0.5f));
 
@@ -136,9 +139,12 @@ public class WorkshopTests
 		Assert.Equal((1, 1, 1, 1), (onServer.qtyPlays, onServer.qtyCompleted, onServer.qtyLikes, onServer.qtyVotes[3]));
 		Assert.NotEqual(played.stageID, WorkshopManager.Instance.loadedStageData.stageID);
 		Assert.Equal(8, SaveManager.Instance.WorkshopTickets);
+		// The ticket counter, sliding back in on the results as the next play spends a ticket, still comes on screen.
+		Assert.Equal((-17f, true), TicketCounter);
 
-		// Cleared again after a restart from the results (a ticket): no more coins.
+		// Cleared again after a restart from the results (a ticket, the counter on screen again): no more coins.
 		s.Run(KillSlime + "wait 3\ncall ScreenWorkshopStageCompleted ButtonSkipVote\ncall ScreenWorkshopStageCompleted ButtonRestart\nwait 2");
+		Assert.Equal((-17f, true), TicketCounter);
 		coins = SaveManager.Instance.Coins;
 		s.Run(KillSlime + "wait 3");
 		Assert.Equal(7, SaveManager.Instance.WorkshopTickets);
