@@ -346,10 +346,13 @@ public class ServicesTests : IDisposable
 		string o = s.Run("call ScreenDailyReward ButtonClose\nwait 1\n" + ToTimeAttack + "call ScreenEnterTimeAttack ButtonPlayTimeAttack\nwait 1");
 		ScreenCreateUsername screen = ScreenManager.Instance.screenCreateUsername;
 		Assert.Equal(screen, ScreenManager.Instance.currentScreen);
+		// A refused name is sent neither by the greyed button nor by Return.
 		foreach (string refused in new[] { "", "a", "abcdefghijklmno" }) {
-			s.Run("call ScreenCreateUsername/inputUsername set_text " + refused);
+			s.Run("call ScreenCreateUsername/inputUsername set_text " + refused + "\npress Return\nwait 1");
 			Assert.False(screen.buttonConfirm.interactable);
 			Assert.True(screen.textUsernameLimit.enabled);
+			Assert.False(AccountManager.Instance.UsernameAlreadySet);
+			Assert.Equal("", GameServer.Instance.SyncAccount("local-player", 0, "")[1]);
 		}
 		s.Run("call ScreenCreateUsername/inputUsername set_text ab");
 		Assert.True(screen.buttonConfirm.interactable);
