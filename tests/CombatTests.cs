@@ -11,7 +11,7 @@ public class CombatTests
 	const string Start = "wait 3\ncall ScreenCharacterSelect SelectCharacter 0\ncall ScreenCharacterSelect ButtonConfirm\nwait 3";
 
 	// The world-selection portal's way into a stage (ButtonPortalWorldSelection.ButtonPortal), then through the checkpoint's right door.
-	static void Enter(Session s, int world, int stage, bool hard = false)
+	internal static void Enter(Session s, int world, int stage, bool hard = false)
 	{
 		LocationManager lm = LocationManager.Instance;
 		lm.currentPlayingWorldId = world;
@@ -22,7 +22,7 @@ public class CombatTests
 	}
 
 	// An accessory of the catalogue, its stat raised to 100 %, equipped in slot 0 as the inventory does.
-	static void Equip(int id, System.Action<PlayerEquipment> stat, int slot = 0)
+	internal static void Equip(int id, System.Action<PlayerEquipment> stat, int slot = 0)
 	{
 		PlayerEquipment accessory = PlayerEquipmentManager.Instance.GetEquipmentById(PlayerEquipment.Category.Accessory, id);
 		stat(accessory);
