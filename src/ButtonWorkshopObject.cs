@@ -72,14 +72,14 @@ public class ButtonWorkshopObject : MonoBehaviour, IBeginDragHandler, IDragHandl
     }
     void BeginDrag()
     {
-        WorkshopManager.Instance.stageMoveEnabled = false;
-
-        // For a locked item no prefab is made and dragStarted stays false. Every further upward
-        // drag event calls this again.
+        // For a locked item no prefab is made, dragStarted stays false and the stage keeps moving.
+        // Every further upward drag event calls this again.
         if (!workshopObject.IsUnlocked())
         {
             return;
         }
+
+        WorkshopManager.Instance.stageMoveEnabled = false;
 
         qtyClicks = -1;
 

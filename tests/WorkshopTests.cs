@@ -269,6 +269,15 @@ public class WorkshopTests
 		ScreenWorkshopCreateMode screen = ScreenManager.Instance.screenWorkshopCreateMode;
 		WorkshopStage stage = WorkshopManager.Instance.workshopStage;
 
+		// A Toy villain, locked for a player still in the Forest, dragged up out of the list: nothing is placed, and a
+		// drag on the stage still pans it.
+		(SaveManager.Instance.currentWorldId, SaveManager.Instance.currentStageId) = (0, 5);
+		Vector3 camera = CameraController.Instance.cameraTransform.position;
+		s.Run(Drop("Villains", 3, 1, 3) + "pointer press 300 1200\nwait 0.1\npointer move 400 1300\nwait 0.1\npointer release 400 1300\nwait 0.5");
+		Assert.Single(stage.addedItems);
+		Assert.NotEqual(camera, CameraController.Instance.cameraTransform.position);
+		(SaveManager.Instance.currentWorldId, SaveManager.Instance.currentStageId) = (1, 3);
+
 		// A blue slime walking two cells down, 0.2 s late; a shooter turned to face down (it has no path: its path buttons are off).
 		s.Run(Drop("Villains", 3, 1, 2) + "call ScreenWorkshopCreateMode ButtonAddPathDown\ncall ScreenWorkshopCreateMode ButtonAddPathDown\n"
 			+ "call ScreenWorkshopCreateMode ButtonIncreaseStartTime\ncall ScreenWorkshopCreateMode ButtonIncreaseStartTime");
