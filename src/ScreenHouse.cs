@@ -391,6 +391,7 @@ public class ScreenHouse : MonoBehaviour, IScreen
     }
     public void EnableSaveButton()
     {
+        buttonSave.SetActive(true);
         buttonBuy.SetActive(false);
         totalPriceContent.SetActive(false);
     }
