@@ -321,7 +321,7 @@ public class BossForest : Boss
 
         // Put first so the volley's first throw aims at the player's cell as of now; RemoveAll
         // above keeps it from appearing twice.
-        positionsToSpawn.Insert(0, GameManager.Instance.player.currentPosIndex);
+        positionsToSpawn.Insert(0, new int[] { GameManager.Instance.player.currentPosIndex[0], GameManager.Instance.player.currentPosIndex[1] });
 
         for (int a = 0; a < qtyToSpawn; a++) {
             animator.SetTrigger("Attack");

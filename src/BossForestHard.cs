@@ -261,10 +261,10 @@ public class BossForestHard : Boss
         if (currentStep == 4)
             maxEnemiesPerLaunch = 5;
         // The player's cell, taken after the wind-up, is moved to the front so the first non-seed
-        // throw lands on the player. The list keeps the player's cell array itself, not a copy.
+        // throw lands on the player. The list keeps a copy of the player's cell array.
         positionsToSpawn.RemoveAll(pos => pos.SequenceEqual(GameManager.Instance.player.currentPosIndex));
         print("Positions to spawn count: " + positionsToSpawn.Count);
-        positionsToSpawn.Insert(0, GameManager.Instance.player.currentPosIndex);
+        positionsToSpawn.Insert(0, new int[] { GameManager.Instance.player.currentPosIndex[0], GameManager.Instance.player.currentPosIndex[1] });
         int counterSpawn = 0;
         for (int i = 0; i < qtyToSpawn; i++)
         {
