@@ -82,14 +82,14 @@ public class MoneyTests
 		s0.Run("call ScreenDailyReward ButtonClaim\nwait 6\ncall ScreenDailyReward ButtonClose\nwait 1");
 		Assert.Equal((50, 2), (Save.Coins, Save.CurrentDailyRewardDay)); // claimed today
 
-		Save.LocalTimeGotDailyReward = Back(Save.LocalTimeGotDailyReward, 22);
-		Save.ServerTimeGotDailyReward = Back(Save.ServerTimeGotDailyReward, 22);
+		Save.LocalTimeGotDailyReward = Back(Save.LocalTimeGotDailyReward, 24);
+		Save.ServerTimeGotDailyReward = Back(Save.ServerTimeGotDailyReward, 24);
 		var s = s0.Restart();
 		s.Run(Town + "\ncall ScreenIngame ButtonDailyReward\nwait 1\ncall ScreenDailyReward ButtonClaim\nwait 6");
 		Assert.Equal((130, 3), (Save.Coins, Save.CurrentDailyRewardDay)); // day 2: 80 coins
 
-		Save.LocalTimeGotDailyReward = Back(Save.LocalTimeGotDailyReward, 49);
-		Save.ServerTimeGotDailyReward = Back(Save.ServerTimeGotDailyReward, 49);
+		Save.LocalTimeGotDailyReward = Back(Save.LocalTimeGotDailyReward, 72);
+		Save.ServerTimeGotDailyReward = Back(Save.ServerTimeGotDailyReward, 72);
 		s = s.Restart();
 		s.Run(Town + "\ncall ScreenIngame ButtonDailyReward\nwait 1\ncall ScreenDailyReward ButtonClaim\nwait 6");
 		Assert.Equal((180, 2), (Save.Coins, Save.CurrentDailyRewardDay)); // back to day 1: 50 coins
